@@ -1,0 +1,18 @@
+using prilalin.lorremex.Components;
+using prilalin.lorremex.Resources.Styles.theme;
+using Microsoft.Maui.ApplicationModel;
+
+namespace prilalin.lorremex.Features.Home;
+
+public partial class PopupInfoPage : RenvoTor
+{
+    public PopupInfoPage(PopupInfoViewModel vm)
+    {
+        // The view model closes this popup through this reference when dismissed.
+        vm.Popup = this;
+
+        BindingContext = vm;
+
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,17 @@
+using prilalin.lorremex.Components;
+using prilalin.lorremex.Launcher;
+using prilalin.lorremex.Localizations;
+
+namespace prilalin.lorremex.Features.Wallbox.Wizard;
+
+public partial class PairIntro : BasePage
+{
+    public PairIntro(PairIntroViewModel vm)
+    {
+        // Set before InitializeComponent so bindings built from the XAML resolve against the view
+        // model.
+        BindingContext = vm;
+
+        InitializeComponent();
+    }
+}

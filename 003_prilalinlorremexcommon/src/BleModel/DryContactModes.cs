@@ -1,0 +1,12 @@
+namespace prilalin.lorremex.common.BleModel
+{
+    /// <summary>
+    /// Values are explicit, so reordering members keeps their numbers.
+    /// </summary>
+    public enum DryContactModes
+    {
+        Off = 0,
+        OnOff = 1,
+        PowerModulation = 2
+    }
+}

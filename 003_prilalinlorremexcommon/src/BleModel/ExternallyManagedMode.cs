@@ -1,0 +1,12 @@
+namespace prilalin.lorremex.common.BleModel
+{
+    /// <summary>
+    /// Off is 0, the value when no mode is set.
+    /// </summary>
+    public enum ExternallyManagedMode
+    {
+        Off = 0,
+        ScheduledCharging = 1,
+        SmartTariff = 2
+    }
+}

@@ -1,0 +1,67 @@
+namespace prilalin.lorremex.common.BleModel
+{
+    /// <summary>
+    /// Success is 0x0000, the default value; every error lies between 0x1001 and 0x1021.
+    /// </summary>
+    public enum StatusCode
+    {
+        Success = 0x0000,
+
+        ErrorProtocolError = 0x1001,
+
+        ErrorInvalidCrc = 0x1002,
+
+        ErrorInvalidParameter = 0x1003,
+
+        ErrorUnsupportedCommand = 0x1004,
+
+        ErrorFailedToRetrieveData = 0x1005,
+
+        ErrorStorageWriteError = 0x1006,
+
+        ErrorStorageReadError = 0x1007,
+
+        ErrorTimeout = 0x1008,
+
+        ErrorSystemCallFailed = 0x1009,
+
+        ErrorGeneralError = 0x100a,
+
+        ErrorModuleCommunicationError = 0x100b,
+
+        ErrorDataIsReadOnly = 0x100c,
+
+        ErrorTooManyArguments = 0x100d,
+
+        ErrorChargeSessionOngoing = 0x100e,
+
+        ErrorWrongUserID = 0x100f,
+
+        ErrorAlreadyUnlocked = 0x1010,
+
+        ErrorPendingSoftwareVersion = 0x1011,
+
+        ErrorUnsupportedAppVersion = 0x1012,
+
+        ErrorCmdNotManagedWithOCPP = 0x1013,
+
+        ErrorMissingOperatingModeConfiguration = 0x1014,
+
+        ErrorCmdNotManagedWithCurrentOperatingMode = 0x1015,
+
+        ErrorMasterAlreadyPresent = 0x1016,
+
+        ErrorExternalSlaveCharging = 0x1017,
+
+        ErrorUnsupportedByIEC61851Mode2 = 0x1018,
+
+        /// <summary>
+        /// Codes continue at 0x1020 after 0x1019, so 0x101A to 0x101F name no member.
+        /// </summary>
+        ErrorWrongSessionID = 0x1019,
+
+        ErrorNoOngoingSession = 0x1020,
+
+        ErrorExecutingRemoteCommand = 0x1021
+    }
+}

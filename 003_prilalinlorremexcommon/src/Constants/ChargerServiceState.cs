@@ -1,0 +1,60 @@
+namespace prilalin.lorremex.common.Constants
+{
+    /// <summary>
+    /// Members have no explicit values, so each number follows declaration order from Connected =
+    /// 0. Inserting or reordering members shifts every later value, so add new states at the end. A
+    /// default or unset value reads as Connected.
+    /// </summary>
+    public enum ChargerServiceState
+    {
+        Connected,
+        Error,
+        NotFound,
+        Disconnected,
+        ReadConfigurationDone,
+        WriteConfigurationDone,
+        Unlocked,
+        ReadLastChargeDone,
+        WriteDayAccesTimeSlotsDone,
+        ReadDayAccesTimeSlotsDone,
+        ReadEvseStateDone,
+        FwCheck,
+        WriteTimestampWithOffset,
+        ReadWifiStateDone,
+        WriteTimestampWithOffsetDone,
+        ScanWifiDone,
+        ReadOcppStateDone,
+        ErrorPendingSoftwareVersion,
+        ReadFwVersionDone,
+        ErrorCmdNotManagedWithOCPP,
+        ErrorMasterAlreadyPresent,
+        ErrorExternalSlaveCharging,
+        ErrorChargeSessionOngoing,
+        ReadCtInfoBoxDone,
+        WriteConfigurationDoneButNeedServerFinalization,
+        ErrorWrongUserID,
+        ReadServerLinkDone,
+        WriteServerLinkDone,
+        WriteTbTokenDone,
+        ErrorChargySccLimitOutOfRange,
+        ErrorChargyLayoutNotSupported,
+        StopDone,
+        PlayDone,
+        Timeout,
+        ReadEvseStateVerboseDone,
+        DeviceNotReachable,
+        WriteExternallyManagedModeDone,
+        WriteOperatingModeDone,
+        SetThreePhaseAutoSwitchDone,
+        SetSupplyGridCurrentExtendedRangeSensorDone,
+        WriteDryContactModeDone,
+        WriteConfigurationOcppDone,
+        MeterPowerNotManaged,
+        WriteParametersWithSettingsDone,
+        SetDoubleThingsboardTokensDone,
+        ReadNetworkDeviceStateDone,
+        GetMaxRechargePowerDone,
+        SetMaxRechargePowerDone,
+        WriteScenarioAsyncDone,
+    }
+}

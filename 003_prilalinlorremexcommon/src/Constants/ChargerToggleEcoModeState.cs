@@ -1,0 +1,15 @@
+namespace prilalin.lorremex.common.Constants
+{
+    /// <summary>
+    /// Success is 0, so a default or unset value reads as Success.
+    /// </summary>
+    public enum ChargerToggleEcoModeState
+    {
+        Success,
+        GenericError,
+        ChargerNotActiveError,
+        ChargerWriteExternalManageModeError,
+        ChargerWriteConfigurationError,
+        DeviceNotConnectedToInternet
+    }
+}

@@ -1,0 +1,12 @@
+namespace prilalin.lorremex.common.Dtos;
+
+/// <summary>
+/// Zero means the line is not wired; 1 to 3 map to the supply phases.
+/// </summary>
+public enum AcPhaseLineId
+{
+    Unconnected = 0,
+    PhaseL1 = 1,
+    PhaseL2 = 2,
+    PhaseL3 = 3,
+}

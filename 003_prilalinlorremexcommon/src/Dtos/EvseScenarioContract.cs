@@ -1,0 +1,38 @@
+namespace prilalin.lorremex.common.Dtos;
+
+/// <summary>
+/// Values are explicit and likely exchanged with the device; never renumber them.
+/// </summary>
+public enum DeviceCommand
+{
+    None = -1,
+    GetVerboseEvse = 0,
+    Pause = 1,
+    Play = 2,
+    SetSccLimit = 3,
+    SetAutostart = 4,
+    SetScheduling = 5,
+    Start = 6,
+    SetSelfConsumptionModeConfig = 7,
+    ChangeEVSEOperatingMode = 8,
+    SetDynamicMModeConfig = 9,
+    SetLocalMasterStaticAvailablePowerHandler = 10,
+    Ocpp = 11,
+    /// <summary>
+    /// Sits far from the others so new commands can be added below it.
+    /// </summary>
+    WriteParameters = 500
+}
+
+/// <summary>
+/// Values are implicit from zero, so inserting a member shifts every later value.
+/// </summary>
+public enum DeviceParameter
+{
+    ThreePhaseAutoSwitchOn,
+    SupplyGridCurrentExtendedRangeSensorOn,
+    ExternallyManagedMode,
+    IEC61851Mode2On,
+    DryContactConfig,
+    MaxRechargePower
+}

@@ -1,0 +1,10 @@
+namespace prilalin.lorremex.common.Dtos;
+
+/// <summary>
+/// Implicit values start at zero; Administrator is therefore the default.
+/// </summary>
+public enum MemberRole
+{
+    Administrator,
+    BaseMember
+}

@@ -1,0 +1,12 @@
+namespace prilalin.lorremex.common.Dtos;
+
+/// <summary>
+/// None is zero so a missing choice reads as no update to assign.
+/// </summary>
+public enum OtaToAssign
+{
+    None = 0,
+    LastPrilalin,
+    Cpo,
+    CurrentOfWb
+}

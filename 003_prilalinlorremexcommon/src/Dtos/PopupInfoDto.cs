@@ -1,0 +1,78 @@
+using System;
+using prilalin.lorremex.common.Helpers;
+
+namespace prilalin.lorremex.common.Dtos;
+
+public class PopupInfoDto
+{
+    public PopupInfo[] Infos { get; set; }
+    public PopupInfoTiming Timing { get; set; }
+
+    /// <summary>
+    /// Parsing is left to JsonHelper, including how it treats bad input.
+    /// </summary>
+    public static PopupInfoDto Create(string json) =>
+        JsonHelper.Deserialize<PopupInfoDto>(json);
+}
+
+/// <summary>
+/// Timestamps are seconds counted from 1970-01-01.
+/// </summary>
+public class PopupInfoTiming
+{
+    // Time stamp format
+    public long ValidFromTimestamp { get; set; }
+    
+    public long ValidToTimestamp { get; set; }
+
+    public DateTime ValidFrom
+    {
+        get
+        {
+            // The epoch is built as Local time, then shifted to UTC after adding the seconds. For
+            // example, 86400 gives one day past the local midnight epoch.
+            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Local);
+            dtDateTime = dtDateTime.AddSeconds(ValidFromTimestamp);
+            return dtDateTime.ToUniversalTime();
+        }
+    }
+
+    public DateTime ValidTo
+    {
+        get
+        {
+            // Same conversion as ValidFrom, applied to ValidToTimestamp.
+            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Local);
+            dtDateTime = dtDateTime.AddSeconds(ValidToTimestamp);
+            return dtDateTime.ToUniversalTime();
+        }
+    }
+    
+    public bool Recurrent { get; set; }
+    public string Key { get; set; }
+}
+
+public class PopupInfo
+{
+    public string Culture { get; set; }
+    public string Header { get; set; }
+    public string Body { get; set; }
+    public string Image { get; set; }
+}
+
+public class PopupInfoWithTiming: PopupInfo
+{
+    /// <summary>
+    /// Copies the fields of info, so a null info throws here.
+    /// </summary>
+    public PopupInfoWithTiming(PopupInfo info, PopupInfoTiming timing)
+    {
+        Culture = info.Culture;
+        Header = info.Header;
+        Body = info.Body;
+        Image = info.Image;
+        Timing = timing;
+    }
+    
+    public PopupInfoTiming Timing { get; set; }
+}

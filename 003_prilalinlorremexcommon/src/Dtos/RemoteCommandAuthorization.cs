@@ -1,0 +1,12 @@
+namespace prilalin.lorremex.common.Dtos;
+
+/// <summary>
+/// Nothing is zero so no remote action is allowed by default.
+/// </summary>
+public enum RemoteCommandAuthorization
+{
+    Nothing = 0,
+    StartCharge,
+    StopCharge,
+    PlayCharge
+}

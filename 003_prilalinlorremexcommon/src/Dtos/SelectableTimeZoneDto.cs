@@ -1,0 +1,13 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace prilalin.lorremex.common.Dtos;
+
+public partial class SelectableTimeZoneDto : ObservableObject
+{
+    /// <summary>
+    /// The generated IsSelected property raises PropertyChanged when its value changes.
+    /// </summary>
+    [ObservableProperty] private bool _isSelected;
+    
+    [ObservableProperty] private TimeZoneDto _timeZoneDto;
+}

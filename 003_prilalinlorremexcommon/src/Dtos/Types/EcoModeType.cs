@@ -1,0 +1,12 @@
+namespace prilalin.lorremex.common.Dtos.Types;
+
+public enum EcoModeType
+{
+    Nothing = 0,
+    /// <summary>
+    /// The trailing numbers give each value; keep them in line if members move.
+    /// </summary>
+    SelfConsumption,          // 1
+    ScheduledCharging,        // 2
+    SmartTariff,       // 3
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace prilalin.lorremex.common.Exceptions;
+/// <summary>
+/// Wraps the inner exception, reusing its message.
+/// </summary>
+public class LocalMaintenanceException(Exception exception) : MaintenanceException(exception);

@@ -1,0 +1,10 @@
+namespace prilalin.lorremex.common.MessagesCenter;
+
+/// <summary>
+/// Sync progress notifications.
+/// </summary>
+public enum SyncMessages
+{
+    SyncingStateChanged,
+    UpdatesAvailable,
+}

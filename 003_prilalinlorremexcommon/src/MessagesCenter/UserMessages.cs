@@ -1,0 +1,9 @@
+namespace prilalin.lorremex.common.MessagesCenter;
+
+/// <summary>
+/// Sent when the user logs out.
+/// </summary>
+public enum UserMessages
+{
+    UserLogout
+}

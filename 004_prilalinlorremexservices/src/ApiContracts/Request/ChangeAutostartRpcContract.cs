@@ -1,0 +1,6 @@
+namespace prilalin.lorremex.services.ApiContracts.Request;
+
+public class ChangeAutostartRpcContract
+{
+	public bool Autostart { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace prilalin.lorremex.services.ApiContracts.Request;
+
+public class RegisterDeviceRequestContract
+{
+	public RegisterDeviceContract Device { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace prilalin.lorremex.services.ApiContracts.Request;
+
+public class StopChargeRpcContract
+{
+}

@@ -1,0 +1,14 @@
+namespace prilalin.lorremex.services.ApiContracts;
+
+/// <summary>
+/// Unset is value zero, the default for an uninitialized state field.
+/// </summary>
+public enum SmartTariffSessionState
+{
+    Unset,
+    Planned,
+    Started,
+    Stopped,
+    Ambiguous,
+    Coherent
+}

@@ -1,0 +1,7 @@
+using Microsoft.Extensions.Logging;
+
+namespace prilalin.lorremex.services;
+
+public class Resource : _Microsoft.Android.Resource.Designer.Resource
+{
+}

@@ -1,0 +1,29 @@
+namespace prilalin.lorremex.services.Services;
+
+using CustomEventArgs;
+
+public enum DownloadTrigger
+{
+    Auth,
+    Pairing,
+    ConnectionRetrived,
+    WbFwOnDemand,
+    ObsoleteWbFw
+}
+
+public interface IDownloadService
+{
+    /// <summary>
+    /// emailForCaching defaults to an empty string rather than null.
+    /// </summary>
+    Task DownloadAllAsync(DownloadTrigger trigger, string emailForCaching = "");
+    Task DownloadOtaOnDemand(common.Dtos.DevicesUpdatesDto devicesUpdatesDto);
+
+    public Task ForceDownloadOta(common.Responses.Ota ota, DownloadTrigger downloadTrigger);
+    bool HasToNotifyDownloadFirmwares();
+    void SetDownloadNotified();
+    /// <summary>
+    /// The event args carry the trigger, so handlers can tell which flow finished.
+    /// </summary>
+    event EventHandler<DownloadTriggerEventArgs> DownloadCompleted;
+}

@@ -1,0 +1,14 @@
+using prilalin.lorremex.common.BleModel.Dtos;
+using prilalin.lorremex.common.Utils.BLE;
+
+using static vellevo.VelleVoEncoder;
+
+namespace vellevo.Protocol;
+
+public class NetworkDeviceStateResponse : BaseResponse
+{
+    /// <summary>
+    /// Has no default, so it is null until assigned.
+    /// </summary>
+    public NetworkDeviceStateDto NetworkDeviceStateDto { get; set; }
+}

@@ -1,0 +1,11 @@
+using prilalin.lorremex.common.Utils.BLE;
+
+using static vellevo.VelleVoEncoder;
+
+namespace vellevo.Protocol
+{
+    /// <summary>
+    /// Adds no fields to BaseResponse.
+    /// </summary>
+    public class SetDoubleThingsboardTokenResponse : BaseResponse { }
+}
