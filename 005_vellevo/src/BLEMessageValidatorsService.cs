@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.common.BleModel;
-using static vellevo.Protocol;
+using vellevo.Protocol;
 using static prilalin.lorremex.repositories.Extensions.BLEPayloadResponseExtension;
 
 namespace vellevo

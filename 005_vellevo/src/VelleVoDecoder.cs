@@ -3,7 +3,7 @@ using Semver;
 using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.BleModel.Dtos;
 using prilalin.lorremex.repositories.Extensions;
-using static vellevo.Protocol;
+using vellevo.Protocol;
 using static vellevo.VelleVoEncoder;
 
 namespace vellevo
@@ -584,7 +584,7 @@ namespace vellevo
             if (!statusReponse.Status.Succeeded())
             {
                 //BUSY is a valid GetEVSEStateReply 
-                if (statusReponse.Status == VelleVoResponseErrorCodes.ERROR_EVSE_BUSY)
+                if (statusReponse.Status == StatusCode.BUSY)
                 {
                     StatusReponse generalStatusReponse = GeneralErrorReply();
 

@@ -62,6 +62,35 @@ namespace prilalin.lorremex.common.BleModel
 
         ErrorNoOngoingSession = 0x1020,
 
-        ErrorExecutingRemoteCommand = 0x1021
+        ErrorExecutingRemoteCommand = 0x1021,
+
+        // Short protocol names used by the vellevo codec, with the same values.
+        PROTOCOLERR = ErrorProtocolError,
+        WRONGCRC = ErrorInvalidCrc,
+        INVALIDPARAM = ErrorInvalidParameter,
+        UNSUPPORTED = ErrorUnsupportedCommand,
+        NOTRETRIEVED = ErrorFailedToRetrieveData,
+        NOTSAVED = ErrorStorageWriteError,
+        NOTLOADED = ErrorStorageReadError,
+        TIMEOUT = ErrorTimeout,
+        SYSTEMCALLERR = ErrorSystemCallFailed,
+        GENERIC_FAILURE = ErrorGeneralError,
+        INTERMODERR = ErrorModuleCommunicationError,
+        READONLY = ErrorDataIsReadOnly,
+        TOOMANYARGS = ErrorTooManyArguments,
+        ONGOINGCHARGE = ErrorChargeSessionOngoing,
+        USRIDNOTACK = ErrorWrongUserID,
+        NOTLOCKEDYET = ErrorAlreadyUnlocked,
+        BUSY = ErrorPendingSoftwareVersion,
+        APPOUTDATED = ErrorUnsupportedAppVersion,
+        OCPPDISABLED = ErrorCmdNotManagedWithOCPP,
+        MODENOTCONF = ErrorMissingOperatingModeConfiguration,
+        INVALIDMODE = ErrorCmdNotManagedWithCurrentOperatingMode,
+        MASTERFOUND = ErrorMasterAlreadyPresent,
+        EXTSLAVECH = ErrorExternalSlaveCharging,
+        UNSUPPORTEDMODE2 = ErrorUnsupportedByIEC61851Mode2,
+        SESSIONIDNOACK = ErrorWrongSessionID,
+        NOPENDINGCHARGE = ErrorNoOngoingSession,
+        REMOTECOMRUNNING = ErrorExecutingRemoteCommand,
     }
 }

@@ -1,4 +1,4 @@
-namespace prilalin.lorremex.common.Dto
+namespace prilalin.lorremex.common.Requests
 {
     public class UpdateRFIDRequest
     {

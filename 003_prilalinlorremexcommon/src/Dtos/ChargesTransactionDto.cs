@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Text.Json.Serialization;
-using prilalin.lorremex.common.Helpers.JsonHelper;
+using prilalin.lorremex.common.Helpers;
 
 namespace prilalin.lorremex.common.Dtos
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text.Json.Serialization;
 using prilalin.lorremex.common.Extensions;
-using Microsoft.Extensions.Logging.Abstractions;
 
 namespace prilalin.lorremex.common.Dtos
 {

@@ -8,7 +8,7 @@ namespace prilalin.lorremex.common.Extensions;
 public static class WallboxExtension
 {
     public static bool IsChargy(this IWallboxDto wb) =>
-        wb.Product is Products.DaltaRelChargy;
+        wb.Product is Products.PrilalinBoxChargy;
     
     public static bool IsChargyMode2(this IWallboxDto wb) =>
         IsChargy(wb) && wb.WallboxAttribute.IsMode2On;

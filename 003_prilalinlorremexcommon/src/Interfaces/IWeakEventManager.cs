@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 
 namespace prilalin.lorremex.common.Interfaces;
 /// <summary>
@@ -6,9 +7,9 @@ namespace prilalin.lorremex.common.Interfaces;
 /// </summary>
 public interface IWeakEventManager
 {
-    void AddEventHandler(EventHandler handler, string name);
-    void RemoveEventHandler(EventHandler handler, string name);
-    void RaiseEvent(object sender, string name);
+    void AddEventHandler(EventHandler handler, [CallerMemberName] string eventName = "");
+    void RemoveEventHandler(EventHandler handler, [CallerMemberName] string eventName = "");
+    void RaiseEvent(object sender, [CallerMemberName] string eventName = "");
 }
 
 /// <summary>
@@ -17,7 +18,7 @@ public interface IWeakEventManager
 public interface IWeakEventManager<T>
     where T : EventArgs
 {
-    void AddEventHandler(EventHandler<T> handler, string name);
-    void RemoveEventHandler(EventHandler<T> handler, string name);
-    void RaiseEvent(object sender, T eventData, string name);
+    void AddEventHandler(EventHandler<T> handler, [CallerMemberName] string eventName = "");
+    void RemoveEventHandler(EventHandler<T> handler, [CallerMemberName] string eventName = "");
+    void RaiseEvent(object sender, T eventData, [CallerMemberName] string eventName = "");
 }

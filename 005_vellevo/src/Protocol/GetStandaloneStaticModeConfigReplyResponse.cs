@@ -1,4 +1,3 @@
-using prilalin.lorremex.common.Utils.BLE;
 
 using static vellevo.VelleVoEncoder;
 

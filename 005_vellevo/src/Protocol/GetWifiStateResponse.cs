@@ -1,5 +1,4 @@
 using prilalin.lorremex.common.BleModel;
-using prilalin.lorremex.common.Utils.BLE;
 
 using static vellevo.VelleVoEncoder;
 

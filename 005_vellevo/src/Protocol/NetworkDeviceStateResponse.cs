@@ -1,5 +1,4 @@
 using prilalin.lorremex.common.BleModel.Dtos;
-using prilalin.lorremex.common.Utils.BLE;
 
 using static vellevo.VelleVoEncoder;
 
