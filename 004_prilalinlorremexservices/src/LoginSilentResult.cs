@@ -5,5 +5,6 @@ public enum LoginSilentResult
 {
     Succeeded,
     SessionExpiredGoOnline,
-    Failed
+    Failed,
+    Offline = SessionExpiredGoOnline,
 }

@@ -11,6 +11,7 @@ namespace prilalin.lorremex.common.BleModel
         StandaloneDynamicMode = 3,
         SelfConsumptionMode = 4,
         LocalMasterStaticMode = 5,
-        LocalSlaveStaticMode = 6
+        LocalSlaveStaticMode = 6,
+        Dynamic = StandaloneDynamicMode,
     }
 }

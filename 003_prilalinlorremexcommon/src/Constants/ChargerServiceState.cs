@@ -56,5 +56,15 @@ namespace prilalin.lorremex.common.Constants
         GetMaxRechargePowerDone,
         SetMaxRechargePowerDone,
         WriteScenarioAsyncDone,
+        ConfigUpdated,
+        ChargingStopped,
+        ChargingStarted,
+        SetSchedulingScheduled,
+        SccLimitChanged,
+        OfflineOcppDisabled,
+        InvalidSchedule,
+        CantChangeScheduleWhileCharging,
+        CantChangeOcppWhileCharging,
+        UnknownServiceError,
     }
 }

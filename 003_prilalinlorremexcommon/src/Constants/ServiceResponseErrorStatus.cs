@@ -172,8 +172,19 @@ namespace prilalin.lorremex.common.Constants
         /// This eco-mode code is 400, apart from the eco-mode codes 73–82, so a check over 73–82
         /// alone would not match it.
         /// </summary>
-        EcoModeNotActiveInNetwork = 400
-
-
+        EcoModeNotActiveInNetwork = 400,
+        // Names the app uses for the codes above
+        WbNotFound = NoWallBoxFound,
+        FwFirmwareNotFoundOrNotEnabled = NoFirmwarePackageFound,
+        FwSoftwareNotFoundOrNotEnabled = NoSoftwarePackageFound,
+        FwOtaNotFoundOrNotEnabled = NoPrilalinOtasFound,
+        NotFoundDeviceProfile = NoDeviceProfileFound,
+        BucketUnprocessableEntity = DeviceIsInBucketNetwork,
+        EvseNotFilledErr = 83,
+        DeviceNotPairableErr = 84,
+        OfflineOcppDisabled = 315,
+        InvalidSchedule = 316,
+        EvseIsChargingCannotUpdateSchedule = 317,
+        EvseIsChargingCannotUpdate = 318,
     }
 }

@@ -21,7 +21,17 @@ public enum DeviceCommand
     /// <summary>
     /// Sits far from the others so new commands can be added below it.
     /// </summary>
-    WriteParameters = 500
+    WriteParameters = 500,
+    // Names the app uses for the commands above
+    NA = None,
+    ChargeStop = Pause,
+    CarCharge = Play,
+    SccCurrentLimit = SetSccLimit,
+    DeviceSetAutostart = SetAutostart,
+    DeviceSetScheduledStart = SetScheduling,
+    ChargeStart = Start,
+    DisableFwOTA = 12,
+    DisableOTA = 13,
 }
 
 /// <summary>
@@ -34,5 +44,6 @@ public enum DeviceParameter
     ExternallyManagedMode,
     IEC61851Mode2On,
     DryContactConfig,
-    MaxRechargePower
+    MaxRechargePower,
+    SupplyThreephaseGridMaxPower,
 }

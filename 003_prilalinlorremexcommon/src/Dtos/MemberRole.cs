@@ -6,5 +6,6 @@ namespace prilalin.lorremex.common.Dtos;
 public enum MemberRole
 {
     Administrator,
-    BaseMember
+    BaseMember,
+    Admin = Administrator,
 }

@@ -8,5 +8,8 @@ public enum RemoteCommandAuthorization
     Nothing = 0,
     StartCharge,
     StopCharge,
-    PlayCharge
+    PlayCharge,
+    RemoteStart = StartCharge,
+    RemoteStop = StopCharge,
+    ManualStart = PlayCharge,
 }

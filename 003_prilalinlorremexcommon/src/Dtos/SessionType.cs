@@ -13,4 +13,8 @@ public enum SessionType
     SessionTypeAuthWithRFID,
     SessionTypeAutostartOn,
     NoSessionType,
+    RemoteStart = SessionTypeAuthWithApp,
+    LocalAuthorization = SessionTypeAuthWithRFID,
+    Cable = SessionTypeKey,
+    GreenPlug = SessionTypeAutostartOn,
 }

@@ -6,5 +6,6 @@ namespace prilalin.lorremex.common.Dtos;
 public enum UserTypeDto
 {
     Undefined = 0,
-    Technician
+    Technician,
+    Privato = Undefined,
 }

@@ -6,7 +6,7 @@ namespace prilalin.lorremex.common.MessagesCenter;
 public abstract class GenericMessage
 {
     public Type Sender { get; protected init; }
-    public string Description { get; protected init; }
+    public string ErrorMessageDescription { get; protected init; }
 }
 
 public class BleMessage : GenericMessage
@@ -14,7 +14,7 @@ public class BleMessage : GenericMessage
     public BleMessages Message { get; protected init; }
 
     public static BleMessage Create(Type sender, BleMessages message, string description = null) =>
-        new() { Sender = sender, Message = message, Description = description };
+        new() { Sender = sender, Message = message, ErrorMessageDescription = description };
 }
 
 public class BleMessage<T> : BleMessage
@@ -22,7 +22,7 @@ public class BleMessage<T> : BleMessage
     public T Payload { get; private init; }
 
     public static BleMessage<T> Create(Type sender, T payload, BleMessages message, string description = null) =>
-        new() { Sender = sender, Payload = payload, Message = message, Description = description };
+        new() { Sender = sender, Payload = payload, Message = message, ErrorMessageDescription = description };
 }
 
 public class NetworkMessage : GenericMessage
@@ -30,7 +30,7 @@ public class NetworkMessage : GenericMessage
     public NetworkMessages Message { get; protected init; }
 
     public static NetworkMessage Create(Type sender, NetworkMessages message, string description = null) =>
-        new() { Sender = sender, Message = message, Description = description };
+        new() { Sender = sender, Message = message, ErrorMessageDescription = description };
 }
 
 public class NetworkMessage<T> : NetworkMessage
@@ -38,7 +38,7 @@ public class NetworkMessage<T> : NetworkMessage
     public T Payload { get; private init; }
 
     public static NetworkMessage<T> Create(Type sender, T payload, NetworkMessages message, string description = null) =>
-        new() { Sender = sender, Payload = payload, Message = message, Description = description };
+        new() { Sender = sender, Payload = payload, Message = message, ErrorMessageDescription = description };
 }
 
 public class SyncMessage : GenericMessage
@@ -46,7 +46,7 @@ public class SyncMessage : GenericMessage
     public SyncMessages Message { get; protected init; }
 
     public static SyncMessage Create(Type sender, SyncMessages message, string description = null) =>
-        new() { Sender = sender, Message = message, Description = description };
+        new() { Sender = sender, Message = message, ErrorMessageDescription = description };
 }
 
 public class SyncMessage<T> : SyncMessage
@@ -54,7 +54,7 @@ public class SyncMessage<T> : SyncMessage
     public T Payload { get; private init; }
 
     public static SyncMessage<T> Create(Type sender, T payload, SyncMessages message, string description = null) =>
-        new() { Sender = sender, Payload = payload, Message = message, Description = description };
+        new() { Sender = sender, Payload = payload, Message = message, ErrorMessageDescription = description };
 }
 
 public class TabMessage : GenericMessage
@@ -62,7 +62,7 @@ public class TabMessage : GenericMessage
     public TabMessages Message { get; protected init; }
 
     public static TabMessage Create(Type sender, TabMessages message, string description = null) =>
-        new() { Sender = sender, Message = message, Description = description };
+        new() { Sender = sender, Message = message, ErrorMessageDescription = description };
 }
 
 public class TabMessage<T> : TabMessage
@@ -70,7 +70,7 @@ public class TabMessage<T> : TabMessage
     public T Payload { get; private init; }
 
     public static TabMessage<T> Create(Type sender, T payload, TabMessages message, string description = null) =>
-        new() { Sender = sender, Payload = payload, Message = message, Description = description };
+        new() { Sender = sender, Payload = payload, Message = message, ErrorMessageDescription = description };
 }
 
 public class UserMessage : GenericMessage
@@ -78,7 +78,7 @@ public class UserMessage : GenericMessage
     public UserMessages Message { get; protected init; }
 
     public static UserMessage Create(Type sender, UserMessages message, string description = null) =>
-        new() { Sender = sender, Message = message, Description = description };
+        new() { Sender = sender, Message = message, ErrorMessageDescription = description };
 }
 
 public class OrchestratorMessage : GenericMessage
@@ -86,5 +86,5 @@ public class OrchestratorMessage : GenericMessage
     public OrchestratorMessages Message { get; protected init; }
 
     public static OrchestratorMessage Create(Type sender, OrchestratorMessages message, string description = null) =>
-        new() { Sender = sender, Message = message, Description = description };
+        new() { Sender = sender, Message = message, ErrorMessageDescription = description };
 }

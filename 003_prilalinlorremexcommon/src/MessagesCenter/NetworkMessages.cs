@@ -7,5 +7,8 @@ public enum NetworkMessages
 {
     NetworkConnectivityChanged,
     DownloadingStateChanged,
-    ServerOffline
+    ServerOffline,
+    SyncCompleted,
+    Connection = DownloadingStateChanged,
+    ServerErrorNoConnection = ServerOffline,
 }

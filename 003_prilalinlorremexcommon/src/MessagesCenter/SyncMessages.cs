@@ -7,4 +7,5 @@ public enum SyncMessages
 {
     SyncingStateChanged,
     UpdatesAvailable,
+    ShowRemindFwPopup = UpdatesAvailable,
 }

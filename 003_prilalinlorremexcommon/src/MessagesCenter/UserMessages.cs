@@ -5,5 +5,6 @@ namespace prilalin.lorremex.common.MessagesCenter;
 /// </summary>
 public enum UserMessages
 {
-    UserLogout
+    UserLogout,
+    UserIntegrityErrorCheck,
 }

@@ -9,6 +9,7 @@ namespace prilalin.lorremex.common.Requests
     public enum PrivacyComponent
     {
         App,
-        B2C
+        B2C,
+        Prilalin = App,
     }
 }

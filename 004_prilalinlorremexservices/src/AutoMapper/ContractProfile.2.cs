@@ -56,7 +56,10 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(x => x.ConnectivityTypeForScenario, opt => opt.MapFrom(s => s.WallboxAttribute.ConnectivityTypeForScenario))
                 .ForMember(x => x.Arera, opt => opt.MapFrom(s => s.WallboxAttribute.Arera))
                 .ForMember(x => x.Dpm, opt => opt.MapFrom(s => s.WallboxAttribute.Dpm))
-              .ForMember(x => x.Sockets, opt => opt.MapFrom(s => s.WallboxAttribute.Sockets));
+              .ForMember(x => x.Sockets, opt => opt.MapFrom(s => new List<UpdateSocketRequestContract>
+              {
+                  new() { SerialNumber = s.SerialNumber, OcppId = s.WallboxAttribute.OcppId }
+              }));
 
             // Live charger state, both charge sessions, the master-slave flag and the favourite
             // flag are ignored, so a mapped FavoriteEvseDto leaves them at their defaults and the
@@ -74,10 +77,11 @@ namespace prilalin.lorremex.services.AutoMapper
 
             // UrbanDto inherits every WallboxDto-to-request rule through IncludeBase, so a rule
             // added to the base map also applies here. Only Sockets is replaced: it is read from
-            // UrbanDto's own Sockets rather than from WallboxAttribute.Sockets.
+            // UrbanDto's own Sockets, one entry per socket.
             CreateMap<UrbanDto, UpdateEvseRequestContract>()
                 .IncludeBase<WallboxDto, UpdateEvseRequestContract>()
-                .ForMember(x => x.Sockets, opt => opt.MapFrom(s => s.Sockets));
+                .ForMember(x => x.Sockets, opt => opt.MapFrom(s =>
+                    s.Sockets.Select(x => new UpdateSocketRequestContract { SerialNumber = x.SerialNumber, OcppId = x.OcppId })));
         }
     }
 }

@@ -1,6 +1,4 @@
-using prilalin.lorremex.common.Api;
 using prilalin.lorremex.common.BleModel;
-using prilalin.lorremex.common.Configurations;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Dtos.Types;
 using prilalin.lorremex.common.Requests;
@@ -8,17 +6,8 @@ using prilalin.lorremex.common.Responses;
 using prilalin.lorremex.repositories.Models;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
-using prilalin.lorremex.services.ApiContracts.Response;
-using prilalin.lorremex.services.SmartCharge.Calculator;
-using prilalin.lorremex.services.SmartCharge.Calculator.Model;
 using AutoMapper;
 using System.Text.Json;
-using Org.OpenAPITools.Models;
-using Mio = prilalin.lorremex.services.ApiContracts.Mio.Response;
-using Dga = prilalin.lorremex.services.ApiContracts.DynamicGroupAgregation.Response;
-using DgaUpdate = prilalin.lorremex.services.ApiContracts.DynamicGroupAgregation.Request;
-using Spot = prilalin.lorremex.services.ApiContracts.Spot.Response;
-using SpotUpdate = prilalin.lorremex.services.ApiContracts.Spot.Request;
 using System.Text.Json.Serialization;
 
 namespace prilalin.lorremex.services.AutoMapper;
@@ -52,7 +41,10 @@ public partial class ContractProfile: Profile
             .ForMember(d => d.WallboxFirmware, opt => opt.Ignore())
             .ForMember(d => d.DeviceProfileId, opt => opt.MapFrom(o => o.DeviceProfileId))
             .ForMember(d => d.ThingsBoardTokens, opt => opt.Ignore())
-            .ForMember(d => d.WallboxAttribute, opt => opt.MapFrom(o => o.GetAttribute(default)));
+            .ForMember(d => d.WallboxAttribute, opt => opt.MapFrom(o => o));
+        // The contract carries the attribute fields under their own names.
+        CreateMap<DeviceContract, IWallboxAttributeDto>().As<WallboxAttributeDto>();
+        CreateMap<DeviceContract, WallboxAttributeDto>();
 
         // Registration copies settings out of the nested WallboxAttribute. A wallbox with no
         // attribute object sends these fields at their defaults.
@@ -285,4 +277,10 @@ public partial class ContractProfile: Profile
         CreateMap<SocketCommandAuthorizationsContract, SocketCommandAuthorizationsDto>().ReverseMap();
         CreateMap<UpdateEvseRechargeModalityContract, UpdateEvseRechargeModalityDto>().ReverseMap();
     }
+
+    /// <summary>
+    /// A member is a user with a role, so its user part maps as any user contract does.
+    /// </summary>
+    private static void MapUser(IMemberConfigurationExpression<MemberContract, MemberDto, UserDto> opt) =>
+        opt.MapFrom(o => (UserContract)o);
 }

@@ -7,10 +7,6 @@ using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
 using System.Linq;
 using System.Collections.Generic;
-using prilalin.lorremex.common.BleModel.Scenarios;
-using prilalin.lorremex.common.Extensions.AutoMapper;
-using Socket = prilalin.lorremex.common.BleModel.Scenarios.Socket;
-using Evse = prilalin.lorremex.common.BleModel.Scenarios.Evse;
 
 namespace prilalin.lorremex.services.AutoMapper;
 

@@ -1,10 +1,6 @@
 using AutoMapper;
-using prilalin.lorremex.common.BleModel.Variables;
 using prilalin.lorremex.common.Dtos;
-using prilalin.lorremex.common.Dtos.Enums;
-using prilalin.lorremex.common.Dtos.ModbusActuatorTest;
 using prilalin.lorremex.common.Interfaces.Models;
-using prilalin.lorremex.common.Model.DtoModels;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.AutoMapper.Resolvers;
 using System;
@@ -95,8 +91,11 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(d => d.ConnectivityTypeForScenario, opt => opt.MapFrom(o => o.WallboxAttribute.ConnectivityTypeForScenario))
                 .ForMember(d => d.EvseTypology, opt => opt.MapFrom(o => o.WallboxAttribute.EVSETypology));
 
-            // Sockets maps from WallboxSocketCollection, and the UrbanDto map overrides that rule.
-            exp.ForMember(d => d.Sockets, opt => opt.MapFrom(o => o.WallboxSocketCollection))
+            // A wallbox is its own single, primary socket, and the UrbanDto map overrides that rule.
+            exp.ForMember(d => d.Sockets, opt => opt.MapFrom(o => new List<SocketDto>
+                {
+                    new() { Id = o.Id, SerialNumber = o.SerialNumber, IsPrimary = true, OcppId = o.WallboxAttribute.OcppId, DeviceToken = o.ThingsBoardTokens == null ? null : o.ThingsBoardTokens.Select(x => x.Token).FirstOrDefault() }
+                }))
                 .ForMember(d => d.Arera, opt => opt.MapFrom(o => o.WallboxAttribute.Arera))
                 .ForMember(d => d.Dpm, opt => opt.MapFrom(o => o.WallboxAttribute.Dpm));
 
@@ -111,7 +110,7 @@ namespace prilalin.lorremex.services.AutoMapper
             CreateMap<IEvse, IWallboxDto>().ConvertUsing<IEvseDtoResolver>();
             // The nested WallboxAttribute is rebuilt on every map, so any attribute not listed
             // here is lost on the way back. LastSessionId comes from the primary socket: First
-            // throws if WallboxSocketCollection has no socket with IsPrimary set. The socket's
+            // throws if Sockets has no socket with IsPrimary set. The socket's
             // value is read as Unix milliseconds and turned into a UTC DateTime, so 60000 becomes
             // one minute past the Unix epoch. MaxRechargePower is always sent as 0, and a null
             // LocalMasterStaticAvailablePower is sent as 0.
@@ -128,7 +127,7 @@ namespace prilalin.lorremex.services.AutoMapper
                         ESP32 = o.SoftwareVersion,
                         StmVersion = o.FirmwareVersion,
                         SCCLimit = o.SCCLimit,
-                        EVSEIsThreePhase = o.EvseIsThreePhase,
+                        EVSEIsThreePhase = o.EVSEIsThreePhase,
                         Schedules = o.Schedules,
                         WifiEnabled = o.WifiEnabled,
                         WifiSSID = o.WifiSSID,
@@ -164,15 +163,15 @@ namespace prilalin.lorremex.services.AutoMapper
                         ConnectivityTypeForScenario = o.ConnectivityTypeForScenario,
                         MaxRechargePower = 0,
                         EVSETypology = o.EvseTypology,
-                        LastSessionId = DateTimeOffset.FromUnixTimeMilliseconds(o.WallboxSocketCollection.First(o => o.IsPrimary).LastSessionId).UtcDateTime,
+                        LastSessionId = DateTimeOffset.FromUnixTimeMilliseconds(o.Sockets.First(o => o.IsPrimary).LastSessionId).UtcDateTime,
                     })
                 )
-                .ForMember(d => d.Id, opt => opt.MapFrom(o => o.GenerateId()))
-                .ForMember(d => d.SerialNumber, opt => opt.MapFrom(o => o.GenerateId()))
-                .ForMember(d => d.ThingsBoardTokens, opt => opt.MapFrom(o => o.SocketTokens));
+                .ForMember(d => d.Id, opt => opt.MapFrom(o => o.Sockets.First(o => o.IsPrimary).Id))
+                .ForMember(d => d.SerialNumber, opt => opt.MapFrom(o => o.Sockets.First(o => o.IsPrimary).SerialNumber))
+                .ForMember(d => d.ThingsBoardTokens, opt => opt.MapFrom(o => new List<SocketTokenDto> { new SocketTokenDto(o.Sockets.First(o => o.IsPrimary).DeviceToken, o.SerialNumber) }));
 
                // IncludeBase reuses the EvseDto to WallboxDto rules, including the rule that needs
-               // a primary socket in WallboxSocketCollection.
+               // a primary socket in Sockets.
                CreateMap<EvseDto, UrbanDto>()
                 .IncludeBase<EvseDto, WallboxDto>();
 

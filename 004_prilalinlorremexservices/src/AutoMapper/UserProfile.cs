@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using AutoMapper;
 using prilalin.lorremex.common.Dtos;
+using prilalin.lorremex.common.Helpers;
 using prilalin.lorremex.common.Requests;
 using prilalin.lorremex.repositories.Models;
 using prilalin.lorremex.services.ApiContracts;
@@ -55,29 +56,24 @@ namespace prilalin.lorremex.services.AutoMapper
             CreateMap<AppConfigurationDto, AppConfiguration>()
                 .ForMember(d => d.Id, opt => opt.Ignore());
 
-            // Writing joins each list with commas and no escaping, so ["a","b"] is stored as "a,b"
-            // and an empty list becomes "".
+            // LinuxProfiles is joined with commas and no escaping, so ["a","b"] is stored as "a,b";
+            // the OTA list (in the ObsoleteOtas column) and the command compatibilities are stored
+            // as JSON, since their entries are objects.
             CreateMap<OtaConfigurationDto, OtaConfiguration>()
                 .ForMember(d => d.LinuxProfiles, opt => opt.MapFrom(s => string.Join(",", s.LinuxProfiles)))
-                .ForMember(d => d.ObsoleteOtas, opt => opt.MapFrom(s => string.Join(",", s.ObsoleteOtas)))
-                .ForMember(d => d.CommandCompatibilities, opt => opt.MapFrom(s => string.Join(",", s.CommandCompatibilities)))
+                .ForMember(d => d.ObsoleteOtas, opt => opt.MapFrom(s => JsonHelper.Serialize(s.Otas)))
+                .ForMember(d => d.CommandCompatibilities, opt => opt.MapFrom(s => JsonHelper.Serialize(s.CommandCompatibilities)))
                 .ForMember(d => d.Id, opt => opt.Ignore());
 
-            // Reading splits each stored list on commas and drops empty entries, so "" or "a,,b"
-            // yields no blank items; an element that itself contained a comma would come back as
-            // two. ObsoleteOtas feeds Otas here, one OtaDto per file name. LinuxProfiles is split
-            // without a null or empty check, unlike the other two columns.
+            // Reading splits LinuxProfiles on commas and drops empty entries, without a null or
+            // empty check, unlike the two JSON columns, which give empty arrays when empty.
             CreateMap<OtaConfiguration, OtaConfigurationDto>()
                 .ForMember(d => d.LinuxProfiles, opt => opt.MapFrom(s => s.LinuxProfiles.Split(",", StringSplitOptions.RemoveEmptyEntries)))
-                .ForMember(d => d.Otas, opt => opt.MapFrom(s => string.IsNullOrEmpty(s.ObsoleteOtas) ? Array.Empty<OtaDto>() : s.ObsoleteOtas.Split(",", StringSplitOptions.RemoveEmptyEntries).Select(m => new OtaDto { FileName = m })))
+                .ForMember(d => d.Otas, opt => opt.MapFrom(s => string.IsNullOrEmpty(s.ObsoleteOtas) ? Array.Empty<OtaDto>() : JsonHelper.Deserialize<OtaDto[]>(s.ObsoleteOtas)))
                 .ForMember(d => d.CommandCompatibilities, opt => opt.MapFrom(
                     s => string.IsNullOrEmpty(s.CommandCompatibilities) ?
                     Array.Empty<CommandsCompatibilityDto>() :
-                    s.CommandCompatibilities.Split(",", StringSplitOptions.RemoveEmptyEntries)
-                            .Select(m => new CommandsCompatibilityDto
-                            {
-                                Firmware = m
-                            })));
+                    JsonHelper.Deserialize<CommandsCompatibilityDto[]>(s.CommandCompatibilities)));
 
             // The attribute part is built inline from the contract's flat fields. AppName and
             // UserType are cast, so their numeric values must line up with the DTO enums.

@@ -5,6 +5,11 @@ namespace prilalin.lorremex.services.CustomEventArgs;
 
 public class DownloadTriggerEventArgs : EventArgs
 {
+    public DownloadTriggerEventArgs(DownloadTrigger downloadTrigger)
+    {
+        DownloadTrigger = downloadTrigger;
+    }
+
     /// <summary>
     /// Defaults to Auth, the zero member, when not set.
     /// </summary>

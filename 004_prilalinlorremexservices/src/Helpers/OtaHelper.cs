@@ -1,6 +1,4 @@
 using prilalin.lorremex.common.Responses;
-using Microsoft.IdentityModel.Tokens;
-using System.Runtime.ExceptionServices;
 
 namespace prilalin.lorremex.services.Helpers
 {
@@ -20,7 +18,7 @@ namespace prilalin.lorremex.services.Helpers
         /// </summary>
         public static bool IsEqualVersion(string v1, string v2)
         {
-            if (v1.IsNullOrEmpty() || v2.IsNullOrEmpty())
+            if (string.IsNullOrEmpty(v1) || string.IsNullOrEmpty(v2))
             {
                 return false;
             }

@@ -68,7 +68,7 @@ public class BaseApiResource
         // Headers are defaults on the shared HttpClient, so this value stays in place for any
         // later request until a token call replaces it.
         if (_httpClient.DefaultRequestHeaders.Contains("Authorization")) _httpClient.DefaultRequestHeaders.Remove("Authorization");
-        _httpClient.DefaultRequestHeaders.Add("Authorization", "<debug-client-secret>");
+        _httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "<debug-client-secret>");
         
         return await _retryPolicy.ExecuteAsync(async () =>
         {
@@ -168,10 +168,10 @@ public class BaseApiResource
                 }
 
                 // Update secure storage with new tokens
-                await _secureStorage.SetAsync(result.AccessToken!, "AccessToken");
+                await _secureStorage.SetAsync("AccessToken", result.AccessToken!);
                 // The refresh token is stored too, since the provider may rotate it and the old
                 // one would then fail on the next refresh.
-                await _secureStorage.SetAsync(result.RefreshToken!, "RefreshToken");
+                await _secureStorage.SetAsync("RefreshToken", result.RefreshToken!);
                 accessToken = result.AccessToken;
             }
 

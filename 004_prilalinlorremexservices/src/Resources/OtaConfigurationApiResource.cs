@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using prilalin.lorremex.common.Dtos.Types;
 using prilalin.lorremex.common.Interfaces;
-using prilalin.lorremex.repositories.Entities;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.Services;
 using prilalin.lorremex.services.Utils;

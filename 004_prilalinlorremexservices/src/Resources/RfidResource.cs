@@ -1,6 +1,5 @@
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Dtos.Types;
-using prilalin.lorremex.repositories.Entities;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.Services;
 using prilalin.lorremex.services.Utils;

@@ -67,7 +67,7 @@ namespace prilalin.lorremex.services.Resources
         {
             using var content = ApiUtils.CreateRequest<TContract>(request);
             var url = $"v3/sockets/{serialNumber}/commands/{endpoint}";
-            var response = await PostAsync(url, null, false);
+            var response = await PostAsync(url, content, false);
             await response.AssertResponseIsSuccess();
         }
 

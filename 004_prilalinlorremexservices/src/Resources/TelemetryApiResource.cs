@@ -1,8 +1,5 @@
-using prilalin.lorremex.common.Models.Equipment;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
-using prilalin.lorremex.services.ApiContracts.Response;
-using prilalin.lorremex.services.ApiContracts.Response.Equipment;
 using prilalin.lorremex.services.Utils;
 using System.Net.Http;
 using System.Threading.Tasks;

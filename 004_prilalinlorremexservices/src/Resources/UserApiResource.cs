@@ -1,7 +1,6 @@
 using prilalin.lorremex.common.Requests;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
-using prilalin.lorremex.services.ApiContracts.Response;
 using prilalin.lorremex.services.Utils;
 using System.Net.Http;
 using System.Threading.Tasks;

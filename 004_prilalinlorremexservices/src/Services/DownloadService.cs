@@ -18,7 +18,6 @@ using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
 using prilalin.lorremex.services.CustomEventArgs;
 using prilalin.lorremex.services.Helpers;
-using prilalin.lorremex.services.Mappings;
 using prilalin.lorremex.services.OfflineServices;
 using prilalin.lorremex.services.Resources;
 using prilalin.lorremex.services.Services.Dtos;
@@ -106,7 +105,7 @@ public class DownloadService : IDownloadService
     public async Task DownloadAllAsync(DownloadTrigger trigger, string emailForCaching = "")
     {
         string activeUser =
-            string.IsNullOrEmpty(emailForCaching) ? await _secureStorageHelper.ReadUserEmailAsync() : emailForCaching;
+            string.IsNullOrEmpty(emailForCaching) ? await _secureStorageHelper.GetCurrentUserEmailAsync() : emailForCaching;
 
         try
         {
@@ -129,39 +128,34 @@ public class DownloadService : IDownloadService
             // filter below uses the serial numbers stored before this sync.
             var userFavorites = await _wallboxService.GetFavouritesSerialNumbers();
 
-            var tbUser = await _userApiResource.GetAdminUserAsync();
+            var tbUser = _mapper.Map<UserDto>(await _userApiResource.GetUserByEmail(activeUser));
             await StartUserDownloadAsync(tbUser);
 
-            String tbUserNotifyToken = _secureStorageHelper.ReadNotifyToken();
-            // Only non-empty tokens shorter than 360 characters are sent; other tokens are
-            // skipped.
-            if (!String.IsNullOrEmpty(tbUserNotifyToken) && (tbUserNotifyToken.Length < 360))
-                await _userApiResource.SendUserNotifyIdToServerAsync(tbUserNotifyToken);
-
-            var language = await _languageService.GetLanguageAsync(LanguageType.AppLanguage);
-            var countries = await _countriesResource.GetAllAsync(language.Culture);
+            var language = await _languageService.GetCurrentLanguage();
+            var countries = _mapper.Map<List<CountryDto>>(await _countriesResource.GetAllCountries(language.LanguageIso));
             // When the language has no culture, the parent of the current UI culture is used as
             // the cache key, e.g. "it" for "it-IT".
-            CacheCountries(countries, language.Culture ?? CultureInfo.CurrentCulture.Parent.Name);
+            CacheCountries(countries, language.LanguageIso ?? CultureInfo.CurrentCulture.Parent.Name);
 
-            var tbAppConfiguration = await _appConfigurationApiResource.GetAppConfigurationAsync();
+            var tbAppConfiguration = _mapper.Map<AppConfigurationDto>(await _appConfigurationApiResource.GetAppConfiguration());
             await StartAppConfigurationDownloadAsync(tbAppConfiguration);
 
-            var tbOtaConfiguration = await _otaConfigurationApiResource.GetOtaConfigurationAsync();
+            var tbOtaConfiguration = _mapper.Map<OtaConfigurationDto>(await _otaConfigurationApiResource.GetOtaConfiguration());
             await StartOtaConfigurationDownloadAsync(tbOtaConfiguration);
 
-            var tbDeviceProfiles = await _deviceProfileApiResource.GetAllDeviceProfilesAsync();
+            var tbDeviceProfiles = _mapper.Map<List<DeviceProfileDto>>(await _deviceProfileApiResource.GetAll());
             await StartDeviceProfileDownloadAsync(tbDeviceProfiles);
 
             var localDeviceVersion = new List<Services.Dtos.DeviceVersion>();
             var networkEvsesDto = new List<NetworkEvsesDto>();
 
-            var evsesDto = await _evseApiResource.GetAllEvsesAsync();
+            var evsesDto = (await _userApiResource.GetUserEvses(activeUser)).ToList();
 
             // Each network appears once here even if several of its chargers are listed.
             var networksWithEvses = evsesDto
                 .Select(x => x.Network)
-                .Distinct();
+                .DistinctBy(x => x.Uid)
+                .ToList();
 
             // Only chargers the user administers and that have both a firmware and a software
             // package assigned are kept. A network with none of them still gets an entry with an
@@ -178,8 +172,8 @@ public class DownloadService : IDownloadService
 
                 var networkWallboxRemote = new NetworkEvsesDto()
                 {
-                    Network = network,
-                    Evses = networkWallboxes
+                    Network = _mapper.Map<NetworkWithManagementDto>(_mapper.Map<NetworkDto>(network)),
+                    Evses = _mapper.Map<List<EvseDto>>(networkWallboxes).ToList<IEvse>()
                 };
                 networkEvsesDto.Add(networkWallboxRemote);
             }
@@ -210,11 +204,11 @@ public class DownloadService : IDownloadService
                 {
                     wallbox.AssignedSoftwarePackage,
                     wallbox.AssignedFirmwarePackage,
-                    wallbox.EVSEDataInfo.EVSEDataInfo_ESP32_Version,
-                    wallbox.EVSEDataInfo.EVSEDataInfo_STM32_Version,
+                    wallbox.SoftwareVersion,
+                    wallbox.FirmwareVersion,
                     wallbox.SerialNumber,
                     wallbox.Network,
-                    wallbox.ProductFamily
+                    wallbox.DeviceProfileId
                 };
 
             foreach (var item in wallboxesToUpdate)
@@ -225,11 +219,11 @@ public class DownloadService : IDownloadService
                 var currentItemUpdateableWallboxVersions = new Services.Dtos.DeviceVersion
                 {
                     SerialNumber = item.SerialNumber,
-                    ActualEsp32Version = item.AssignedSoftwarePackage?.Software?.VersionNumber?.ToString() ?? string.Empty,
-                    ActualStmVersion = item.AssignedFirmwarePackage?.Firmware?.VersionNumber?.ToString() ?? string.Empty,
-                    AssignedEsp32Version = item.EVSEDataInfo_ESP32_Version.ToString(),
-                    AssignedStmVersion = item.EVSEDataInfo_STM32_Version.ToString(),
-                    DeviceProfileId = item.ProductFamily
+                    ActualEsp32Version = item.AssignedSoftwarePackage?.Version ?? string.Empty,
+                    ActualStmVersion = item.AssignedFirmwarePackage?.Version ?? string.Empty,
+                    AssignedEsp32Version = item.SoftwareVersion ?? string.Empty,
+                    AssignedStmVersion = item.FirmwareVersion ?? string.Empty,
+                    DeviceProfileId = item.DeviceProfileId
                 };
                 localDeviceVersion.Add(currentItemUpdateableWallboxVersions);
             }
@@ -416,7 +410,7 @@ public class DownloadService : IDownloadService
 
         // Networks are processed in parallel, so the order in which favourites are set and
         // networks are cached is not fixed.
-        await favouritesNetworkWallboxes.ParallelForEachAsync(async favouritesNetworkWallbox =>
+        await Parallel.ForEachAsync(favouritesNetworkWallboxes, async (favouritesNetworkWallbox, _) =>
             {
                 var favouritesEvses = favouritesNetworkWallbox.Evses.Where(x => favourites.Contains(x.SerialNumber));
                 foreach (var fe in favouritesEvses)

@@ -10,13 +10,11 @@ using prilalin.lorremex.repositories.Models.OfflineEditModels;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
 using prilalin.lorremex.services.CustomEventArgs;
-using prilalin.lorremex.services.Exceptions;
 using prilalin.lorremex.services.Extensions;
 using prilalin.lorremex.services.Helpers;
 using prilalin.lorremex.services.Resources;
 using Microsoft.Extensions.Logging;
 using static prilalin.lorremex.repositories.Extensions.WallboxExtension;
-using IConnectionService = prilalin.lorremex.services.Interfaces.IConnectionService;
 using Attribute = prilalin.lorremex.repositories.Models.Attribute;
 
 namespace prilalin.lorremex.services.Services

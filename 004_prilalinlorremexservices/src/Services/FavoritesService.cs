@@ -5,7 +5,6 @@ using prilalin.lorremex.repositories.Cache;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
 using prilalin.lorremex.services.Resources;
-using IConnectionService = prilalin.lorremex.services.Interfaces.IConnectionService;
 
 namespace prilalin.lorremex.services.Services;
 

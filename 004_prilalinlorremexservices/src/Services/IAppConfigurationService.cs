@@ -8,5 +8,5 @@ public interface IAppConfigurationService
     /// <summary>
     /// Tuple items are unnamed: Item1 is the bool and Item2 the popup info.
     /// </summary>
-    Task<(bool, PopupInfoWithTiming)> CanShowInfo();
+    Task<(bool show, PopupInfoWithTiming? popupInfo)> CanShowInfo();
 }

@@ -69,6 +69,6 @@ namespace prilalin.lorremex.services.Services
         /// <summary>
         /// The tuple carries the uid of the network in maintenance next to the validity flag.
         /// </summary>
-        Task<(bool valid, string networkUid)> IsRemoteWallboxInsideANetworkInMaintenance(string serialNumber);
+        Task<(bool isMaintenance, string networkUid)> IsRemoteWallboxInsideANetworkInMaintenance(string serialNumber);
     }
 }

@@ -100,7 +100,7 @@ namespace prilalin.lorremex.services.Services
         /// </summary>
         Task SetEcoTypeSchedule(string networkUid, IEnumerable<ScheduleDto> schedules, bool? selfConsumptionEnabledOutOfTimeSlot);
 
-        Task SetEcoType(string networkUid, Types.EcoModeType ecoMode);
+        Task SetEcoType(string networkUid, common.Dtos.Types.EcoModeType ecoMode);
 
         Task UpdateEvseRechargeModality(string serialNumber, UpdateEvseRechargeModalityDto updateEvseRechargeModalityDto, string networkUid);
 

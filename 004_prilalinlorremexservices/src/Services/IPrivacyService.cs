@@ -1,6 +1,4 @@
 using prilalin.lorremex.common.Constants;
-using prilalin.lorremex.repositories.Users.Models;
-using prilalin.lorremex.repositories.Users.Repositories;
 using prilalin.lorremex.services.Services;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using prilalin.lorremex.services.Maintenance;
 
 namespace prilalin.lorremex.services.Services
 {

@@ -328,7 +328,7 @@ public class MigrationService : IMigrationService
                     var mappingColumn = mapping.Columns.FirstOrDefault(x => x.Name == column.Name);
                     if (mappingColumn is not null)
                     {
-                        var type = SQLite.Orm.SqlType(mappingColumn);
+                        var type = SQLite.Orm.SqlType(mappingColumn, true, true);
                         if (type != column.Type)
                         {
                             // A type mismatch is fatal only when the stored column is bigint.

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Dtos.Types;
-using prilalin.lorremex.common.BleExtensions;
 using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.Extensions;
-using prilalin.lorremex.services.Services.Interfaces;
 
 namespace prilalin.lorremex.services.Services
 {

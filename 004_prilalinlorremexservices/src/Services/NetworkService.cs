@@ -272,6 +272,16 @@ public partial class NetworkService : INetworkService
         }
     }
 
+    public async Task<IList<IWallboxDto>> GetMemberEvsesInNetworkByUid(string uid, string userEmail)
+    {
+        var evses = await _networkApiResource.GetMemberEvses(uid, userEmail);
+
+        return _mapper.Map<IList<IWallboxDto>>(evses);
+    }
+
+    public async Task<IList<IWallboxDto>> GetMyWallboxInNetworkByUidAsync(string uid) =>
+        (await GetManageableWallboxesInNetworkAsync(uid)).ToList();
+
     public async Task InsertLocalNetworkRegistryToUpload(NetworkDto networkDto)
     {
         var record = _mapper.Map<NetworkRegistryToUploadDto>(networkDto);

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using prilalin.lorremex.common.Constants;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Exceptions;
-using prilalin.lorremex.common.Exceptions.Enums;
 using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.common.Helpers;
 using prilalin.lorremex.common.Interfaces;
@@ -19,7 +18,6 @@ using prilalin.lorremex.services.ApiContracts.Request;
 using prilalin.lorremex.services.Helpers;
 using prilalin.lorremex.services.Resources;
 using prilalin.lorremex.services.Services.Dtos;
-using prilalin.lorremex.services.Services.Dtos.Request;
 using Microsoft.Extensions.Logging;
 using EventHandler = System.EventHandler;
 using DeviceVersion = prilalin.lorremex.services.Services.Dtos.DeviceVersion;
@@ -34,7 +32,7 @@ namespace prilalin.lorremex.services.Services
         private readonly ILogger<OTAService> _logger;
         private readonly IFirmwareRepository _firmwareRepository;
         private readonly IUpdateableFirmwaresRepository _updateableFirmwaresRepository;
-        private readonly AutoMapper.IMapper _mapper;
+        private readonly global::AutoMapper.IMapper _mapper;
         private readonly IPrilalinOtaApiResource _prilalinOtaApiResource;
         private readonly ISendMessages _sender;
         private readonly IWallboxVersionMaintenanceRepository _wallboxVersionMaintenanceRepository;
@@ -58,7 +56,7 @@ namespace prilalin.lorremex.services.Services
             ILogger<OTAService> logger,
             IFirmwareRepository firmwareRepository,
             IUpdateableFirmwaresRepository updateableFirmwaresRepository,
-            AutoMapper.IMapper mapper,
+            global::AutoMapper.IMapper mapper,
             ISendMessages sender,
             IWallboxVersionMaintenanceRepository wallboxVersionMaintenanceRepository,
             IPrilalinOtaApiResource prilalinOtaApiResource,
@@ -465,7 +463,7 @@ namespace prilalin.lorremex.services.Services
                 
                 return (ResultAssignFwResponse.GenericError, null);
             }
-            catch (InvalidDataException e)
+            catch (common.Exceptions.InvalidDataException e)
             {
                 if (e.ErrorCodes.SafeAny(x => x == ServiceResponseErrorStatus.NotFoundDeviceProfile))
                 {

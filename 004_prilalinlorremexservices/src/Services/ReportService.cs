@@ -38,8 +38,9 @@ namespace prilalin.lorremex.services.Services
                 ChargeTime = s.ChargeTime,
                 TotEnergyInKwh = s.TotEnergyInKwh.ToString(PrilalinSettings.CurrentCulture),
             }));
-            // ToArray is read before the writers are disposed, so the output depends on the CSV
-            // and stream writers having already pushed their buffers into ms.
+            // ToArray is read before the writers are disposed, so their buffers are pushed into ms
+            // first.
+            await csvWriter.FlushAsync();
             return ms.ToArray();
         }
 
@@ -67,6 +68,7 @@ namespace prilalin.lorremex.services.Services
                 ChargeTime = s.ChargeTime,
                 TotEnergyInKwh = s.TotEnergyInKwh.ToString(PrilalinSettings.CurrentCulture),
             }));
+            await csvWriter.FlushAsync();
             return ms.ToArray();
         }
 

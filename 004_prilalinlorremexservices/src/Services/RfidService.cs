@@ -9,11 +9,9 @@ using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.common.Interfaces;
 using prilalin.lorremex.common.Requests;
 using prilalin.lorremex.repositories.Cache;
-using prilalin.lorremex.repositories.DatabaseContext;
 using prilalin.lorremex.repositories.Helpers;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.Resources;
-using prilalin.lorremex.services.Resources.ApiContracts;
 
 namespace prilalin.lorremex.services.Services
 {

@@ -2,7 +2,6 @@ using AutoMapper;
 using prilalin.lorremex.common.Constants;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Interfaces.Models;
-using prilalin.lorremex.common.Utils;
 using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.ApiContracts.Request;
 using prilalin.lorremex.services.Resources;

@@ -40,7 +40,7 @@ namespace prilalin.lorremex.services.Services
         /// </summary>
         public async Task<IEnumerable<ChargesTransactionDto>> GetEvseRechargeSessions(string serialNumber, long chargesStartTs, long chargesEndTs, int? limitPerPage)
         {
-            var chargesTransactionsContracts = await _telemetryApiResource.GetEvseRechargeSessions(serialNumber, chargesStartTs, chargesEndTs, limitPerPage);
+            var chargesTransactionsContracts = await _telemetryApiResource.GetEvseRechargeSessions(serialNumber, chargesStartTs, chargesEndTs, limitPerPage, null, null, null);
 
             var chargesTransactionsDtos = _mapper.Map<IEnumerable<ChargesTransactionDto>>(chargesTransactionsContracts);
 

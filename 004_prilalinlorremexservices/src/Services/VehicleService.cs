@@ -4,6 +4,7 @@ using prilalin.lorremex.common.Exceptions;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.repositories.Models;
 using prilalin.lorremex.services.ApiContracts.Request;
+using prilalin.lorremex.services.ApiContracts;
 using prilalin.lorremex.services.Resources;
 using Microsoft.Extensions.Logging;
 
@@ -44,6 +45,14 @@ namespace prilalin.lorremex.services.Services
         public async Task DeleteVehicleAsync(string vehicleId)
         {
             await _vehicleApiResource.DeleteVehicle(vehicleId);
+        }
+
+        public async Task<VehicleDto> GetVehicleAsync(string vehicleId)
+        {
+            if (_connectionService.IsDisconnected())
+                throw new ConnectivityException();
+
+            return _mapper.Map<VehicleDto>(await _vehicleApiResource.GetVehicle(vehicleId));
         }
 
         public async Task UpdateVehicleAsync(string vehicleId, VehicleAttributesDto vehicleAttributes)

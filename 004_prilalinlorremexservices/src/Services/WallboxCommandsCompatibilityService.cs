@@ -1,7 +1,6 @@
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.services.Resources;
-using prilalin.lorremex.services.Services.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -103,7 +103,7 @@ public static class ApiUtils
     /// <summary>
     /// For endpoints with no data payload: only the status and error list are checked.
     /// </summary>
-    public static async Task AssertResponseIsSuccess(HttpResponseMessage httpResponseMessage)
+    public static async Task AssertResponseIsSuccess(this HttpResponseMessage httpResponseMessage)
     {
         var responseContract = await GetResponseContract(httpResponseMessage);
         AssertResponseIsSuccess(responseContract, httpResponseMessage.StatusCode);

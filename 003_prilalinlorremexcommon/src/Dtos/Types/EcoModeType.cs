@@ -9,4 +9,5 @@ public enum EcoModeType
     SelfConsumption,          // 1
     ScheduledCharging,        // 2
     SmartTariff,       // 3
+    Scheduled = ScheduledCharging,
 }

@@ -10,4 +10,5 @@ public enum NetworkType
     MasterSlave,
     PowerManagementEnabled,
     ExternalMaster,
+    Dynamic = PowerManagementEnabled,
 }
