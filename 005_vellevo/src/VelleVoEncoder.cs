@@ -721,7 +721,11 @@ public class VelleVoEncoder
     {
         Off = 0,
         On = 1,
-        Scheduled = 2
+        Scheduled = 2,
+        // Names the BLE layer uses for the modes above.
+        NoAutostart = Off,
+        Autostart = On,
+        Scheduling = Scheduled
     }
 
     public enum DaysOfTheWeek
@@ -778,7 +782,46 @@ public class VelleVoEncoder
         SupplyGridCurrentExtendedRangeSensorOn = 27,
         DryContactConfig = 28,
         MaxExternalChargingCurrent = 29,
-        NetworkScenario = 25
+        NetworkScenario = 25,
+        // Names the BLE layer uses for the parameters above.
+        AutoStart = Autostart,
+        AreraEnabled = Arera,
+        WifiActive = WiFiEnabled,
+        WifiEnabled = WiFiEnabled,
+        WifiSsid = WiFiNetworkSSID,
+        WifiSSID = WiFiNetworkSSID,
+        WifiPassword = WiFiNetworkPassword,
+        Timestamp = LastParameterWriteTimestamp,
+        ThingsBoardToken = ThingsboardToken,
+        SocketToken = ThingsboardToken,
+        AutoUpdate = AutoUpgrade,
+        OcppMode = OCPPOn,
+        OcppServer = OCPPLink,
+        OcppServerConnectionLink = OCPPLink,
+        OcppId = OCPPId,
+        OcppStationId = OCPPId,
+        OperationMode = EVSEOperatingMode,
+        OperatingMode = EVSEOperatingMode,
+        InstallationMaxCurr = MaxInstallationCurrent,
+        OnMode2 = IEC61851Mode2On,
+        WallboxScenario = NetworkScenario,
+        CableLck12 = ThreePhaseAutoSwitchOn,
+        CableLck34 = SupplyGridCurrentExtendedRangeSensorOn,
+        CtBoxExtendedRangeSensorOn = SupplyGridCurrentExtendedRangeSensorOn,
+        DryContact = DryContactConfig,
+        DryContactMode = DryContactConfig,
+        ExternalChargingCurrent = MaxExternalChargingCurrent,
+        MaxRechargePower = MaxExternalChargingCurrent,
+        // Parameters with no code above.
+        CommandBySerial = 30,
+        Scheduling = 31,
+        Therm2 = 32,
+        EmsTherm2 = 33,
+        EnergyManagement = 34,
+        OtaPsEnable12 = 35,
+        OtaPsEnable34 = 36,
+        OcppRoamingToken = 37,
+        ServerLink = 38
     }
 
     /// <summary>
@@ -792,7 +835,12 @@ public class VelleVoEncoder
         U32 = 4,
         I32 = 5,
         F32 = 6,
-        String8 = 7
+        String8 = 7,
+        // Names the BLE layer uses for the types above.
+        Bool = Boolean,
+        UInt8 = U8,
+        UInt16 = U16,
+        String = String8
     }
 
     /// <summary>

@@ -10,6 +10,7 @@ namespace vellevo.Protocol
         {
             OK = 1,
             Charging = 2,
+            Running = 3,
             Unknown = 0xff
         }
     }
