@@ -186,5 +186,7 @@ namespace prilalin.lorremex.common.Constants
         InvalidSchedule = 316,
         EvseIsChargingCannotUpdateSchedule = 317,
         EvseIsChargingCannotUpdate = 318,
+        ObjectNotExist = NoUserFound,
+        UserAlreadyInNetwork = UserIsAlreadyInNetwork,
     }
 }
