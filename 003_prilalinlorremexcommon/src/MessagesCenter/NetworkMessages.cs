@@ -8,7 +8,11 @@ public enum NetworkMessages
     NetworkConnectivityChanged,
     DownloadingStateChanged,
     ServerOffline,
-    SyncCompleted,
+    SyncCompleted = DownloadingStateChanged,
+    InternetStatus = NetworkConnectivityChanged,
+    StateHasChanged = NetworkConnectivityChanged,
+    DownloadStatus = DownloadingStateChanged,
+    ServerIsOffline = ServerOffline,
     Connection = DownloadingStateChanged,
     ServerErrorNoConnection = ServerOffline,
 }

@@ -8,4 +8,6 @@ public enum SyncMessages
     SyncingStateChanged,
     UpdatesAvailable,
     ShowRemindFwPopup = UpdatesAvailable,
+    IncomingDownloadRequest = UpdatesAvailable,
+    SyncRequestStatus = SyncingStateChanged,
 }

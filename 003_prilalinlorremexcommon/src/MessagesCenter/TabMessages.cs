@@ -7,5 +7,12 @@ public enum TabMessages
 {
     Busy,
     SwitchToAuth,
-    SwitchToTabs
+    SwitchToTabs,
+    // Names the app sends and waits for, joined to the members above.
+    GoToAuth = SwitchToAuth,
+    GoToIndex = SwitchToTabs,
+    NAVIGATE_LOGIN = SwitchToTabs,
+    MainPage = SwitchToTabs,
+    ShowAlert = Busy,
+    EnableDisalbeTabBar = Busy,
 }

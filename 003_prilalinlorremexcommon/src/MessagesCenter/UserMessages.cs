@@ -7,4 +7,5 @@ public enum UserMessages
 {
     UserLogout,
     UserIntegrityErrorCheck,
+    Logout = UserLogout,
 }

@@ -42,9 +42,11 @@ public partial class ContractProfile: Profile
             .ForMember(d => d.DeviceProfileId, opt => opt.MapFrom(o => o.DeviceProfileId))
             .ForMember(d => d.ThingsBoardTokens, opt => opt.Ignore())
             .ForMember(d => d.WallboxAttribute, opt => opt.MapFrom(o => o));
-        // The contract carries the attribute fields under their own names.
+        // The contract carries the attribute fields under their own names, all but the two below.
         CreateMap<DeviceContract, IWallboxAttributeDto>().As<WallboxAttributeDto>();
-        CreateMap<DeviceContract, WallboxAttributeDto>();
+        CreateMap<DeviceContract, WallboxAttributeDto>()
+            .ForMember(d => d.ConnectivityTypeForScenario, opt => opt.Ignore())
+            .ForMember(d => d.EVSETypology, opt => opt.Ignore());
 
         // Registration copies settings out of the nested WallboxAttribute. A wallbox with no
         // attribute object sends these fields at their defaults.

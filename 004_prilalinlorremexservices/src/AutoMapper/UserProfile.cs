@@ -36,7 +36,7 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(d => d.IsDebuggable, opt => opt.Ignore());
 
             // A registration never sets identity, language, admin rights or delivery; Updated is
-            // stamped with the UTC time of mapping.
+            // stamped with the UTC time of mapping, and the privacy terms are this app's.
             CreateMap<RegistrationRequest, User>()
                 .ForMember(d => d.Id, opt => opt.Ignore())
                 .ForMember(d => d.IdentityId, opt => opt.Ignore())
@@ -44,6 +44,7 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(d => d.SuperAdmin, opt => opt.Ignore())
                 .ForMember(d => d.Delivered, opt => opt.Ignore())
                 .ForMember(d => d.Updated, opt => opt.MapFrom(o => DateTime.UtcNow))
+                .ForMember(d => d.AppName, opt => opt.MapFrom(o => PrivacyComponent.App))
                 .ForMember(d => d.EntityId, opt => opt.Ignore());
             CreateMap<RegistrationRequest, UserDto>()
                 .ForMember(d => d.UserAttribute, opt => opt.Ignore())

@@ -128,7 +128,8 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(d => d.DryContact, opt => opt.MapFrom(o => o.DryContact))
                 .ForMember(d => d.Updated, opt => opt.MapFrom(o => o.Updated))
                 .ForMember(d => d.WarrantyExpiration, opt => opt.MapFrom(o => o.WarrantyExpiration))
-                .ForMember(d => d.Schedules, opt => opt.MapFrom((s, d) => string.IsNullOrEmpty(s.SchedulesDTO) ? null : new List<ScheduleDto>().GetSchedule(s.SchedulesDTO)))
+                .ForMember(d => d.Schedules, opt => opt.MapFrom(o => JsonSerializer.Serialize(o.Schedules, default(JsonSerializerOptions))))
+                .ForMember(d => d.SchedulesDTO, opt => opt.MapFrom(o => JsonSerializer.Serialize(o.Schedules, default(JsonSerializerOptions))))
                 .ForMember(d => d.ConnectivityTypeForScenario, opt => opt.MapFrom(o => o.ConnectivityTypeForScenario))
                 .ForMember(d => d.EVSETypology, opt => opt.MapFrom(o => o.EVSETypology))
                 .ForMember(d => d.MaxRechargePower, opt => opt.MapFrom(o => o.MaxRechargePower));
