@@ -20,8 +20,6 @@ using prilalin.lorremex.Features.Wallbox.Details;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.services.Services;
 
-using Dasync.Collections;
-
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
@@ -228,7 +226,11 @@ public partial class BaseViewModel : ObservableObject, IPrilalinViewModel, INavi
         return await Shell.Current.DisplayActionSheet(title, cancel, destruction, buttons);
     }
 
-    public async Task ManageExceptionAsync(Exception e, bool showAlert = true, bool trackError = true)
+    /// <summary>
+    /// With forceReturn the page is left once the user has seen the alert, for a page that cannot
+    /// work without what failed.
+    /// </summary>
+    public async Task ManageExceptionAsync(Exception e, bool showAlert = true, bool trackError = true, bool forceReturn = false)
     {
         // The work is marshalled to the main thread, so callers on background threads can still
         // show alerts.
@@ -258,9 +260,9 @@ public partial class BaseViewModel : ObservableObject, IPrilalinViewModel, INavi
                         break;
 
                     case ConnectivityException:
-                    // A ParallelForEachException counts as a connectivity problem only when its
-                    // inner exception is a WebException. Others fall to the default message.
-                    case ParallelForEachException parallelForEachException when parallelForEachException.InnerException is WebException:
+                    // A parallel loop's AggregateException counts as a connectivity problem only
+                    // when its inner exception is a WebException. Others fall to the default message.
+                    case AggregateException parallelForEachException when parallelForEachException.InnerException is WebException:
                         await DisplayAlert(Localizator.Instance[LocConsts.Warning], 
                             Localizator.Instance[LocConsts.InternetRequired], Localizator.Instance[LocConsts.Ok]);
                         break;
@@ -283,6 +285,11 @@ public partial class BaseViewModel : ObservableObject, IPrilalinViewModel, INavi
                 }
             }
         });
+
+        if (forceReturn)
+        {
+            await NavigateBack();
+        }
     }
     
     /// <summary>

@@ -93,7 +93,7 @@ public class BlockingPageViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            await ManageExceptionAsync(ex, forceClosePopup: true, isPersistentPopup: true);
+            await ManageExceptionAsync(ex);
         }
         finally
         {

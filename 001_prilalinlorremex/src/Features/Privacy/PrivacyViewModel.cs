@@ -75,7 +75,7 @@ public partial class PrivacyViewModel : BaseViewModel
 		}
 		catch (Exception ex)
 		{
-			await ManageExceptionAsync(ex, isOnMainThread: true, doesExceptionHaveFixedUserMsg: true);
+			await ManageExceptionAsync(ex);
 		}
 	}
 

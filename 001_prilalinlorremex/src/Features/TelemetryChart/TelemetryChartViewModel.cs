@@ -141,7 +141,7 @@ public partial class TelemetryChartViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, showAlert: true, isCriticalException: true);
+            await ManageExceptionAsync(e, showAlert: true);
         }
         finally
         {

@@ -296,7 +296,7 @@ public partial class NetworkPowerManagementViewModel : BaseViewModel
             HasErrors = true;
             // The error is reported without navigating away, because this runs on every timer
             // tick.
-            await ManageExceptionAsync(exception, shouldNavigateToEntry: false);
+            await ManageExceptionAsync(exception);
         }
         finally
         {

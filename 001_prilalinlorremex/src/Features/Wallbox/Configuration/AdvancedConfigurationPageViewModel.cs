@@ -85,7 +85,7 @@ public partial class AdvancedConfigurationPageViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, displayAlertOnError: true);
+            await ManageExceptionAsync(e);
             return;
         }
         finally
@@ -113,7 +113,7 @@ public partial class AdvancedConfigurationPageViewModel : BaseViewModel
                 isWallboxConnected = true;
                 break;
             case ChargerServiceState.Error:
-                await ManageExceptionAsync(new Exception(taskResult.ErrorMessage), displayAlertOnError: true);
+                await ManageExceptionAsync(new Exception(taskResult.ErrorMessage));
                 break;
             case ChargerServiceState.Cancelled:
                 break;

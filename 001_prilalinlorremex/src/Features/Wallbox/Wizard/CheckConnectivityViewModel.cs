@@ -82,7 +82,7 @@ public partial class CheckConnectivityViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, showConfirm: true);
+            await ManageExceptionAsync(e);
         }
     }
 
@@ -173,7 +173,7 @@ public partial class CheckConnectivityViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, showConfirm: true);
+            await ManageExceptionAsync(e);
         }
     }
 
@@ -208,7 +208,7 @@ public partial class CheckConnectivityViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, showConfirm: true);
+            await ManageExceptionAsync(e);
         }
     }
 }

@@ -49,7 +49,7 @@ public partial class ChooseInternetConnectionViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, onRetryDisplayBarError: true);
+            await ManageExceptionAsync(e);
         }
     }
 
@@ -102,7 +102,7 @@ public partial class ChooseInternetConnectionViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await ManageExceptionAsync(e, onRetryDisplayBarError: true);
+            await ManageExceptionAsync(e);
         }
         finally
         {

@@ -106,7 +106,7 @@ public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<
         }
         catch (Exception e)
         {
-            await _baseVm.ManageExceptionAsync(e, canRecoverFromException: true, canContinueSilently: true);
+            await _baseVm.ManageExceptionAsync(e, showAlert: false);
         }
         finally
         {
@@ -357,7 +357,7 @@ public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<
         }
         catch (Exception e)
         {
-            await _baseVm.ManageExceptionAsync(e, canRecoverFromException: true, canContinueSilently: true);
+            await _baseVm.ManageExceptionAsync(e, showAlert: false);
         }
     }
 
@@ -441,7 +441,7 @@ public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<
         }
         catch (Exception e)
         {
-            await _baseVm.ManageExceptionAsync(e, canRecoverFromException: true, canContinueSilently: true);
+            await _baseVm.ManageExceptionAsync(e, showAlert: false);
         }
         finally
         {
@@ -568,7 +568,7 @@ public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<
         }
         catch (Exception e)
         {
-            await _baseVm.ManageExceptionAsync(e, canRecoverFromException: true, canContinueSilently: true);
+            await _baseVm.ManageExceptionAsync(e, showAlert: false);
         }
         finally
         {

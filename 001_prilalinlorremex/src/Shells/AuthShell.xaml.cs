@@ -1,0 +1,9 @@
+namespace prilalin.lorremex.Shells;
+
+public partial class AuthShell : Shell
+{
+    public AuthShell()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,9 @@
+namespace prilalin.lorremex.Shells;
+
+public partial class IntroShell : Shell
+{
+    public IntroShell()
+    {
+        InitializeComponent();
+    }
+}
