@@ -86,7 +86,24 @@ public partial class App : Application
         {
             if (sm.Message == UserMessages.Logout)
             {
-                await _authService.LogoutAsync();
+                try
+                {
+                    await _authService.LogoutAsync();
+                    // Back to the sign-in shell, switched on the UI thread like the other shells.
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                        _sendMessages.SendMessage(this, TabMessage.Create(GetType(), TabMessages.GoToAuth)));
+                }
+                catch (Exception e)
+                {
+                    // A failed end-session keeps the tokens, so the user stays signed in on the tabs.
+                    _logger.LogError("{@Exception}", e);
+                    await MainThread.InvokeOnMainThreadAsync(async () =>
+                    {
+                        await MainPage.DisplayAlert(Localizator.Instance[nameof(Localizations.ResourceKeys.Error)],
+                            Localizator.Instance[nameof(Localizations.ResourceKeys.TryAgainLater)],
+                            Localizator.Instance[nameof(Localizations.ResourceKeys.Ok)]);
+                    });
+                }
             }
         });
         _sendMessages.Subscribe<NetworkMessage>(this, async sm =>

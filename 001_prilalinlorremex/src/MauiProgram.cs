@@ -25,7 +25,6 @@ using prilalin.lorremex.Features.Wallbox.Details;
 using prilalin.lorremex.Features.Wallbox.Wizard;
 using prilalin.lorremex.Features.Wallbox.Wizard.Diagnostic;
 using prilalin.lorremex.Features.Wallbox.Wizard.MasterSlave;
-using prilalin.lorremex.Features.WebView;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.repositories.Maintenance.Repositories;
 using prilalin.lorremex.services;
@@ -98,7 +97,9 @@ public static class MauiProgram
         {
             // Build reads the JSON at this point, so disposing the stream at the end of the using
             // block does not affect the loaded values.
-            IConfigurationRoot configurationRoot = new ConfigurationBuilder().AddJsonStream(stream).Build();
+            // Variables named PRILALIN_<key> override the file, e.g. the backend address a test
+            // host started.
+            IConfigurationRoot configurationRoot = new ConfigurationBuilder().AddJsonStream(stream).AddEnvironmentVariables("PRILALIN_").Build();
             // This must come before RegisterServices, which reads AppSettings from
             // builder.Configuration. ConfigureLogging also reads the Serilog section from it.
             builder.Configuration.AddConfiguration(configurationRoot);

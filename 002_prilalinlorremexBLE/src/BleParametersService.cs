@@ -195,15 +195,15 @@ namespace prilalin.lorremex.BLE
                 throw new InvalidOperationException(
                     $"Wallbox cannot manage parameter {nameof(ParameterName.MaxExternalChargingCurrent)} with fw version {otaDto.VersionStm}, {otaDto.VersionEsp}");
 
-            // The value is sent as UInt16 as it stands. A null power is passed through as null
-            // Data.
+            // The value is sent as U32, the type ReadParameters reads it as. A null power is passed
+            // through as null Data.
             return new[]
             {
                 new ParameterItem
                 {
                     Parameter = ParameterName.MaxExternalChargingCurrent,
-                    Type = VariantTypes.UInt16,
-                    Data = maxChargingPower
+                    Type = VariantTypes.U32,
+                    Data = (uint?)maxChargingPower
                 }
             };
         }

@@ -427,9 +427,9 @@ public class BleService : IBleService
     {
         try
         {
-            // A device without a name, or whose lowercase name does not start with the given
-            // prefix, is ignored and never added to the list.
-            if (!(a.Device?.Name?.ToLower().StartsWith("dazebox") ?? false))
+            // A device without a name, or whose name does not start with the wallbox prefix, is
+            // ignored and never added to the list.
+            if (!(a.Device?.Name?.StartsWith("PrilalinBox_") ?? false))
                 return;
 
             // The same device can be added several times, because advertised and discovered events
@@ -629,7 +629,7 @@ public class BleService : IBleService
                                                                                              DeviceProfile = DeviceProfileHelper.GetNameBySerialNumber(_connectedDeviceSerialNumber),
                                                                                              VersionEsp = esp,
                                                                                              VersionStm = stm,
-                                                                                         }, _connectedDeviceSerialNumber!.IsUrban(), null);
+                                                                                         }, _connectedDeviceSerialNumber!.IsUrban(), settings);
             // A list of many parameters can be longer than 20 bytes, so it is split into
             // NewProtocolSendMtu chunks and written in order.
             var chunks = _encoder.GetParametersRequest(parameters.ToArray()).ToChunk(NewProtocolSendMtu);
@@ -1553,8 +1553,8 @@ public class BleService : IBleService
     }
 
     /// <summary>
-    /// Maps the app's mode enum to the byte the charger expects. Any value not listed falls back to
-    /// 0, the same byte as MasterMode.
+    /// Maps the app's mode enum to the byte the charger expects, numbered as ReadParameters reads it
+    /// (State0-State5). Any value not listed falls back to 0, the same byte as StandaloneStatic.
     /// </summary>
     private static byte GetOperatingMode(EVSEOperationgMode operationgMode)
     {
@@ -1565,16 +1565,16 @@ public class BleService : IBleService
                 operationMode = 3;
                 break;
             case EVSEOperationgMode.StandaloneStatic:
-                operationMode = 4;
-                break;
-            case EVSEOperationgMode.MasterMode:
                 operationMode = 0;
                 break;
-            case EVSEOperationgMode.SlaveMode:
+            case EVSEOperationgMode.MasterMode:
                 operationMode = 1;
                 break;
-            case EVSEOperationgMode.LocalMasterStatic:
+            case EVSEOperationgMode.SlaveMode:
                 operationMode = 2;
+                break;
+            case EVSEOperationgMode.LocalMasterStatic:
+                operationMode = 5;
                 break;
             default:
                 operationMode = 0;
@@ -1675,7 +1675,7 @@ public class BleService : IBleService
 
             // Dynamic load management is sent as on only when the wallbox supports this command
             // and the stored flag is set. Otherwise false is sent.
-            var canExecute = await _wallboxCommandsCompatibilityService.CanExecuteBleCommand(Sockets.CCS1, netwb.Wallbox, DeviceCommand.SetISetModeConfigUrban);
+            var canExecute = await _wallboxCommandsCompatibilityService.CanExecuteBleCommand(Sockets.Primary, netwb.Wallbox, DeviceCommand.SetISetModeConfigUrban, 0);
 
             var isDynamicLoadManagementOn = canExecute && netwb.Wallbox.WallboxAttribute.IsDynamicLoadManagementOn;
 
@@ -2022,7 +2022,7 @@ public class BleService : IBleService
     /// </summary>
     public async Task OtaYModemAsync(UpdateOtaDto dto, OTAPDUResponse maxMtu)
     {
-        BaseOtaAction? action = null;
+        OtaYModem? action = null;
         try
         {
             var espFile = await _firmwareRepository.GetSoftwareAsync(dto.DeviceProfile.Name, dto.DeviceProfile.Id, dto.EspVersion);

@@ -1,6 +1,6 @@
 using prilalin.lorremex.common.Dtos;
 using Plugin.BLE.Abstractions.Contracts;
-using vellevo.VelleVoEncoder;
+using static vellevo.VelleVoEncoder;
 using vellevo.Protocol;
 
 namespace prilalin.lorremex.BLE

@@ -7,4 +7,8 @@ public enum LoginSilentResult
     SessionExpiredGoOnline,
     Failed,
     Offline = SessionExpiredGoOnline,
+    // Names the login page reads, joined to the members above.
+    LoggedIn = Succeeded,
+    NotAuthorized = SessionExpiredGoOnline,
+    Failure = Failed,
 }

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Core;
-using prilalin.lorremex.Themes;
 
 namespace prilalin.lorremex.Components;
 

@@ -7,9 +7,18 @@ namespace prilalin.lorremex.Localizations
     /// Markup extension that binds a localized text by key, so the UI updates when Localizator
     /// raises a change for the indexer.
     /// </summary>
+    [ContentProperty(nameof(Text))]
     public class TranslateExtension : IMarkupExtension<BindingBase>, IMarkupExtension
     {
         public string Text { get; set; }
+
+        /// <summary>
+        /// XAML creates the extension with this constructor and sets the positional key through
+        /// the content property Text.
+        /// </summary>
+        public TranslateExtension()
+        {
+        }
 
         public TranslateExtension(string text)
         {

@@ -10,4 +10,13 @@ public partial class UserInfosEnricher(ISecureStorageHelper secureStorageHelper)
     /// Kept so user details can be read from secure storage.
     /// </summary>
     private readonly ISecureStorageHelper _secureStorageHelper = secureStorageHelper;
+
+    /// <summary>
+    /// Adds the signed-in user's e-mail; an event logged before the login has none.
+    /// </summary>
+    public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
+    {
+        var email = _secureStorageHelper.GetCurrentUserEmailAsync().GetAwaiter().GetResult();
+        logEvent.AddPropertyIfAbsent(propertyFactory.CreateProperty("UserEmail", email));
+    }
 }

@@ -69,13 +69,11 @@ public abstract class BaseOtaAction
     }
 
     /// <summary>
-    /// Fire-and-forget: the write task is not awaited, so failures are not seen and writes issued
-    /// back to back are not ordered by this method. FileTransferReceiveCharacteristic is only set
-    /// by BaseTransferOtaAction.InitAsync.
+    /// FileTransferReceiveCharacteristic is only set by BaseTransferOtaAction.InitAsync.
     /// </summary>
-    public void WriteTransferAsync(byte[] data)
+    public Task WriteTransferAsync(byte[] data)
     {
-        _mainThread.InvokeOnMainThreadAsync(
+        return _mainThread.InvokeOnMainThreadAsync(
             () => FileTransferReceiveCharacteristic.WriteAsync(data, CancellationToken.Token));
     }
 

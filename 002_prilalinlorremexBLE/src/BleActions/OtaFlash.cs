@@ -1,6 +1,4 @@
-using prilalin.lorremex.common.BluetoothLegibilities;
 using prilalin.lorremex.common.Dtos;
-using prilalin.lorremex.common.Enums;
 using prilalin.lorremex.common.Interfaces;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.repositories;

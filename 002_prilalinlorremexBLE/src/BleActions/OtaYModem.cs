@@ -1,4 +1,3 @@
-using prilalin.lorremex.common.BluetoothLegibilities;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Interfaces;
 using prilalin.lorremex.common.MessagesCenter;
@@ -155,7 +154,7 @@ internal class OtaYModem : BaseTransferOtaAction
         {
             var rce = args.Characteristic.Value;
             Decoder.Enqueue(rce);
-            var message = Decoder.DecodeOTAError(out var errorMessage);
+            Decoder.DecodeOTAError(out var errorMessage);
             if (!string.IsNullOrEmpty(errorMessage))
             {
                 _logger.LogDebug("OTA ERROR - " + errorMessage);

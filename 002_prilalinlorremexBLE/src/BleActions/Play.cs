@@ -1,5 +1,5 @@
-using prilalin.lorremex.common.BluetoothLegibilities;
 using prilalin.lorremex.common.Interfaces;
+using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.repositories.Extensions;

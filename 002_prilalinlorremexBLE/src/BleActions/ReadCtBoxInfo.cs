@@ -1,4 +1,3 @@
-using prilalin.lorremex.common.BluetoothLegibilities;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Interfaces;
 using prilalin.lorremex.common.MessagesCenter;

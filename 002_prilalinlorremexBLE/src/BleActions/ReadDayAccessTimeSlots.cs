@@ -1,5 +1,4 @@
 using prilalin.lorremex.common.BleModel.Dtos;
-using prilalin.lorremex.common.BluetoothLegibilities;
 using prilalin.lorremex.common.Interfaces;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.repositories;

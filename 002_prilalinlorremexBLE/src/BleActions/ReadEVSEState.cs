@@ -44,7 +44,7 @@ namespace prilalin.lorremex.BLE.BleActions
 
                 // An incomplete payload is not treated as an error: the service is stopped and the
                 // serial number is posted so the receiver can restart the server and retry.
-                if (response.ResponseStatus.Status == vellevo.Protocol.StatusCode.FAIL_PAYLOAD_DATA_IS_INCOMPLETE)
+                if (response.ResponseStatus.Status == StatusCode.FAIL_PAYLOAD_DATA_IS_INCOMPLETE)
                 {
                     await StopServiceAsync();
                     SendMessage(BleMessages.RestartServerOnIncompleteRequest, _serialNumber);
@@ -57,7 +57,7 @@ namespace prilalin.lorremex.BLE.BleActions
 
                     // OCPP_NOT_SUPPORTED is replaced by the status name so the receiver can match
                     // on it instead of on free-form device text.
-                    if (response.ResponseStatus.Status == vellevo.Protocol.StatusCode.OCPP_NOT_SUPPORTED)
+                    if (response.ResponseStatus.Status == StatusCode.OCPP_NOT_SUPPORTED)
                     {
                         message = StatusCode.OCPP_NOT_SUPPORTED.ToString();
                     }

@@ -44,7 +44,7 @@ namespace prilalin.lorremex.BLE.BleActions
 
                 // An incomplete payload triggers a restart request carrying the serial number
                 // rather than an error message.
-                if (response.ResponseStatus.Status == vellevo.Protocol.StatusCode.FAIL_PAYLOAD_DATA_IS_INCOMPLETE)
+                if (response.ResponseStatus.Status == StatusCode.FAIL_PAYLOAD_DATA_IS_INCOMPLETE)
                 {
                     await StopServiceAsync();
                     SendMessage(BleMessages.RestartServerOnIncompleteRequest, _serialNumber);
@@ -57,7 +57,7 @@ namespace prilalin.lorremex.BLE.BleActions
 
                     // This status is posted by its name, not by the device error text, so
                     // listeners can recognise it.
-                    if (response.ResponseStatus.Status == vellevo.Protocol.StatusCode.OCPP_NOT_SUPPORTED)
+                    if (response.ResponseStatus.Status == StatusCode.OCPP_NOT_SUPPORTED)
                     {
                         message = StatusCode.OCPP_NOT_SUPPORTED.ToString();
                     }

@@ -3,6 +3,7 @@ using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.repositories.Extensions;
+using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.common.Interfaces;
 
@@ -47,7 +48,7 @@ namespace prilalin.lorremex.BLE.BleActions
 
 				// An incomplete full reply falls back to the basic version read; the service must
 				// stop first so that read can start its own.
-				if (responseSuccessfulChunk.ResponseStatus.Status == vellevo.Protocol.StatusCode.FAIL_PAYLOAD_DATA_IS_INCOMPLETE)
+				if (responseSuccessfulChunk.ResponseStatus.Status == StatusCode.FAIL_PAYLOAD_DATA_IS_INCOMPLETE)
 				{
 					await StopServiceAsync();
 					await _bleService.ReadFwVersionBasicAsync();
@@ -62,7 +63,7 @@ namespace prilalin.lorremex.BLE.BleActions
 
 					// A not-booted device is reported by this status name so the receiver can tell
 					// it apart from a generic version failure.
-					if (responseSuccessfulChunk.ResponseStatus.Status == vellevo.Protocol.StatusCode.FAIL_NOT_BOOTED_WRONG_ARG)
+					if (responseSuccessfulChunk.ResponseStatus.Status == StatusCode.FAIL_NOT_BOOTED_WRONG_ARG)
 					{
 						errorMessage = common.BleModel.StatusCode.FAIL_NOT_BOOTED_WRONG_ARG.ToString();
 					}

@@ -43,7 +43,7 @@ namespace prilalin.lorremex.BLE.BleActions
                 {
                     string? message = response.ResponseStatus.ErrorMessage;
 
-                    if (response.ResponseStatus.Status == vellevo.Protocol.StatusCode.OCPP_NOT_SUPPORTED)
+                    if (response.ResponseStatus.Status == StatusCode.OCPP_NOT_SUPPORTED)
                     {
                         // Posted by status name so receivers can match on it instead of on device
                         // text.

@@ -2,6 +2,7 @@ using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 using vellevo;
 using prilalin.lorremex.common.Interfaces;
+using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.repositories.Extensions;
@@ -42,7 +43,7 @@ internal class WriteTimestampWithOffset : BaseAction
             // NotAllowedState must be checked before the general status check, or it would be
             // reported as an ordinary error. Here the serial number is sent with a request to
             // retry through key exchange.
-            if (responseMessage.Status == Protocol.BLEPayloadResponseStatus.NotAllowedState)
+            if (responseMessage.Status == StatusCode.NotAllowedState)
             {
                 await StopServiceAsync();
                 SendMessage(BleMessages.RequestTimestampWithKeyExchangeBecauseItFailed, _serialNumber);

@@ -349,9 +349,8 @@ public class BleServiceWrapper : IBleServiceWrapper
     }
 
     /// <summary>
-    /// Sends the parameters read with swVersion and fwVersion. The wait ends on
-    /// MaxChargingCurrentRead, not on ParametersRead. A pending ReadConfigurationAsync may also be
-    /// completed by the ParametersRead reply to this same command.
+    /// Reads only the max recharge power parameter for swVersion and fwVersion. The wait ends on
+    /// MaxChargingCurrentRead.
     /// </summary>
     public async Task<BleServiceResult<IntResultDto>> GetMaxRechargePowerAsync(CancellationTokenSource cancellation, string swVersion, string fwVersion)
     {
@@ -361,7 +360,7 @@ public class BleServiceWrapper : IBleServiceWrapper
             if (_tcsGetMaxChargingCurrent.Task.Status == TaskStatus.WaitingForActivation)
                 _tcsGetMaxChargingCurrent.SetException(new TimeoutException("GetMaxRechargePowerAsync Async TimeOut"));
         }, true);
-        await _bleService.ReadParametersAsync(swVersion, fwVersion);
+        await _bleService.ReadParametersAsync(swVersion, fwVersion, ParametersSettings.MaxRechargePower);
         return await _tcsGetMaxChargingCurrent.Task;
     }
 
@@ -1160,6 +1159,6 @@ public class BleServiceWrapper : IBleServiceWrapper
     /// </summary>
     public static CancellationTokenSource GetCancellationTokenSource(NetworkType networkType)
     {
-        return new CancellationTokenSource(networkType == NetworkType.Wallbox ? BleServiceWrapperConsts.LongCancellationTokenTimeout : BleServiceWrapperConsts.MediumCancellationTokenTimeout);
+        return new CancellationTokenSource(networkType == NetworkType.SteadyPower ? BleServiceWrapperConsts.LongCancellationTokenTimeout : BleServiceWrapperConsts.MediumCancellationTokenTimeout);
     }
 }

@@ -92,5 +92,25 @@ namespace prilalin.lorremex.common.BleModel
         SESSIONIDNOACK = ErrorWrongSessionID,
         NOPENDINGCHARGE = ErrorNoOngoingSession,
         REMOTECOMRUNNING = ErrorExecutingRemoteCommand,
+        // Names the BLE layer uses for the codes above.
+        InvalidParameter = ErrorInvalidParameter,
+        NotSupported = ErrorUnsupportedCommand,
+        CommandTimeout = ErrorTimeout,
+        // Names the BLE layer compares with or sends as text whose wire value is not known; they
+        // are kept apart from the codes above so that none of them matches a known status.
+        FAIL_PAYLOAD_DATA_IS_INCOMPLETE = 0x2001,
+        OCPP_NOT_SUPPORTED = 0x2002,
+        FAIL_NOT_BOOTED_WRONG_ARG = 0x2003,
+        NotAllowedState = 0x2004,
+        CommandFailedWithoutReinit = 0x2005,
+        ChargingFSMNotInRightState = 0x2006,
+        ChargingFSMResumeTimeout = 0x2007,
+        ProtocolVersionMismatch = 0x2008,
+        CommandFailed = 0x2009,
+        WIFI_SCAN_FAILED = 0x2101,
+        WIFI_AVAILABLE_SCAN_FAILED = 0x2102,
+        UPDATE_FAILED = 0x2103,
+        AUTHORIZATION_FAILED = 0x2104,
+        SCHEDULING_NOT_SET = 0x2105,
     }
 }

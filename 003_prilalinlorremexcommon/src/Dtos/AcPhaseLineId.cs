@@ -9,4 +9,8 @@ public enum AcPhaseLineId
     PhaseL1 = 1,
     PhaseL2 = 2,
     PhaseL3 = 3,
+    // Names the BLE layer uses for the lines above.
+    L1 = PhaseL1,
+    L2 = PhaseL2,
+    L3 = PhaseL3,
 }

@@ -8,5 +8,9 @@ public enum ConnectivityTypeForScenario
     Unknown = 0,
     Ethernet,
     Stick4G,
-    WiFi
+    WiFi,
+    // Network scenarios the BLE layer writes to the wallbox.
+    IP_OUT,
+    IP_LOCALE,
+    PPPO
 }

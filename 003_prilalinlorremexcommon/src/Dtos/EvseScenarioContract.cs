@@ -32,6 +32,7 @@ public enum DeviceCommand
     ChargeStart = Start,
     DisableFwOTA = 12,
     DisableOTA = 13,
+    SetISetModeConfigUrban = SetDynamicMModeConfig,
 }
 
 /// <summary>
@@ -46,4 +47,10 @@ public enum DeviceParameter
     DryContactConfig,
     MaxRechargePower,
     SupplyThreephaseGridMaxPower,
+    Therm2,
+    // Names the BLE layer uses for the parameters above.
+    OtaPsEnable12 = ThreePhaseAutoSwitchOn,
+    OtaPsEnable34 = SupplyGridCurrentExtendedRangeSensorOn,
+    DryContact = DryContactConfig,
+    ExternalChargingCurrent = MaxRechargePower,
 }

@@ -11,5 +11,6 @@ public enum ProductFamilies
     PrilalinBoxShare,
     PrilalinBoxHome,
     PrilalinBoxChargy,
-    Urban
+    Urban,
+    Duo = Urban,
 }

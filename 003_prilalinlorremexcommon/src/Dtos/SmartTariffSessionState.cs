@@ -11,4 +11,8 @@ public enum SmartTariffSessionState
     Stopped,
     Ambiguous,
     Coherent,
+    Regular = Unset,
+    Mixed = Ambiguous,
+    Optimized = Coherent,
+    Local = Coherent,
 }

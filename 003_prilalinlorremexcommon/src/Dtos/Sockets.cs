@@ -7,5 +7,9 @@ public enum Sockets
 {
     Unknown = 0,
     Primary = 1,
-    Secondary = 2
+    Secondary = 2,
+    Left = Primary,
+    Right = Secondary,
+    Socket1 = Primary,
+    Socket2 = Secondary,
 }

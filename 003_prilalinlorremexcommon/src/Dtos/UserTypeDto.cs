@@ -8,4 +8,6 @@ public enum UserTypeDto
     Undefined = 0,
     Technician,
     Privato = Undefined,
+    Installer = Technician,
+    Customer = Undefined,
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using prilalin.lorremex.common.Dtos;
+using prilalin.lorremex.common.Helpers;
 using prilalin.lorremex.common.Interfaces.Models;
 
 namespace prilalin.lorremex.common.Extensions;
@@ -27,6 +28,12 @@ public static class WallboxExtension
 
     public static bool IsUrban(this IWallboxDto wb) =>
         wb.ProductFamily is ProductFamilies.Urban;
+
+    /// <summary>
+    /// For a bare serial number: its device profile code names the product.
+    /// </summary>
+    public static bool IsUrban(this string serialNumber) =>
+        new WallboxDto { WallboxType = DeviceProfileHelper.GetNameBySerialNumber(serialNumber) }.IsUrban();
 
     /// <summary>
     /// RPC-only configuration is tied to the multi-socket check, which currently means the Urban

@@ -13,5 +13,11 @@ public enum ConfigurationTreeValidationResult
     WallboxMaxCurrentOutOfRangeForChargyMode2 = 5,
     SupplyThreephaseGridMaxPowerOutOfRangeForCt100 = 6,
     SupplyThreephaseGridMaxPowerOutOfRangeForCt30 = 7,
-    UrbanMaxCurrentOutOfRange = 8
+    UrbanMaxCurrentOutOfRange = 8,
+    // Names the network wizard's electrical step tests for the results above.
+    MaxPowerTooLow = SupplyMonophaseGridMinMaxPowerOutOfRange,
+    ThreephaseGridMaxPowerOutOfRange_1 = SupplyThreephaseGridMaxPowerOutOfRangeForCt100,
+    ThreephaseGridMaxPowerOutOfRange_max = SupplyThreephaseGridMaxPowerOutOfRangeForCt30,
+    // Tested by the electrical step for the ARERA night boost; no rule returns it yet.
+    AreraTooLow = 9
 }

@@ -32,8 +32,8 @@ namespace prilalin.lorremex.services.Services
                     return;
                 }
 
-                // The flag is never cleared in this class, so IsDisconnected stays true from here
-                // on.
+                // The flag holds while the device stays online; IsDisconnected clears it once the
+                // device loses the Internet.
                 _serverOffline = true;
                 _sendMessages.SendMessage(this, NetworkMessage.Create(GetType(), NetworkMessages.ServerErrorNoConnection));
             }
@@ -41,15 +41,18 @@ namespace prilalin.lorremex.services.Services
 
         public bool IsDisconnected()
         {
-            // Read without the lock; a just-set flag may be seen on the next call.
-            if (_serverOffline)
+            // Limited or local-only network access also counts as disconnected; only full Internet
+            // counts as connected.
+            if (_connectivity.NetworkAccess != NetworkAccess.Internet)
             {
+                // The server was judged unreachable over the connection now lost; App asks the
+                // server again when the Internet returns and marks it again if it still fails.
+                _serverOffline = false;
                 return true;
             }
 
-            // Limited or local-only network access also counts as disconnected; only full Internet
-            // counts as connected.
-            return _connectivity.NetworkAccess != NetworkAccess.Internet;
+            // Read without the lock; a just-set flag may be seen on the next call.
+            return _serverOffline;
         }
     }
 }

@@ -8,7 +8,10 @@ public enum DownloadTrigger
     Pairing,
     ConnectionRetrived,
     WbFwOnDemand,
-    ObsoleteWbFw
+    ObsoleteWbFw,
+    // The full download App runs when the Internet returns; the blocking page waits for it.
+    UserAccess = ConnectionRetrived,
+    Download = ConnectionRetrived,
 }
 
 public interface IDownloadService

@@ -7,5 +7,9 @@ namespace prilalin.lorremex.services.Services;
 public enum EvseServiceState
 {
     Inserted,
-    Exists
+    Exists,
+    // Names the pairing wizard switches on: an EVSE already paired with the user needs no change;
+    // GrantedLocalUpdateFw asks for the wallbox's firmware versions to be stored locally.
+    GrantedNoChanges = Exists,
+    GrantedLocalUpdateFw = 2
 }

@@ -1,12 +1,8 @@
 using System.Collections.ObjectModel;
-using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.Components.Models;
 using prilalin.lorremex.Dto;
-using prilalin.lorremex.Resx;
-using DevExpress.Maui.Core;
-using ZXing.Net.Maui;
 
 namespace prilalin.lorremex.Components.Content;
 

@@ -45,12 +45,14 @@ public partial class PrilalinTimePicker
     {
         // The XAML TimePicker is hidden; its native dialog is opened through the handler, and
         // nothing opens before one is attached.
+#if ANDROID
         if (Timepicker.Handler is ITimePickerHandler handler)
         {
             handler.PlatformView.PerformClick();
         }
+#endif
 
-        TimeSpan displayTime = Timepicker.Time;
+        TimeSpan? displayTime = Timepicker.Time;
         // An unset value takes the picker's current time so the field shows it; an earlier choice
         // stays.
         if (!Value.HasValue)

@@ -1,12 +1,10 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DevExpress.Maui.Core.Internal;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Exceptions;
 using prilalin.lorremex.common.Extensions;
-using prilalin.lorremex.Framework;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.services.Services;
 
@@ -48,7 +46,10 @@ namespace prilalin.lorremex.Features.Auth
             if (SelectedCountry != null && Countries != null)
             {
                 // Clear every flag first so at most one item is marked selected.
-                Countries.ForEach(o => o.IsSelected = false);
+                foreach (var country in Countries)
+                {
+                    country.IsSelected = false;
+                }
 
                 int selectedCountryIndex = Countries.IndexOf(SelectedCountry);
 

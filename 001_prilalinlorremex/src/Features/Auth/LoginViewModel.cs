@@ -28,6 +28,7 @@ public partial class LoginViewModel : BaseViewModel
     private readonly IMaintenanceService _maintenanceService;
     private readonly IServerConfigurationService _serverConfigurationService;
     private readonly IAuthService _authService;
+    private readonly IPrivacyService _privacyService;
     private readonly ISecureStorageHelper _secureStorageHelper;
     private readonly AsyncRetryPolicy<LoginSilentResult> _retryPolicy;
 
@@ -44,7 +45,8 @@ public partial class LoginViewModel : BaseViewModel
         ILanguageService languageService,
         IMaintenanceService maintenanceService,
         IServerConfigurationService serverConfigurationService,
-        ISecureStorageHelper secureStorageHelper) : base(sender, connectionService)
+        ISecureStorageHelper secureStorageHelper,
+        IPrivacyService privacyService) : base(sender, connectionService)
     {
         HasBackButton = false;
         _cacheRepository = cacheRepository;
@@ -53,6 +55,7 @@ public partial class LoginViewModel : BaseViewModel
         _maintenanceService = maintenanceService;
         _serverConfigurationService = serverConfigurationService;
         _authService = authService;
+        _privacyService = privacyService;
 
         // Retries on any exception or a Failure result, three times after the first try, waiting
         // 100, 200 and 300 ms, so up to four calls. NotAuthorized and LoggedIn end the retries at
@@ -146,10 +149,13 @@ public partial class LoginViewModel : BaseViewModel
         else if (result == LoginSilentResult.NotAuthorized)
         {
             await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["AuthSessionExpiredGoOnline"], Localizator.Instance["Retry"]);
-            // Recursion with no limit: the alert blocks until dismissed, then the whole retry
-            // sequence runs again, so the page stays here while the session keeps coming back
-            // NotAuthorized.
-            await LoginSilent();
+            // The service answers NotAuthorized only while offline, so the retry runs only once the
+            // connection is back, and online it ends in LoggedIn or Failure. Still offline, the user
+            // stays on this page and the next appearing tries again.
+            if (!ConnectionService.IsDisconnected())
+            {
+                await LoginSilent();
+            }
         }
         else
         {
@@ -232,6 +238,14 @@ public partial class LoginViewModel : BaseViewModel
         {
             var userEmail = await _secureStorageHelper.GetCurrentUserEmailAsync();
             _cacheRepository.SetScope(userEmail!);
+        }
+
+        // The privacy policy is accepted once per user and app version: until then the privacy
+        // page asks for it, and its Continue opens the tabs instead of this page.
+        if (!await _privacyService.HasUserAcceptedThePrivacy())
+        {
+            await PushHelper.PushModalPrivacyPage(this);
+            return;
         }
 
         GoToShell();

@@ -19,7 +19,6 @@ using prilalin.lorremex.services.CustomEventArgs;
 using prilalin.lorremex.services.Helpers;
 using prilalin.lorremex.services.Services;
 using prilalin.lorremex.Shells;
-using DevExpress.Maui.Core.Internal;
 using Microsoft.Extensions.Logging;
 using ChargeSessionDto = prilalin.lorremex.common.Dtos.ChargeSessionDto;
 
@@ -497,7 +496,7 @@ public partial class FavoritesViewModel : BaseViewModel
 
                     // Clearing every socket state first means a socket that fails with an ordinary
                     // error shows nothing, never a stale state from the previous list.
-                    MyWallboxes.ForEach(x =>
+                    MyWallboxes.ToList().ForEach(x =>
                     {
                         x.EvseStateVerboseDtoLeft = null;
                         x.EvseStateVerboseDtoRight = null;
@@ -509,10 +508,8 @@ public partial class FavoritesViewModel : BaseViewModel
                         hasMoreSockets = wb.IsMultiSockets();
                         idx = MyWallboxes.IndexOf(wb);
 
-                        // The loop bound is the count of Sockets names, so it relies on Left being
-                        // the first value and the members being numbered 0, 1, 2 and so on. With
-                        // two members it visits Left and then one more socket.
-                        for (var socket = Sockets.Left; socket < (Sockets)Enum.GetNames(typeof(Sockets)).Length; socket++)
+                        // Visits Left and then Right, the two sockets a charger can have.
+                        for (var socket = Sockets.Left; socket <= Sockets.Right; socket++)
                         {
                             // A single-socket charger only queries Left, and its result is stored
                             // in the Right fields below.

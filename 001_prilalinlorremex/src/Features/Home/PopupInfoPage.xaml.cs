@@ -1,5 +1,4 @@
 using prilalin.lorremex.Components;
-using prilalin.lorremex.Resources.Styles.theme;
 using Microsoft.Maui.ApplicationModel;
 
 namespace prilalin.lorremex.Features.Home;

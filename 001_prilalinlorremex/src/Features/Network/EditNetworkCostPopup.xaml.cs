@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using prilalin.lorremex.Base;
 using prilalin.lorremex.Components;
 using prilalin.lorremex.services.CustomEventArgs;
 using Microsoft.Extensions.Logging;
@@ -8,7 +7,6 @@ using Polly;
 using prilalin.lorremex.Localizations;
 using CommunityToolkit.Mvvm.Messaging;
 using prilalin.lorremex.common.MessagesCenter;
-using prilalin.lorremex.GpsServices;
 using prilalin.lorremex.services.Services;
 
 namespace prilalin.lorremex.Features.Network;

@@ -8,11 +8,6 @@ namespace prilalin.lorremex.Features.Network;
 
 public partial class NetworkPage : BasePage
 {
-	public NetworkPage()
-	{
-		InitializeComponent();
-	}
-
 	private Grid LoadSettingsTemplate()
 	{
 		var grid = new Grid

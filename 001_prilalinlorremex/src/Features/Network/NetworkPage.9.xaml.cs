@@ -7,8 +7,10 @@ namespace prilalin.lorremex.Features.Network;
 
 public partial class NetworkPage : BasePage
 {
-    private sealed partial class EnergyTemplate
+    private sealed partial class EnergyTemplateContent
     {
+        internal NetworkPage root;
+
         internal object LoadDataTemplate()
         {
             var grid = new Grid

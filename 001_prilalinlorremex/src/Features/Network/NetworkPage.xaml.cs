@@ -13,6 +13,17 @@ namespace prilalin.lorremex.Features.Network;
 
 public partial class NetworkPage : BasePage
 {
+    private NetworkPage Network;
+    private CustomTabView SessionsTabView;
+
+    public NetworkPage(NetworkViewModel viewModel)
+    {
+        // Set before the tree is built, so its bindings resolve against the network view model
+        // and not against the BaseViewModel that BasePage.xaml sets by default.
+        BindingContext = viewModel;
+        InitializeComponent();
+    }
+
     /// <summary>
     /// Builds the page in code: resources first, since templates and converter are reused by
     /// buttons and tab view; Network is assigned before templates capture root.

@@ -28,14 +28,17 @@ public class BlockingPageViewModel : BaseViewModel
 {
     private readonly IDownloadService _downloadService;
     private readonly IOfflineEditService _offlineEditService;
+    private readonly IMaintenanceUploadService _maintenanceUploadService;
   
     private BlockingPageDto _blockingPageDto;
 
 
-    public BlockingPageViewModel(ISendMessages sender, IConnectionService connectionService, IOfflineEditService offlineEditService, IDownloadService downloadService) 
+    public BlockingPageViewModel(ISendMessages sender, IConnectionService connectionService, IOfflineEditService offlineEditService, IDownloadService downloadService,
+        IMaintenanceUploadService maintenanceUploadService) 
         : base(sender, connectionService, null)
     { 
         _offlineEditService = offlineEditService;
+        _maintenanceUploadService = maintenanceUploadService;
         _downloadService = downloadService;
         _downloadService.DownloadCompleted += OnDownloadCompleted;
     }
@@ -70,9 +73,14 @@ public class BlockingPageViewModel : BaseViewModel
         var blockingPageDto = (BlockingPageDto) data;
         _blockingPageDto = blockingPageDto;
             
-        // When offline or in maintenance, the page stays blocked and waits for a download
-        // completion to continue.
-        if(!IsOffline && !_blockingPageDto.IsMaintenance)
+        // When offline, the page stays blocked and waits for the download that follows the
+        // return of the Internet.
+        if (IsOffline)
+            return;
+
+        if (_blockingPageDto.IsMaintenance)
+            await UpdateMaintenance();
+        else
             await UpdatePendingOfflineData();
     }
 
@@ -109,8 +117,23 @@ public class BlockingPageViewModel : BaseViewModel
 
     private async Task UpdateMaintenance()
     {
-        _downloadService.DownloadCompleted -= OnDownloadCompleted;
-        await BackToRoot();
+        try
+        {
+            SetBusy();
+            // The finalized maintenance kept on the phone is sent and its server lock released;
+            // until then the app stays blocked.
+            await _maintenanceUploadService.UploadAsync();
+        }
+        catch (Exception ex)
+        {
+            await ManageExceptionAsync(ex);
+        }
+        finally
+        {
+            SetNotBusy();
+            _downloadService.DownloadCompleted -= OnDownloadCompleted;
+            await BackToRoot();
+        }
     }
 
     private async Task BackToRoot()

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.MessagesCenter;
-using prilalin.lorremex.Extensions;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.services.Services;
 using Microsoft.Extensions.Logging;

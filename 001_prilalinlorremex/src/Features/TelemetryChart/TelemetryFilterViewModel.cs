@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.common;
 using prilalin.lorremex.common.Dtos;
-using prilalin.lorremex.Extensions;
 using prilalin.lorremex.Localizations;
 using System.Collections.ObjectModel;
 using System.Transactions;

@@ -124,7 +124,7 @@ public partial class ChangeUserViewModel : BaseViewModel
                 User.UserAttribute.Cap = string.Empty;
             }
             
-            if (IsInstaller && string.IsNullOrEmpty(User.UserAttribute.VatNumber))
+            if (!UserRules.InstallerHasVatNumber(IsInstaller, User.UserAttribute.VatNumber))
             {
                 throw new ValidationException(Localizator.Instance["RegistrationValidationInstaller"]);
             }
@@ -186,17 +186,9 @@ public partial class ChangeUserViewModel : BaseViewModel
 
     private bool UserFieldsAreCorrectlyFilled()
     {
-        if (!string.IsNullOrEmpty(User.UserAttribute.Name) &&
-            !string.IsNullOrEmpty(User.UserAttribute.Surname) &&
-            !string.IsNullOrEmpty(User.Email) &&
-            (!HasToSetCap || !string.IsNullOrEmpty(User.UserAttribute.Cap)) &&
-            SelectedCountry != null &&
-            SelectedLanguage != null)
-        {
-            return true;
-        }
-
-        return IsInstaller && string.IsNullOrEmpty(User.UserAttribute.VatNumber);
+        // An installer without a VAT number used to pass here with empty fields; the VAT number
+        // has its own check once the fields are filled.
+        return UserRules.ProfileFieldsAreFilled(User, HasToSetCap, SelectedCountry, SelectedLanguage);
     }
 
     public override async Task OnNavigatedTo(object? parameters)

@@ -3,7 +3,6 @@ using prilalin.lorremex.Components;
 using prilalin.lorremex.Converters;
 using prilalin.lorremex.Features.User.ContentViews;
 using prilalin.lorremex.Localizations;
-using LocalizationResourceManager.Maui;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Controls;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,5 @@
 using prilalin.lorremex.Components;
 using prilalin.lorremex.Converters;
-using prilalin.lorremex.Models;
-using prilalin.lorremex.Services;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -9,17 +7,8 @@ using Microsoft.Maui.Graphics;
 
 namespace prilalin.lorremex.Features.User;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
-
 public partial class UserPage : BasePage
 {		
-
-	public UserPage(ILogger<UserPage> logger, IResourceFacade stringResourceFacade, UserViewModel viewModel) : base(logger, stringResourceFacade)
-	{
-		InitializeComponent();
-		BindingContext = viewModel;
-	}
-
 	/// <summary>
 	/// Each template instance wraps one User view in a single-cell grid.
 	/// </summary>
@@ -52,16 +41,5 @@ public partial class UserPage : BasePage
 			grid.Children.Add(userView);
 			return grid;
 		});
-	}
-
-	/// <summary>
-	/// Page resources take precedence over application resources; returns null when neither has the
-	/// key or no application exists.
-	/// </summary>
-	private object LookupResource(string key)
-	{
-		if (Resources.TryGetValue(key, out var value))
-			return value;
-		return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
 	}
 }

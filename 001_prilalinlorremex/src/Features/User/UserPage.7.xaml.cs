@@ -7,11 +7,6 @@ namespace prilalin.lorremex.Features.User;
 
 public partial class UserPage : BasePage
 {
-    public UserPage()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Each card binds to the page's UserViewModel rather than to its item, so every card in the
     /// list shares the same data and the same selection flag.

@@ -16,8 +16,9 @@ public partial class UserPage : BasePage
 	/// </summary>
 	public UserPage(UserViewModel viewModel)
 	{
-		InitializeComponent();
+		// Set first: the title view assigned in InitializeComponent tells the view model about it.
 		BindingContext = viewModel;
+		InitializeComponent();
 		// Runs after BindingContext is set, so the tab view bound to IsSelected can pick up the
 		// change if the DTO raises change notification.
 		viewModel.Tabs[0].IsSelected = true;

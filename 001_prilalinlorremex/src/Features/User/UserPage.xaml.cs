@@ -13,6 +13,9 @@ namespace prilalin.lorremex.Features.User;
 
 public partial class UserPage : BasePage
 {
+    private UserPage User;
+    private CustomTabView SessionsTabView;
+
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
     [global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(User))]
 	[global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(SessionsTabView))]
@@ -138,6 +141,15 @@ public partial class UserPage : BasePage
 
         this.SetValue(ContentPage.ContentProperty, rootGrid);
     }
+
+    // The tab contents and the tab header, built by the Create*Template methods of the pieces.
+    private object LoadTelemetryTemplate() => CreateRechargesTemplate().CreateContent();
+
+    private object LoadUserTemplate() => CreateUserDetailTemplate().CreateContent();
+
+    private object LoadVehicleTemplate() => CreateVehicleTemplate().CreateContent();
+
+    private object LoadTabHeaderTemplate() => CreateTabItemTemplate().CreateContent();
 
     private object GetPageStaticResource(string key)
     {

@@ -1,4 +1,4 @@
-using prilalin.lorremex.common.Localizations;
+using ChargesTransactionReportInformation = prilalin.lorremex.common.Dtos.ReportDto;
 using prilalin.lorremex.Localizations;
 
 namespace prilalin.lorremex.Resources.Helpers;

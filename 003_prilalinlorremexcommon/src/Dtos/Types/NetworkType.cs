@@ -11,4 +11,23 @@ public enum NetworkType
     PowerManagementEnabled,
     ExternalMaster,
     Dynamic = PowerManagementEnabled,
+    Steady = SteadyPower,
+    PowerManagement = PowerManagementEnabled,
+    MasterAndSlave = MasterSlave,
+    // Names the pairing wizard and the layout pages use for the layouts above
+    PowerManagementOn = PowerManagementEnabled,
+    DynamicPower = PowerManagementEnabled,
+    Manual = PowerManagementEnabled,
+    BackupMasterSlave = MasterSlave,
+    ProSafetyNetwork = MasterSlave,
+    PowerSharing = MasterSlave,
+    Standalone = SteadyPower,
+    OCPP = ExternalMaster,
+    NetworkConfiguration = NoWallbox,
+    // Names the wallbox configuration pages use
+    MASTER_SLAVE = MasterSlave,
+    BY_CPO = ExternalMaster,
+    EXTERNAL_MASTER = ExternalMaster,
+    POWER_SHARING = SteadyPower,
+    STEADY_POWER = SteadyPower,
 }

@@ -62,6 +62,18 @@ public partial class NetworkDetailsPageViewModel(ISendMessages sender, IConnecti
 
     }
 
+    /// <summary>
+    /// The edit page pops the saved network with its country and time zone names.
+    /// </summary>
+    public override async Task OnNavigatedBack(object parameters)
+    {
+        if (parameters is NetworkDetailsPageDto dto)
+        {
+            dto.IsAdmin = IsAdmin;
+            await PrepareNetwork(dto);
+        }
+    }
+
     private async Task PrepareNetwork(NetworkDetailsPageDto data)
     {
         NetworkDto = data.Network;

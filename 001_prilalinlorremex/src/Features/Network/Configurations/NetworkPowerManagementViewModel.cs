@@ -11,7 +11,6 @@ using prilalin.lorremex.Helpers;
 using prilalin.lorremex.services.Services;
 using Microsoft.Extensions.Logging;
 using CommunityToolkit.Mvvm.Messaging;
-using prilalin.lorremex.common.Message;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.repositories;
 

@@ -2,22 +2,13 @@ using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using prilalin.lorremex.Common.Commands;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
-using DevExpress.Maui.Controls;
 using Microsoft.Extensions.Logging;
-using Polly;
-using Polly.Retry;
-using prilalin.lorremex.common.Requests.Network;
-using prilalin.lorremex.common.Responses;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.services.Services;
-using prilalin.lorremex.Features.Devices;
-using prilalin.lorremex.Common.Dtos.PackageParameters;
-using prilalin.lorremex.Common.Services;
 
 namespace prilalin.lorremex.Features.Network.Configurations;
 
@@ -72,11 +63,11 @@ public partial class SwitchMonoPhaseThreePhaseViewModel : BaseViewModel
             _wbDto.WallboxAttribute.ThreePhaseAutoSwitchOn = ThreePhaseAutoSwitchEnabled;
             if (IsOffline)
             {
-                await PushHelper.PushSuccessPage(this, SuccessPageDto.CreateForOfflineMode(_wbDto, _netDto, SuccessPageCommandToExecute.Create(DeviceParameter.Pm)));
+                await PushHelper.PushSuccessPage(this, SuccessPageDto.CreateForOfflineMode(_wbDto, _netDto, SuccessPageCommandToExecute.Create(DeviceParameter.ThreePhaseAutoSwitchOn)));
                 return;
             }
 
-            await PushHelper.PushSuccessPage(this, SuccessPageDto.Create(_wbDto, _netDto, SuccessPageCommandToExecute.Create(DeviceParameter.Pm)));
+            await PushHelper.PushSuccessPage(this, SuccessPageDto.Create(_wbDto, _netDto, SuccessPageCommandToExecute.Create(DeviceParameter.ThreePhaseAutoSwitchOn)));
         }
         catch (Exception e)
         {

@@ -6,10 +6,7 @@ namespace prilalin.lorremex.Features.Network.ContentViews;
 
 public partial class Recharges : ContentView
 {
-    public Recharges()
-    {
-        InitializeComponent();
-    }
+    private Recharges NetworkRechargesView;
 
     /// <summary>
     /// Indexer path "[key]" against the shared localizator, so label text updates when the

@@ -6,6 +6,11 @@ namespace prilalin.lorremex.Features.Network.ContentViews;
 [XamlFilePathAttribute("Features/Network/ContentViews/Recharges.xaml")]
 public partial class Recharges : ContentView
 {
+	/// <summary>
+	/// Item template of the transactions list (InitializeComponent in Recharges.2).
+	/// </summary>
+	private object CreateTransactionTemplate() => new RechargeItemTemplate().LoadDataTemplate();
+
 	private sealed partial class RechargeItemTemplate
 	{
 		internal object LoadDataTemplate()

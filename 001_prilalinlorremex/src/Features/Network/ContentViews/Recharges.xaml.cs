@@ -1,9 +1,3 @@
-using prilalin.lorremex.common.Components;
-using prilalin.lorremex.Features.Network.Provides;
-using prilalin.lorremex.Features.Network.ViewModels;
-using prilalin.lorremex.Models.Entities;
-using prilalin.lorremex.Services.Network;
-
 namespace prilalin.lorremex.Features.Network.ContentViews;
 
 public partial class Recharges : ContentView

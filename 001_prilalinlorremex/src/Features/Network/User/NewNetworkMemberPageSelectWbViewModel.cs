@@ -7,9 +7,7 @@ using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.Dto;
-using prilalin.lorremex.Extensions;
 using Microsoft.Extensions.Logging;
-using WaitingPopup = prilalin.lorremex.Helpers.WaitingPopup;
 
 namespace prilalin.lorremex.Features.Network.User
 {

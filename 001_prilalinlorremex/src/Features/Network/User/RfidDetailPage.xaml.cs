@@ -1,6 +1,5 @@
 #pragma warning disable CS0108
 using prilalin.lorremex.Components;
-using prilalin.lorremex.Models.RFID;
 using Microsoft.Maui.Graphics;
 
 #if IOS

@@ -248,7 +248,8 @@ namespace prilalin.lorremex.Features.Network.Wizard
             // order; they must match the placeholders in each resource string.
             if (res == ConfigurationTreeValidationResult.MaxPowerTooLow)
             {
-                var localizedKey = res.ToString();
+                // The result has two names, so ToString could give the other one; the key is named.
+                var localizedKey = nameof(ConfigurationTreeValidationResult.MaxPowerTooLow);
                 await BaseViewModel.DisplayAlert(Localizator.Instance["Error"],
                     string.Format(Localizator.Instance[localizedKey],
                         System.Math.Round(2d, 1), System.Math.Round(15d), 1), Localizator.Instance["Ok"]);
@@ -257,7 +258,7 @@ namespace prilalin.lorremex.Features.Network.Wizard
 
             if (res == ConfigurationTreeValidationResult.AreraTooLow)
             {
-                var localizedKey = res.ToString();
+                var localizedKey = nameof(ConfigurationTreeValidationResult.AreraTooLow);
                 await BaseViewModel.DisplayAlert(Localizator.Instance["Error"],
                     string.Format(Localizator.Instance[localizedKey],
                         System.Math.Round(4.5, 1)), Localizator.Instance["Ok"]);
@@ -266,7 +267,7 @@ namespace prilalin.lorremex.Features.Network.Wizard
 
             // Both out-of-range results use the same message text and differ only in the second
             // bound, 150 versus 30.
-            if (res == ConfigurationTreeValidationResult.ThreephaseGridMaxPowerOutOfRange_1)
+            if (res is ConfigurationTreeValidationResult.ThreephaseGridMaxPowerOutOfRange_1 or ConfigurationTreeValidationResult.SupplyThreephaseGridMinPowerOutOfRange)
             {
                 await BaseViewModel.DisplayAlert(Localizator.Instance["Error"],
                     string.Format(Localizator.Instance["SupplyThreephaseGridMaxPowerOutOfRange"],

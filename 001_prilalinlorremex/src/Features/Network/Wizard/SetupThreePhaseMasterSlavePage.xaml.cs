@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Layouts;
 using prilalin.lorremex.Components;
 using prilalin.lorremex.Converters;
 using prilalin.lorremex.Localizations;

@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.services.Services;
-using DevExpress.Maui.Core.Internal;
 
 namespace prilalin.lorremex.Features.Network.Wizard;
 
@@ -69,7 +68,10 @@ public partial class TimeZonePickerViewModel : BasePopupViewModel
             && TimeZones != null)
         {
             // Clearing every flag first keeps at most one zone marked after a new pick.
-            TimeZones.ForEach(o => o.IsSelected = false);
+            foreach (var timeZone in TimeZones)
+            {
+                timeZone.IsSelected = false;
+            }
 
             int idx = TimeZones.IndexOf(SelectedTimeZone);
             if (idx >= 0)

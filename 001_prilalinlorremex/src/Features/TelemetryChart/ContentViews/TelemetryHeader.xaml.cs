@@ -1,6 +1,5 @@
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.services.Services;
-using CommunityToolkit.Maui.Core.Extensions;
 using prilalin.lorremex.Localizations;
 using Microsoft.Maui.Layouts;
 using Serilog;

@@ -66,14 +66,11 @@ public partial class EditVehicleDataViewModel : BasePopupViewModel
    {
       try
       {
-         if (string.IsNullOrWhiteSpace(Name))
+         // An empty name shows VehicleNameRequired, a battery of 0 kWh or less VehicleKWhRequired.
+         var brokenRule = UserRules.VehicleBrokenRule(Name, Kwh);
+         if (brokenRule != null)
          {
-            await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["VehicleNameRequired"], Localizator.Instance["Ok"]);
-            return;
-         }
-         if (Kwh <= 0)
-         {
-            await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["VehicleKWhRequired"], Localizator.Instance["Ok"]);
+            await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance[brokenRule], Localizator.Instance["Ok"]);
             return;
          }
          // Names differing only in letter case count as unchanged, so a case-only rename closes

@@ -10,11 +10,6 @@ namespace prilalin.lorremex.Features.User.ContentViews
 {
     public partial class Recharges : ContentView
     {
-        public Recharges()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the view in code; the view's name is registered in its own name scope. Reset
         /// shows only when filtering and not selecting, both required by AllTrueConverter.

@@ -5,15 +5,11 @@ using prilalin.lorremex.BLE.ConnectionWrapper;
 using prilalin.lorremex.common;
 using prilalin.lorremex.common.Constants;
 using prilalin.lorremex.common.Dtos;
-using prilalin.lorremex.common.Dtos.Filters;
 using prilalin.lorremex.common.Dtos.Types;
 using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.common.MessagesCenter;
-using prilalin.lorremex.common.Security;
-using prilalin.lorremex.common.Security.Repositories;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.Dto.OfflineEdit;
-using prilalin.lorremex.Extensions;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.repositories;
@@ -287,6 +283,10 @@ public partial class ConfigurationPageViewModel : BaseViewModel
                     case ChargerServiceState.WriteConfigurationOk:
                         break;
                     case ChargerServiceState.SchedulesConfigurationAndRequestConfirmed:
+                        break;
+                    // The backend answers an accepted autostart change with SccLimitChanged, its
+                    // result for every configuration command.
+                    case ChargerServiceState.SccLimitChanged:
                         break;
                     default: await DisplayError(serviceState);
                         break;

@@ -2,28 +2,20 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.BLE;
 using prilalin.lorremex.BLE.ConnectionWrapper;
-using prilalin.lorremex.Common.Constants;
 using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.BleModel.Dtos;
 using prilalin.lorremex.common.Constants;
-using prilalin.lorremex.Common.Enums;
 using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.Dto;
-using prilalin.lorremex.FirmwareUpdate;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
-using prilalin.lorremex.Localizations.Culture;
-using prilalin.lorremex.Settings;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Dtos.Types;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.services.Services;
-using prilalin.lorremex.utils;
-using DevExpress.Maui.Charts;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
-using UpdateReleaseStatus;
 
 namespace prilalin.lorremex.Features.Wallbox.Configuration;
 

@@ -4,14 +4,11 @@ using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.common.BleModel;
-using prilalin.lorremex.common.Constant;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.Dto;
-using prilalin.lorremex.Features.Wallbox.Locate;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.services.Services;
-using prilalin.lorremex.State;
 
 
 public partial class DrycontactConfigurationPageViewModel : BaseViewModel

@@ -42,6 +42,8 @@ public partial class ChangeWallboxNameViewModel : BasePopupViewModel
     public override Task OnNavigatedTo(object data)
     {
         _wallboxDto = (IWallboxDto)data;
+        // The entry starts from the current name, so a rename edits it.
+        WallboxName = _wallboxDto.WallboxAttribute.WallboxName;
         return base.OnNavigatedTo(data);
     }
     #endregion

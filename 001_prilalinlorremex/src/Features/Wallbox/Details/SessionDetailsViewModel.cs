@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using prilalin.lorremex.Controls;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.common.Dtos;

@@ -9,23 +9,14 @@ using Microsoft.Maui.Graphics;
 namespace prilalin.lorremex.Features.Wallbox.Details;
 
 using prilalin.lorremex.Components;
-using prilalin.lorremex.Features.Administration.Details.ContentViews;
-using prilalin.lorremex.Features.Administration.Details;
 using prilalin.lorremex.Features.Home;
-using prilalin.lorremex.Features.Main;
 using prilalin.lorremex.Features.Wallbox;
 using prilalin.lorremex.BLE;
 using prilalin.lorremex.Features.Wallbox.Details.ContentViews;
 using prilalin.lorremex.common;
 
-[Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute("Features/Wallbox/Details/WallboxPage.xaml")]
 public partial class WallboxPage : BasePage
 {
-    public WallboxPage(WallboxPageViewModel demoModel)
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// The factory runs on each use of the template, building a new Grid and Dashboard.
     /// </summary>

@@ -1,11 +1,8 @@
-using prilalin.lorremex.Common.DependencyInjection;
 using prilalin.lorremex.Components;
 using prilalin.lorremex.Features.Wallbox.Details.ContentViews;
 
 namespace prilalin.lorremex.Features.Wallbox.Details;
 
-
-[RegisterSingleton]
 public partial class WallboxPage : BasePage
 {
     public WallboxPage(WallboxPageViewModel viewModel)

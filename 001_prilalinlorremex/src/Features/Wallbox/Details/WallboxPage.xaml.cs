@@ -12,10 +12,15 @@ public partial class WallboxPage : BasePage
 {
     private readonly ILogger<WallboxPage> _logger;
 
-    public WallboxPage()
-    {
-        // Bindings in the XAML compile against WallboxPageViewModel, so the BindingContext
-        // assigned to this page must be that type.
-        InitializeComponent();
-    }
+    /// <summary>
+    /// The tab contents and the tab header of the XAML (x:Static): each read builds a new template
+    /// with the Create*Template methods of the other pieces.
+    /// </summary>
+    public static DataTemplate DashboardTemplate => CreateDashboardTemplate();
+
+    public static DataTemplate TelemetryTemplate => CreateRechargesTemplate();
+
+    public static DataTemplate ConfigurationTemplate => CreateConfigurationTemplate();
+
+    public static DataTemplate TabHeaderTemplate => new(LoadDataTemplate);
 }

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.Dto;
-using prilalin.lorremex.@base;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.Helpers;

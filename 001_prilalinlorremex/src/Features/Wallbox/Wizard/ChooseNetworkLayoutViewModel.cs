@@ -1,5 +1,4 @@
 using AutoMapper;
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.common;
@@ -409,7 +408,7 @@ public partial class ChooseNetworkLayoutViewModel : BaseViewModel
             }
             else
             {
-                await PushHelper.PushNextPageAfterWiring(this, PairingWallbox);
+                await PushHelper.PushNextPageAfterWiring(this, PairingWallbox, true);
             }
 
             return;
@@ -453,7 +452,7 @@ public partial class ChooseNetworkLayoutViewModel : BaseViewModel
         }
         else
         {
-            await PushHelper.PushNextPageAfterWiring(this, PairingWallbox);
+            await PushHelper.PushNextPageAfterWiring(this, PairingWallbox, true);
         }
     }
 

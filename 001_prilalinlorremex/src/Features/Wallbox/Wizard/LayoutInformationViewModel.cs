@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using prilalin.lorremex.common.Dtos.Types;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.Localizations;
-using prilalin.lorremex.Models;
 using prilalin.lorremex.services.Services;
 using prilalin.lorremex.Dto;
 

@@ -1,5 +1,4 @@
 using prilalin.lorremex.Components;
-using prilalin.lorremex.Launcher;
 using prilalin.lorremex.Localizations;
 
 namespace prilalin.lorremex.Features.Wallbox.Wizard;

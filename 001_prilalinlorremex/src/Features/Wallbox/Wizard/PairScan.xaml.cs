@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.Components;
 using prilalin.lorremex.common.MessagesCenter;
-using prilalin.lorremex.Models;
 using Microsoft.Extensions.Logging;
 using ZXing.Net.Maui;
 using ZXing.Net.Maui.Controls;
@@ -29,5 +28,20 @@ public partial class PairScan : BasePage
             AutoRotate = true,
             Multiple = false
         };
+    }
+
+    /// <summary>
+    /// The reader may raise this off the main thread and once per frame; the first code read is
+    /// passed to the view model on the main thread, which checks it and goes on with the pairing.
+    /// </summary>
+    private void OnBarcodesDetected(object sender, BarcodeDetectionEventArgs e)
+    {
+        var code = e.Results?.FirstOrDefault()?.Value;
+        if (string.IsNullOrEmpty(code))
+        {
+            return;
+        }
+
+        Dispatcher.Dispatch(() => ((PairScanViewModel)BindingContext).BarcodeDetectedCommand.Execute(code));
     }
 }

@@ -127,6 +127,7 @@ namespace prilalin.lorremex.Features.Wallbox.Wizard
                 NetworkWallbox.Wallbox.SerialNumber = serial;
                 NetworkWallbox.Wallbox.Puk = puk;
                 NetworkWallbox.Wallbox.DeviceProfileId = deviceProfileDto.Id;
+                NetworkWallbox.Wallbox.WallboxType = deviceProfileDto.Name;
 
                 await PushHelper.PushAutoUpdatePage(this,AutoupdatePageDto.Create(NetworkWallbox, deviceProfileDto));
             }

@@ -33,7 +33,7 @@ public class DefaultBleHandler : BleHandler
 
         var writeResult = await _wrapper.WriteConfigurationAsync(networkWallboxDto, cts);
         // Nothing is saved remotely unless the charger write succeeded first.
-        if (writeResult.State != ChargerServiceState.CS_SUCCESS)
+        if (writeResult.State != ChargerServiceState.WriteConfigurationDone)
         {
             return writeResult.State;
         }

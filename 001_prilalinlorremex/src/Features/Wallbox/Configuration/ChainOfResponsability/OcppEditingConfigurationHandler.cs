@@ -53,7 +53,7 @@ public class OcppEditingConfigurationHandler : BleHandler
             var originalOcppId = wallboxDto.WallboxAttribute.OcppId;
             wallboxDto.WallboxAttribute.IsOcppMode = false;
             var firstOcppResult = await _wrapper.WriteOcppConfiguration(wallboxDto, cts);
-            if (firstOcppResult.State != ChargerServiceState.CS_OCPP_WRITE_SUCCESS)
+            if (firstOcppResult.State != ChargerServiceState.OcppConfigurationWritten)
             {
                 return firstOcppResult.State;
             }
@@ -64,7 +64,7 @@ public class OcppEditingConfigurationHandler : BleHandler
             wallboxDto.WallboxAttribute.IsOcppMode = true;
 
             var secondOcppResult = await _wrapper.WriteOcppConfiguration(wallboxDto, cts);
-            if (secondOcppResult.State != ChargerServiceState.CS_OCPP_WRITE_SUCCESS)
+            if (secondOcppResult.State != ChargerServiceState.OcppConfigurationWritten)
             {
                 return secondOcppResult.State;
             }
@@ -78,7 +78,7 @@ public class OcppEditingConfigurationHandler : BleHandler
         // Disabling OCPP needs a single write; the ID is then cleared locally so the backend
         // stores an empty one.
         var result = await _wrapper.WriteOcppConfiguration(wallboxDto, cts);
-        if (result.State != ChargerServiceState.CS_OCPP_WRITE_SUCCESS)
+        if (result.State != ChargerServiceState.OcppConfigurationWritten)
         {
             return result.State;
         }

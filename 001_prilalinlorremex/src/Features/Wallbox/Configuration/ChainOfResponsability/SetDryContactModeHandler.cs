@@ -58,9 +58,9 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.ChainOfResponsability
                     var result =
                         await _wrapper.WriteDryContactMode(wallboxDto.WallboxAttribute.DryContact, cts);
 
-                    // The write reports success as AppliedEVSE rather than Ok; any other state,
+                    // The write reports success as DryContactModeWritten rather than Ok; any other state,
                     // including a timeout, is returned as is and nothing is saved online.
-                    if (result.State != ChargerServiceState.AppliedEVSE)
+                    if (result.State != ChargerServiceState.DryContactModeWritten)
                     {
                         return result.State;
                     }

@@ -57,9 +57,9 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.ChainOfResponsability
                         await _wrapper.WriteSupplyGridCurrentExtendedRangeSensorOn(
                             wallboxDto.WallboxAttribute.SupplyGridCurrentExtendedRangeSensorOn, cts);
 
-                    // Success for this write is AppliedExtendedGridCurrentRange; any other state
+                    // Success for this write is SupplyGridCurrentExtendedRangeSensorOnWritten; any other state
                     // stops the chain before the configuration is touched.
-                    if (result.State != ChargerServiceState.AppliedExtendedGridCurrentRange)
+                    if (result.State != ChargerServiceState.SupplyGridCurrentExtendedRangeSensorOnWritten)
                     {
                         return result.State;
                     }
@@ -70,7 +70,7 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.ChainOfResponsability
 
                     // A failed configuration write returns its own state even though the range
                     // value was already applied on the charger.
-                    if (networkResult.State != ChargerServiceState.Ok)
+                    if (networkResult.State != ChargerServiceState.WriteConfigurationDone)
                     {
                         return networkResult.State;
                     }

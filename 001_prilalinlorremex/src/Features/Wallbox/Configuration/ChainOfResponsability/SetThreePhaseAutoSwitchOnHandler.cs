@@ -55,9 +55,9 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.ChainOfResponsability
                     var result =
                         await _wrapper.WriteThreePhaseAutoSwitch(wallboxDto.WallboxAttribute.ThreePhaseAutoSwitchOn, cts);
 
-                    // The charger confirms with AppliedThreePhaseAutoswitch; every other state is
+                    // The charger confirms with ThreePhaseAutoSwitchOnWritten; every other state is
                     // handed back and the online save is skipped.
-                    if (result.State != ChargerServiceState.AppliedThreePhaseAutoswitch)
+                    if (result.State != ChargerServiceState.ThreePhaseAutoSwitchOnWritten)
                     {
                         return result.State;
                     }

@@ -8,9 +8,16 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews;
 
-[XamlFilePath("Features/Wallbox/Details/ContentViews/Dashboard.xaml")]
 public partial class Dashboard : ContentView
 {
+    /// <summary>
+    /// Builds Dashboard.xaml; the bindings expect a DashboardViewModel as BindingContext.
+    /// </summary>
+    public Dashboard()
+    {
+        InitializeComponent();
+    }
+
     /// <summary>
     /// Getter pairs used by the bindings in this file all follow one rule. The second item is true
     /// only when every link of the path was non-null. When it is false, the first item is the

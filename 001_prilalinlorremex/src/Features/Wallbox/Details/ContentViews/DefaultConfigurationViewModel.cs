@@ -8,7 +8,6 @@ using prilalin.lorremex.common.Dtos.Types;
 using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.common.Helpers;
 using prilalin.lorremex.Dto;
-using prilalin.lorremex.Extensions;
 using prilalin.lorremex.Features.Wallbox.Details.ContentViews.ConfigurationViewModels;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
@@ -19,7 +18,7 @@ using System.Threading;
 
 namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews;
 
-public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<DefaultConfigurationViewModel>
+public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<DefaultConfigurationViewModel>, IConfigurationViewModel
 {
     private const string WriteTimestampErrorMessage = $"Requested operation is not allowed while charging";
     [ObservableProperty]

@@ -8,11 +8,6 @@ public partial class Recharges : ContentView
 {
     private Recharges WallboxRechargesView;
 
-    public Recharges()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// The offline notice and the online grid share one cell, and only one shows, since both bind
     /// to BaseVm.IsOffline with opposite values.
@@ -186,7 +181,7 @@ public partial class Recharges : ContentView
         {
             BackgroundColor = Colors.White,
             HorizontalOptions = LayoutOptions.FillAndExpand,
-            ItemTemplate = new DataTemplate(LoadTransactionTemplate)
+            ItemTemplate = new DataTemplate(LoadRechargeItemTemplate)
         };
         transactionsView.SetBinding(ItemsView.EmptyViewProperty, new Binding("[UserLabelNoChargesItem]", source: Localizator.Instance));
         transactionsView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("SelectableTransactions"));

@@ -8,9 +8,9 @@ using prilalin.lorremex.common.Exceptions;
 using prilalin.lorremex.common.Extensions;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
+using prilalin.lorremex.Resources.Helpers;
 using prilalin.lorremex.services.Helpers;
 using prilalin.lorremex.services.Services;
-using DevExpress.Maui.Core.Internal;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Storage;
 using Microsoft.Extensions.DependencyInjection;
@@ -87,7 +87,7 @@ public partial class RechargesViewModel : ObservableObject
     partial void OnAllSelectedChanged(bool value)
     {
         SelectDeselectAllText = AllSelected ? Localizator.Instance["UnselectAll"] : Localizator.Instance["SelectAll"];
-        SelectableTransactions.ForEach(x =>
+        SelectableTransactions.ToList().ForEach(x =>
         {
             x.IsSelected = AllSelected;
         });
@@ -215,7 +215,7 @@ public partial class RechargesViewModel : ObservableObject
             transactions = new ObservableCollection<ChargesTransactionDto>(charges);
 
 
-            transactions.ForEach(x =>
+            transactions.ToList().ForEach(x =>
             {
                 x.AuthenticationStatusString = x.AuthenticationStatus switch
                 {
@@ -377,7 +377,7 @@ public partial class RechargesViewModel : ObservableObject
             transactions = new ObservableCollection<ChargesTransactionDto>(charges.Take(_chargesShownItemsLimit));
 
 
-            transactions.ForEach(x =>
+            transactions.ToList().ForEach(x =>
             {
                 x.AuthenticationStatusString = x.AuthenticationStatus switch
                 {
@@ -439,7 +439,7 @@ public partial class RechargesViewModel : ObservableObject
         IsSelectionMode = false;
         AllSelected = false;
         SelectDeselectAllText = Localizator.Instance["SelectAll"];
-        SelectableTransactions.ForEach(x =>
+        SelectableTransactions.ToList().ForEach(x =>
         {
             x.IsSelected = false;
         });

@@ -43,7 +43,7 @@ namespace prilalin.lorremex.Features.Wallbox.Details.ToggleEcoChainOfResponsabil
 
                         // A failed configuration write returns DeviceError before the backend
                         // update, so the server is not told about a mode the device did not take.
-                        if (result.State != ChargerServiceState.Success)
+                        if (result.State != ChargerServiceState.WriteConfigurationDone)
                         {
                             _logger.LogError("An error has occured {@Handler}: {@Error}", nameof(StandardHandler), result.ErrorMessage);
                             return ChargerToggleEcoModeState.DeviceError;

@@ -1,4 +1,3 @@
-using prilalin.lorremex.services.ServiceFactory;
 using prilalin.lorremex.services.Services;
 using prilalin.lorremex.BLE.ConnectionWrapper;
 using Microsoft.Extensions.Logging;

@@ -3,20 +3,11 @@ namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews.ConfigurationV
     using CommunityToolkit.Mvvm.ComponentModel;
     using CommunityToolkit.Mvvm.Input;
     using prilalin.lorremex.BLE.ConnectionWrapper;
-    using prilalin.lorremex.Common.Exceptions;
     using prilalin.lorremex.common.Dtos;
     using prilalin.lorremex.common.Dtos.Types;
     using prilalin.lorremex.common.Extensions;
     using prilalin.lorremex.common.Interfaces;
     using prilalin.lorremex.common.Interfaces.Models;
-    using prilalin.lorremex.Features.Login.LoginByEmail;
-    using prilalin.lorremex.Features.Network.Create;
-    using prilalin.lorremex.Features.Network.Update;
-    using prilalin.lorremex.Features.Wallbox.Details.ContentViews.ConfigurationViewModels.Common;
-    using prilalin.lorremex.Features.Wallbox.Details.ContentViews.Delete;
-    using prilalin.lorremex.Features.Wallbox.Details.ContentViews.UpdateFirmware;
-    using prilalin.lorremex.Features.Wallbox.Details.PowerMap;
-    using prilalin.lorremex.Features.Wallbox.Details.WallboxConfigurationView;
     using prilalin.lorremex.Localizations;
     using prilalin.lorremex.services.Services;
     using Microsoft.Extensions.Logging;
@@ -27,7 +18,7 @@ namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews.ConfigurationV
     /// Shared state and commands for a station's configuration screen; each station variant
     /// supplies loading, edit permission and page opening through the abstract members.
     /// </summary>
-    public abstract class BaseConfigurationViewModel<T> : ObservableObject
+    public abstract partial class BaseConfigurationViewModel<T> : ObservableObject
         where T : IConfigurationViewModel
     {
         /// <summary>

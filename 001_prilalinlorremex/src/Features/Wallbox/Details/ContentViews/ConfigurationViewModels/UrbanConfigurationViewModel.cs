@@ -8,8 +8,6 @@ using prilalin.lorremex.common.Helpers;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
-using prilalin.lorremex.services.Interfaces;
-using prilalin.lorremex.services.Interfaces.Api;
 
 #nullable enable
 

@@ -1,3 +1,16 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using prilalin.lorremex.BLE.ConnectionWrapper;
+using prilalin.lorremex.common.BleModel;
+using prilalin.lorremex.common.BleModel.Dtos;
+using prilalin.lorremex.common.Constants;
+using prilalin.lorremex.common.Dtos;
+using prilalin.lorremex.common.Dtos.Types;
+using prilalin.lorremex.common.Extensions;
+using prilalin.lorremex.Localizations;
+using prilalin.lorremex.services.Services;
+using Microsoft.Extensions.Logging;
+
 namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews.DashboardInnerContentViews;
 
 public partial class ChargingButtonsViewModel : ObservableObject
@@ -169,6 +182,8 @@ public partial class ChargingButtonsViewModel : ObservableObject
                 // The charger accepted the start but waits for a cable, so the buttons are
                 // disabled and a one-minute prompt begins.
                 case ChargerServiceState.DisabledByConfigApi:
+                // The backend answers an accepted start with ChargingStarted.
+                case ChargerServiceState.ChargingStarted:
                     DisableAllChargingButtons();
                     OnForceChargingButtonsDisabledUpdated?.Invoke(this, null);
                     StartConnectCableTimer();
@@ -278,6 +293,8 @@ public partial class ChargingButtonsViewModel : ObservableObject
                 // Muted is treated as the handled result for resume. The buttons are locked until
                 // the owner refreshes them.
                 case ChargerServiceState.Muted:
+                // The backend answers an accepted resume with ConfigUpdated.
+                case ChargerServiceState.ConfigUpdated:
                     {
                         DisableAllChargingButtons();
                         OnForceChargingButtonsDisabledUpdated?.Invoke(this, null);
@@ -350,6 +367,8 @@ public partial class ChargingButtonsViewModel : ObservableObject
                 // Unmuted is the handled result for stop. The event is raised before the disable
                 // here, the reverse of the Muted branch, so a handler sees the old enable flags.
                 case ChargerServiceState.Unmuted:
+                // The backend answers an accepted stop with ChargingStopped.
+                case ChargerServiceState.ChargingStopped:
                     {
                         OnForceChargingButtonsDisabledUpdated?.Invoke(this, null);
                         DisableAllChargingButtons();

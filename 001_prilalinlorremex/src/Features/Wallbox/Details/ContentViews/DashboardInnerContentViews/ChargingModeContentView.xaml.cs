@@ -4,14 +4,10 @@ using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.common.Constants;
 using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Extensions;
-using prilalin.lorremex.common.Models.StaticTables;
 using prilalin.lorremex.services.Resources;
 using System.Diagnostics.CodeAnalysis;
 using prilalin.lorremex.BLE.ConnectionWrapper;
-using prilalin.lorremex.common.Dtos.StaticTables;
-using prilalin.lorremex.Features.SocketDetails.ActionPopups;
 using prilalin.lorremex.Features.Wallbox.Details.ToggleEcoChainOfResponsability;
-using prilalin.lorremex.Features.Wallbox.SearchWallbox.Popups;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.services.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -370,8 +366,8 @@ public partial class ChargingModeSegmentedControlViewModel : ObservableObject
         if (chargerToggleEcoModeState == ChargerToggleEcoModeState.Success)
         {
             var commandsCompatibilityCheckMode = IsConnectedBle
-                ? ISocketApiResource.SocketCommandsCompatibilityCheckMode.AllCommands
-                : ISocketApiResource.SocketCommandsCompatibilityCheckMode.EcoCommands;
+                ? ISocketApiResource.SocketCommandsCompatibilityCheckMode.BLE
+                : ISocketApiResource.SocketCommandsCompatibilityCheckMode.RPC;
 
             var wallBoxDetail = await _socketService.GetSocketCommandAuthorizationsAsync(
                 WallboxDto.SerialNumber,

@@ -73,15 +73,7 @@ public partial class MaxRechargePowerButtonViewModel : ObservableObject
         if (popupReturn is null)
             return;
                     
-        int maxRechargePower;
-        
-        // Converts watts to amps, truncating toward zero. Three-phase divides by 690 (3 × 230 V):
-        // 11000 W gives 15.94, stored as 15 A. Single-phase divides by 230: 7400 W gives 32.17,
-        // stored as 32 A.
-        if (WallboxDto.WallboxAttribute.EVSEIsThreePhase)
-            maxRechargePower = (int)(popupReturn.MaxPowerInt / 690.0);
-        else
-            maxRechargePower = (int)(popupReturn.MaxPowerInt / 230.0);
+        int maxRechargePower = ToMaxRechargeCurrent(popupReturn.MaxPowerInt, WallboxDto.WallboxAttribute.EVSEIsThreePhase);
         
         
         bool isConnected = BleConnectionInfoDto.IsConnected;
@@ -104,6 +96,18 @@ public partial class MaxRechargePowerButtonViewModel : ObservableObject
             await _bleServiceWrapper.WriteParametersWithSettingsAsync(networkWallboxDto, BLE.ParametersSettings.PowerLimit, cts);
         }
     }
+    /// <summary>
+    /// The popup offers kilowatts; the wallbox takes amps. Converts watts to amps, truncating
+    /// toward zero. Three-phase divides by 690 (3 × 230 V): 11 kW gives 15.94, stored as 15 A.
+    /// Single-phase divides by 230: 7.4 kW gives 32.17, stored as 32 A. The watts are rounded
+    /// first, so a picker step such as 2.3 kW held as 2.2999… still gives 10 A.
+    /// </summary>
+    public static int ToMaxRechargeCurrent(double kilowatts, bool isThreePhase)
+    {
+        var watts = Math.Round(kilowatts * 1000);
+        return (int)(watts / (isThreePhase ? 690.0 : 230.0));
+    }
+
     private async Task InnerOpenMaxRechargePowerInfo()
     {
         await PushHelper.ShowMaxRechargePowerInfoPopup(BaseVm);

@@ -1,7 +1,6 @@
 using Microsoft.Maui.Controls.Shapes;
 
 using prilalin.lorremex.common.Dtos;
-using prilalin.lorremex.common.Utilities;
 using prilalin.lorremex.Localizations;
 
 

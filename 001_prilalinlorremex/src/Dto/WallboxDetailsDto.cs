@@ -6,7 +6,7 @@ namespace prilalin.lorremex.Dto;
 /// Wallbox holds the result of CreateDeepCopy, while user, network, members and OTA settings keep
 /// the caller's references.
 /// </summary>
-public class DashboardDetailsDto
+public class WallboxDetailsDto
 {
     public IWallboxDto Wallbox { get; }
     public UserDto UserDto { get; }
@@ -15,7 +15,7 @@ public class DashboardDetailsDto
     public IList<MemberDto> Members { get; set; }
     public bool CurrentUserIsAdmin { get; }
 
-    private DashboardDetailsDto(IWallboxDto wallbox, NetworkDto network, UserDto userDto,
+    private WallboxDetailsDto(IWallboxDto wallbox, NetworkDto network, UserDto userDto,
         IList<MemberDto> members, OtaConfigurationDto otaConfiguration, bool currentUserIsAdmin)
     {
         Wallbox = wallbox.CreateDeepCopy();
@@ -30,15 +30,15 @@ public class DashboardDetailsDto
     /// Members stays null with this overload, so readers must handle null or assign it later.
     /// Argument order differs from the other overload.
     /// </summary>
-    internal static DashboardDetailsDto Create(IWallboxDto wallbox, NetworkDto network,
+    internal static WallboxDetailsDto Create(IWallboxDto wallbox, NetworkDto network,
         OtaConfigurationDto otaConfiguration, UserDto userDto, bool currentUserIsAdmin)
     {
-        return new DashboardDetailsDto(wallbox, network, userDto, null, otaConfiguration, currentUserIsAdmin);
+        return new WallboxDetailsDto(wallbox, network, userDto, null, otaConfiguration, currentUserIsAdmin);
     }
 
-    internal static DashboardDetailsDto Create(IWallboxDto wallbox, NetworkDto network, UserDto userDto,
+    internal static WallboxDetailsDto Create(IWallboxDto wallbox, NetworkDto network, UserDto userDto,
         IList<MemberDto> members, OtaConfigurationDto otaConfiguration, bool currentUserIsAdmin)
     {
-        return new DashboardDetailsDto(wallbox, network, userDto, members, otaConfiguration, currentUserIsAdmin);
+        return new WallboxDetailsDto(wallbox, network, userDto, members, otaConfiguration, currentUserIsAdmin);
     }
 }

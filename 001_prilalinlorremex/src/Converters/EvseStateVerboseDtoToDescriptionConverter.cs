@@ -1,0 +1,38 @@
+using System.Globalization;
+using prilalin.lorremex.Localizations;
+using prilalin.lorremex.common.BleModel;
+using prilalin.lorremex.common.BleModel.Dtos;
+
+namespace prilalin.lorremex.Converters;
+
+/// <summary>
+/// The charger state in words. A free charger reads "FreeCharger", an unavailable one
+/// "EvseUnavailableState", an error "Error"; a charger waiting for power gives the reason (see
+/// EcoModeReasonConverter); every other state the text under "EvseState_" and the state name,
+/// e.g. "EvseState_Charging".
+/// </summary>
+public class EvseStateVerboseDtoToDescriptionConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        if (value is not EvseStateVerboseDto dto)
+        {
+            return string.Empty;
+        }
+
+        return dto.EvseState switch
+        {
+            EVSEState.Standby => Localizator.Instance["FreeCharger"],
+            EVSEState.Unavailable => Localizator.Instance["EvseUnavailableState"],
+            EVSEState.EVSEError => Localizator.Instance["Error"],
+            EVSEState.EVConnectedWaitPower when dto.EVSEChargeSuspReason != EVSEChargeSuspReason.Unknown =>
+                new EcoModeReasonConverter().Convert(dto.EVSEChargeSuspReason, targetType, parameter, culture),
+            _ => Localizator.Instance[$"EvseState_{dto.EvseState}"],
+        };
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        throw new NotSupportedException();
+    }
+}

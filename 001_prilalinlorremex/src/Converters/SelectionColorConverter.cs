@@ -1,0 +1,20 @@
+using System.Globalization;
+using prilalin.lorremex.Resources.Styles;
+
+namespace prilalin.lorremex.Converters;
+
+/// <summary>
+/// Colour of a selection mark: blue when selected (true), light gray otherwise.
+/// </summary>
+public class SelectionColorConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        return value is true ? Palette.PrilalinBlue : Palette.PrilalinLightGray;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        throw new NotSupportedException();
+    }
+}

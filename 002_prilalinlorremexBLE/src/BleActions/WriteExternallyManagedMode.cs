@@ -1,0 +1,51 @@
+using Plugin.BLE.Abstractions.Contracts;
+using Plugin.BLE.Abstractions.EventArgs;
+using prilalin.lorremex.common.Interfaces;
+using prilalin.lorremex.common.MessagesCenter;
+using prilalin.lorremex.repositories.Extensions;
+using Microsoft.Extensions.Logging;
+
+namespace prilalin.lorremex.BLE.BleActions;
+
+/// <summary>
+/// Handles the charger's reply to an externally managed mode write and reports the outcome.
+/// </summary>
+public class WriteExternallyManagedMode : BaseAction
+{
+    public WriteExternallyManagedMode(IDevice device, ISendMessages sender, IMainThread mainThread, ILogger logger) : base(device, sender, mainThread, logger)
+    {
+    }
+
+    protected override async void OnConfigurationIndicationCharOnValueUpdated(object sender, CharacteristicUpdatedEventArgs args)
+    {
+        try
+        {
+            var responseData = args.Characteristic.Value;
+            Decoder.Enqueue(responseData);
+            if (!Decoder.IsMessageComplete())
+            {
+                _logger.LogDebug("Continue writing externally managed mode");
+                return;
+            }
+
+            var responseMessage = Decoder.SetParametersReply();
+            if (!responseMessage.Status.Succeeded())
+            {
+                await StopServiceAsync();
+                var error = GetError(responseMessage);
+                SendErrorMessage(error);
+                _logger.LogError("{@Parameter} {@Method} {@Message}", nameof(WriteExternallyManagedMode), nameof(Decoder.SetParametersReply), responseMessage.ErrorMessage);
+                return;
+            }
+
+            await StopServiceAsync();
+            SendMessage(BleMessages.ExternallyManagedModeWritten);
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError("{@Exception}", ex);
+            StopEvents();
+            SendErrorMessage(ex.Message);
+        }
+    }
+}

@@ -1,0 +1,312 @@
+// Stand-in for the phone (not a product part): the phone's screen. It prints the page that is
+// showing as text, with any alert or popup over it, and carries out what a user does on it.
+using System.Collections;
+using System.Reflection;
+using CommunityToolkit.Maui.Behaviors;
+using CommunityToolkit.Maui.Views;
+using ZXing.Net.Maui.Controls;
+
+namespace Host;
+
+public class Screen(Window window)
+{
+    /// <summary>One thing on the screen a user can see and act on.</summary>
+    public record Item(Element Element, string Text, string Kind);
+
+    private readonly List<Dialog> _dialogs = new();
+
+    public record Dialog(string Kind, string Title, string Message, string[] Buttons, TaskCompletionSource<string> Answer);
+
+    public Task<bool> Alert(Page page, AlertArguments args)
+    {
+        var answer = Show("alert", args.Title, args.Message, new[] { args.Accept, args.Cancel }.Where(b => b != null).ToArray());
+        return answer.ContinueWith(t => args.Accept != null && t.Result == args.Accept);
+    }
+
+    public Task<string> ActionSheet(Page page, ActionSheetArguments args) =>
+        Show("choose", args.Title, null, args.Buttons.Append(args.Destruction).Append(args.Cancel).Where(b => b != null).ToArray());
+
+    public Task<string> Prompt(Page page, PromptArguments args) =>
+        Show("prompt", args.Title, args.Message, new[] { args.Accept, args.Cancel });
+
+    private Task<string> Show(string kind, string title, string message, string[] buttons)
+    {
+        var dialog = new Dialog(kind, title, message, buttons, new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously));
+        lock (_dialogs) _dialogs.Add(dialog);
+        return dialog.Answer.Task;
+    }
+
+    public Dialog CurrentDialog
+    {
+        get { lock (_dialogs) return _dialogs.LastOrDefault(); }
+    }
+
+    /// <summary>Answers the dialog on top; for a prompt, "answer OK = text" gives the text.</summary>
+    public bool Answer(string button)
+    {
+        var dialog = CurrentDialog;
+        if (dialog is null) return false;
+        var (pressed, typed) = Split(button);
+        var match = dialog.Buttons.FirstOrDefault(b => Same(b, pressed)) ?? dialog.Buttons.FirstOrDefault(b => Contains(b, pressed));
+        if (match is null) return false;
+        lock (_dialogs) _dialogs.Remove(dialog);
+        dialog.Answer.SetResult(dialog.Kind == "prompt" ? (match == dialog.Buttons[0] ? typed ?? "" : null) : match);
+        return true;
+    }
+
+    public Page CurrentPage
+    {
+        get
+        {
+            var page = window.Page;
+            if (page?.Navigation.ModalStack.LastOrDefault() is Page modal) page = modal;
+            return page is Shell shell ? shell.CurrentPage ?? shell : page;
+        }
+    }
+
+    public Popup CurrentPopup => Popup.OpenPopups.LastOrDefault();
+
+    /// <summary>What a user sees: the popup if one is open, else the page; the dialog on top.</summary>
+    public List<Item> Items()
+    {
+        var items = new List<Item>();
+        if (CurrentPopup is { Content: { } content })
+            Walk(content, items);
+        else if (CurrentPage is { } page)
+            Walk(page, items);
+        return items;
+    }
+
+    public string Render()
+    {
+        var lines = new List<string>();
+        var page = CurrentPage;
+        lines.Add($"=== {(CurrentPopup is { } popup ? $"popup {popup.GetType().Name}" : $"{page?.GetType().Name} {Title(page)}")} ===");
+        if (window.Page is Shell { CurrentItem: { } tabs } && tabs.Items.Count > 1 && CurrentPopup is null)
+            lines.Add("tabs: " + string.Join(" | ", tabs.Items.Select(t => t == tabs.CurrentItem ? $"[{t.Title}]" : t.Title)));
+        lines.AddRange(Items().Select(i => i.Kind == "label" ? i.Text : $"[{i.Kind}] {i.Text}"));
+        if (CurrentDialog is { } d)
+            lines.Add($">>> {d.Kind}: {d.Title} | {d.Message} | buttons: {string.Join(", ", d.Buttons)}");
+        return string.Join(Environment.NewLine, lines);
+    }
+
+    private static string Title(Page page) =>
+        page is null ? "" : !string.IsNullOrWhiteSpace(page.Title) ? page.Title : Shell.GetTitleView(page) is { } view ? Texts(view) : "";
+
+    private static string Texts(Element element)
+    {
+        var items = new List<Item>();
+        Walk(element, items);
+        return string.Join(" ", items.Select(i => i.Text));
+    }
+
+    private static void Walk(Element element, List<Item> items)
+    {
+        if (element is VisualElement { IsVisible: false }) return;
+        switch (element)
+        {
+            case Button button:
+                Add(items, button, button.Text, "button");
+                return;
+            case Entry entry:
+                Add(items, entry, $"{entry.Placeholder}: {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)}", "entry");
+                return;
+            case Editor editor:
+                Add(items, editor, $"{editor.Placeholder}: {editor.Text}", "entry");
+                return;
+            case Label label:
+                Add(items, label, label.FormattedText is { } f ? string.Concat(f.Spans.Select(s => s.Text)) : label.Text, "label");
+                return;
+            case Switch sw:
+                Add(items, sw, sw.IsToggled ? "on" : "off", "switch");
+                return;
+            case CheckBox box:
+                Add(items, box, box.IsChecked ? "checked" : "unchecked", "checkbox");
+                return;
+            case RadioButton radio:
+                Add(items, radio, $"{(radio.IsChecked ? "(•)" : "( )")} {radio.Content}", "radio");
+                break;
+            case Picker picker:
+                Add(items, picker, $"{picker.Title}: {PickerText(picker, picker.SelectedItem)}", "picker");
+                return;
+            case CameraBarcodeReaderView:
+                Add(items, element, "camera (scan <code>)", "camera");
+                return;
+            case ItemsView view:
+                WalkRows(view, items);
+                return;
+        }
+
+        if (element is IVisualTreeElement tree)
+            foreach (var child in tree.GetVisualChildren().OfType<Element>())
+                Walk(child, items);
+    }
+
+    private static void Add(List<Item> items, Element element, string text, string kind)
+    {
+        if (!string.IsNullOrWhiteSpace(text) || kind != "label")
+            items.Add(new Item(element, text?.Trim() ?? "", kind));
+    }
+
+    /// <summary>No renderer realises a list's rows, so they are made here from its templates.</summary>
+    private static void WalkRows(ItemsView view, List<Item> items)
+    {
+        var source = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+        if (source.Count == 0 && view.EmptyView is View empty)
+            Walk(empty, items);
+        if (source.Count == 0 && view.EmptyView is string emptyText)
+            Add(items, view, emptyText, "label");
+        foreach (var item in source)
+        {
+            var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
+            if (template?.CreateContent() is not View row)
+            {
+                Add(items, view, item?.ToString(), "row");
+                continue;
+            }
+            row.BindingContext = item;
+            row.Parent = view;
+            var rowItems = new List<Item>();
+            Walk(row, rowItems);
+            items.Add(new Item(row, string.Join(" | ", rowItems.Select(i => i.Kind == "label" ? i.Text : $"[{i.Kind}] {i.Text}")), "row"));
+            items.AddRange(rowItems.Where(i => i.Kind != "label"));
+        }
+    }
+
+    private static string PickerText(Picker picker, object item) =>
+        item is null ? "" : picker.ItemDisplayBinding is Binding { Path: { } path } ? item.GetType().GetProperty(path)?.GetValue(item)?.ToString() : item.ToString();
+
+    // What a user does.
+
+    public bool Tap(string text)
+    {
+        var items = Items();
+        var item = Find(items, text, "button") ?? Find(items, text, "radio") ?? Find(items, text, "row") ?? Find(items, text, "label");
+        if (item is null) return false;
+        switch (item.Element)
+        {
+            case Button button when button.IsEnabled:
+                ((IButton)button).Pressed();
+                ((IButton)button).Released();
+                ((IButton)button).Clicked();
+                return true;
+            case RadioButton radio:
+                radio.IsChecked = true;
+                return true;
+        }
+        if (item.Kind == "row" && item.Element.Parent is SelectableItemsView list && !HasGesture(item.Element))
+        {
+            list.SelectedItem = item.Element.BindingContext;
+            return true;
+        }
+        for (var element = item.Element; element != null; element = element.Parent)
+            if (TapGesture(element))
+                return true;
+        return false;
+    }
+
+    private static bool HasGesture(Element element) =>
+        element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || view.Behaviors.OfType<TouchBehavior>().Any());
+
+    private static bool TapGesture(Element element)
+    {
+        if (element is not View view) return false;
+        if (view.Behaviors.OfType<TouchBehavior>().FirstOrDefault() is { } touch)
+        {
+            touch.Tap();
+            return true;
+        }
+        if (view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
+        {
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(tap, new object[] { view, null });
+            return true;
+        }
+        return false;
+    }
+
+    public bool Type(string field, string text)
+    {
+        var entry = FieldNamed(field, "entry");
+        switch (entry)
+        {
+            case Entry e:
+                e.Text = text;
+                ((IEntry)e).Completed();
+                return true;
+            case Editor editor:
+                editor.Text = text;
+                return true;
+        }
+        return false;
+    }
+
+    public bool Toggle(string text)
+    {
+        switch (FieldNamed(text, "switch") ?? FieldNamed(text, "checkbox"))
+        {
+            case Switch sw:
+                sw.IsToggled = !sw.IsToggled;
+                return true;
+            case CheckBox box:
+                box.IsChecked = !box.IsChecked;
+                return true;
+        }
+        return false;
+    }
+
+    public bool Pick(string field, string value)
+    {
+        if (FieldNamed(field, "picker") is not Picker picker) return false;
+        var items = (picker.ItemsSource?.Cast<object>() ?? picker.Items).ToList();
+        var index = items.FindIndex(i => Same(PickerText(picker, i), value));
+        if (index < 0) index = items.FindIndex(i => Contains(PickerText(picker, i), value));
+        if (index < 0) return false;
+        picker.SelectedIndex = index;
+        return true;
+    }
+
+    public bool Scan(string code)
+    {
+        if (Items().FirstOrDefault(i => i.Kind == "camera")?.Element is not CameraBarcodeReaderView camera) return false;
+        camera.Detect(code);
+        return true;
+    }
+
+    /// <summary>A tab of the shell's tab bar, or of a tab view on the page.</summary>
+    public bool Tab(string title)
+    {
+        if (window.Page is Shell { CurrentItem: { } bar } shell && bar.Items.FirstOrDefault(t => Same(t.Title, title)) is { } tab)
+        {
+            shell.CurrentItem = tab;
+            return true;
+        }
+        return Tap(title);
+    }
+
+    /// <summary>The field of that kind whose placeholder, title or label before it names it.</summary>
+    private Element FieldNamed(string name, string kind)
+    {
+        var items = Items();
+        var exact = items.FirstOrDefault(i => i.Kind == kind && (Same(i.Text.Split(':')[0], name) || Same(i.Text, name)));
+        if (exact != null) return exact.Element;
+        for (var i = 0; i < items.Count; i++)
+            if (items[i].Kind != kind && Contains(items[i].Text, name))
+                for (var j = i + 1; j < items.Count; j++)
+                    if (items[j].Kind == kind) return items[j].Element;
+        return items.FirstOrDefault(i => i.Kind == kind && Contains(i.Text, name))?.Element;
+    }
+
+    private static Item Find(List<Item> items, string text, string kind) =>
+        items.FirstOrDefault(i => i.Kind == kind && Same(i.Text, text))
+        ?? items.FirstOrDefault(i => i.Kind == kind && Contains(i.Text, text));
+
+    private static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
+    private static bool Contains(string a, string b) => a?.Contains(b.Trim(), StringComparison.OrdinalIgnoreCase) == true;
+
+    public static (string, string) Split(string text)
+    {
+        var i = text.IndexOf('=');
+        return i < 0 ? (text.Trim(), null) : (text[..i].Trim(), text[(i + 1)..].Trim());
+    }
+}

@@ -1,0 +1,109 @@
+using prilalin.lorremex.common.Dtos;
+using prilalin.lorremex.common.BleModel;
+using prilalin.lorremex.Features.Network.Wizard;
+using prilalin.lorremex.Features.Wallbox.Configuration;
+using prilalin.lorremex.Features.Wallbox.Wizard;
+using prilalin.lorremex.Features.Wallbox.Wizard.MasterSlave;
+using Xunit;
+
+namespace prilalin.lorremex.Tests;
+
+/// <summary>
+/// Input rules of the pairing wizard pages (part 001): the scanned code, the maximum current typed
+/// in ampere, the master/slave power and slave count, and the per-phase currents.
+/// </summary>
+public class PairingWizardRulesTests
+{
+    [Theory]
+    [InlineData("24DB070001;0123456789", "24DB070001", "0123456789")]
+    [InlineData("24DB070001\n0123456789", "24DB070001", "0123456789")]
+    [InlineData("SN=24DB070001;PUK=0123456789", "24DB070001", "0123456789")]
+    [InlineData("puk: 0123456789, serial: 24DB070001", "24DB070001", "0123456789")]
+    [InlineData("https://pair.example/add?sn=24DB070001&puk=0123456789", "24DB070001", "0123456789")]
+    public void ScannedCodeGivesSerialAndPuk(string code, string serial, string puk)
+    {
+        Assert.True(PairScanViewModel.TryReadCode(code, out var readSerial, out var readPuk));
+        Assert.Equal((serial, puk), (readSerial, readPuk));
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("24DB070001")]
+    [InlineData("SN=24DB070001")]
+    public void CodeWithoutBothFieldsIsRefused(string code)
+    {
+        Assert.False(PairScanViewModel.TryReadCode(code, out _, out _));
+    }
+
+    [Theory]
+    [InlineData("16", true, 16000u)]
+    [InlineData("6,5", true, 6500u)]
+    [InlineData(" 32.0 ", true, 32000u)]
+    [InlineData("-6", false, 0u)]
+    [InlineData("abc", false, 0u)]
+    [InlineData("", false, 0u)]
+    public void MaximumCurrentIsTypedInAmpere(string text, bool valid, uint milliampere)
+    {
+        Assert.Equal(valid, InstallationPageViewModel.TryParseAmpere(text, out var value));
+        Assert.Equal(milliampere, value);
+    }
+
+    /// <summary>
+    /// From the smallest supply of the grid type up to the network's supply, in W.
+    /// </summary>
+    [Theory]
+    [InlineData(false, 7400u, 2000u, 7400u)]
+    [InlineData(true, 22000u, 4500u, 22000u)]
+    [InlineData(true, 0u, 4500u, 150000u)]
+    [InlineData(false, 0u, 2000u, 15000u)]
+    public void MasterSlavePowerRange(bool threePhase, uint supply, uint min, uint max)
+    {
+        var network = new NetworkDto { NetworkAttributeDto = new NetworkAttributeDto { GridIsThreePhase = threePhase, SupplyMaxPower = supply } };
+
+        Assert.Equal((min, max), MasterSlaveConfigPowerViewModel.PowerRange(network));
+    }
+
+    /// <summary>
+    /// The slave count bounds the Modbus addresses 1..n, so it runs from the slaves already in the
+    /// network (at least one) to 247.
+    /// </summary>
+    [Theory]
+    [InlineData("0", 1, false)]
+    [InlineData("1", 1, true)]
+    [InlineData("2", 3, false)]
+    [InlineData("247", 1, true)]
+    [InlineData("248", 1, false)]
+    [InlineData("x", 1, false)]
+    public void SlaveCountRange(string text, int minSlaves, bool valid)
+    {
+        Assert.Equal(valid, MasterSlaveConfigPowerViewModel.IsSlaveNumberValid(text, minSlaves, out _));
+    }
+
+    [Fact]
+    public void SlaveCountCannotDropBelowTheSlavesInTheNetwork()
+    {
+        IWallboxDto Box(EVSEOperationgMode mode) => new WallboxDto { WallboxAttribute = new WallboxAttributeDto { OperationgMode = mode } };
+
+        Assert.Equal(1, MasterSlaveConfigPowerViewModel.MinSlaveNumber(new List<IWallboxDto>()));
+        Assert.Equal(2, MasterSlaveConfigPowerViewModel.MinSlaveNumber(new List<IWallboxDto>
+        {
+            Box(EVSEOperationgMode.MasterMode), Box(EVSEOperationgMode.SlaveMode), Box(EVSEOperationgMode.SlaveMode)
+        }));
+    }
+
+    /// <summary>
+    /// Each phase takes 7 A up to the supply split over three phases (22 kW gives 31 A).
+    /// </summary>
+    [Theory]
+    [InlineData("6", false)]
+    [InlineData("7", true)]
+    [InlineData("31", true)]
+    [InlineData("32", false)]
+    [InlineData("", false)]
+    public void PhaseCurrentRange(string text, bool valid)
+    {
+        var network = new NetworkDto { NetworkAttributeDto = new NetworkAttributeDto { GridIsThreePhase = true, SupplyMaxPower = 22000 } };
+
+        Assert.Equal(valid, SetupThreePhaseMasterSlaveViewModel.IsPhaseCurrentValid(text, SetupThreePhaseMasterSlaveViewModel.MaxPhaseCurrent(network), out _));
+    }
+}
