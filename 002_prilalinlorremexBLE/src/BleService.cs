@@ -1675,7 +1675,7 @@ public class BleService : IBleService
 
             // Dynamic load management is sent as on only when the wallbox supports this command
             // and the stored flag is set. Otherwise false is sent.
-            var canExecute = await _wallboxCommandsCompatibilityService.CanExecuteBleCommand(Sockets.Primary, netwb.Wallbox, DeviceCommand.SetISetModeConfigUrban, 0);
+            var canExecute = await _wallboxCommandsCompatibilityService.CanExecuteBleCommand(Sockets.CCS1, netwb.Wallbox, DeviceCommand.SetISetModeConfigUrban, 0);
 
             var isDynamicLoadManagementOn = canExecute && netwb.Wallbox.WallboxAttribute.IsDynamicLoadManagementOn;
 

@@ -14,7 +14,10 @@ namespace prilalin.lorremex.BLE
     {
         WiFi,
         Scenario,
-        MaxRechargePower
+        MaxRechargePower,
+        // Names the Wi-Fi page uses: the connection scenario alone, then the credentials.
+        OnlyWifiSsidParams = Scenario,
+        OnlyWifiCredentialsParams = WiFi
     }
 
     /// <summary>

@@ -1159,6 +1159,6 @@ public class BleServiceWrapper : IBleServiceWrapper
     /// </summary>
     public static CancellationTokenSource GetCancellationTokenSource(NetworkType networkType)
     {
-        return new CancellationTokenSource(networkType == NetworkType.SteadyPower ? BleServiceWrapperConsts.LongCancellationTokenTimeout : BleServiceWrapperConsts.MediumCancellationTokenTimeout);
+        return new CancellationTokenSource(networkType == NetworkType.Wallbox ? BleServiceWrapperConsts.LongCancellationTokenTimeout : BleServiceWrapperConsts.MediumCancellationTokenTimeout);
     }
 }

@@ -17,6 +17,10 @@ namespace prilalin.lorremex.common.BleModel
         /// SmartTariffPause follows as 101; members above run 0 to 10 implicitly.
         /// </summary>
         ScheduledPause = 100,
-        SmartTariffPause
+        SmartTariffPause,
+        /// <summary>
+        /// A favourite wallbox that now belongs to a network the user is not in.
+        /// </summary>
+        DifferentNetwork
     }
 }

@@ -110,5 +110,8 @@ namespace prilalin.lorremex.common.Constants
         WriteHardwareDone = WriteParametersWithSettingsDone,
         WriteSelectedOperatingModeDone = WriteOperatingModeDone,
         WriteTokenDone = SetDoubleThingsboardTokensDone,
+        // Names the app's pages use: a failed connection.
+        Failed = ConnectionFailure,
+        ChargingEnded = ConnectionError,
     }
 }

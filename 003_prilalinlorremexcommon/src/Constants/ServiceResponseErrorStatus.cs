@@ -188,5 +188,7 @@ namespace prilalin.lorremex.common.Constants
         EvseIsChargingCannotUpdate = 318,
         ObjectNotExist = NoUserFound,
         UserAlreadyInNetwork = UserIsAlreadyInNetwork,
+        CannotDeleteYourselfFromNetwork = 85,
+        CannotDeleteYourselfFromWallbox = 86,
     }
 }

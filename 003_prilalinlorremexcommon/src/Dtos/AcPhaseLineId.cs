@@ -13,4 +13,5 @@ public enum AcPhaseLineId
     L1 = PhaseL1,
     L2 = PhaseL2,
     L3 = PhaseL3,
+    None = Unconnected,
 }

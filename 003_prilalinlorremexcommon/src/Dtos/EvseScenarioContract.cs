@@ -53,4 +53,12 @@ public enum DeviceParameter
     OtaPsEnable34 = SupplyGridCurrentExtendedRangeSensorOn,
     DryContact = DryContactConfig,
     ExternalChargingCurrent = MaxRechargePower,
+    // Names the app's pages use.
+    ThreePhaseAutoSwitch = ThreePhaseAutoSwitchOn,
+    DryContactMode = DryContactConfig,
+    DryContactType = DryContactConfig,
+    GridCurrentRangeSelection = SupplyGridCurrentExtendedRangeSensorOn,
+    SleepMode = 8,
+    PM02T100 = 9,
+    HelixSwitch = 10,
 }

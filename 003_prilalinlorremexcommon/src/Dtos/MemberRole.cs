@@ -8,4 +8,6 @@ public enum MemberRole
     Administrator,
     BaseMember,
     Admin = Administrator,
+    AdminNetworkMember = Administrator,
+    BaseNetworkMember = BaseMember,
 }

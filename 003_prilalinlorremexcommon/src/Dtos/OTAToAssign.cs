@@ -8,5 +8,9 @@ public enum OtaToAssign
     None = 0,
     LastPrilalin,
     Cpo,
-    CurrentOfWb
+    CurrentOfWb,
+    // Names the app's pages use: the manufacturer's latest firmware, or the operator's.
+    Factory = LastPrilalin,
+    Prilalin = LastPrilalin,
+    SaftCharge = Cpo
 }

@@ -12,4 +12,5 @@ public enum Sockets
     Right = Secondary,
     Socket1 = Primary,
     Socket2 = Secondary,
+    CCS1 = Primary,
 }

@@ -12,6 +12,10 @@ public enum DownloadTrigger
     // The full download App runs when the Internet returns; the blocking page waits for it.
     UserAccess = ConnectionRetrived,
     Download = ConnectionRetrived,
+    // The firmware an OCPP provider needs, downloaded on demand from the OCPP configuration page.
+    Ocpp = WbFwOnDemand,
+    // Firmware downloaded on demand from the firmware list; the networks page refreshes after it.
+    Ota = WbFwOnDemand,
 }
 
 public interface IDownloadService

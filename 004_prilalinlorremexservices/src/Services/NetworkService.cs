@@ -505,11 +505,14 @@ public partial class NetworkService : INetworkService
         if (_connectionService.IsDisconnected())
             throw new ConnectivityException();
 
+        // The user's chargers are read while the network still exists (a deleted network has no
+        // charger list); their firmware is dropped only after the server deletion succeeds.
+        var myWallboxes = await GetMyWallboxInNetworkByUidAsync(networkUid);
+
         await _networkApiResource.DeleteNetwork(networkUid);
 
-        // The firmware cleanup runs after the server deletion and looks up the user's chargers in
-        // that network.
-        await DeleteUpdateableFirmwareIfNeeded(networkUid);
+        foreach (var wallbox in myWallboxes)
+            await _updateableFirmwaresRepository.DeleteUpdateableFirmwareIfNeeded(wallbox.SerialNumber);
 
         _weakEventManager.RaiseEvent(this, new StringEventArgs(networkUid), nameof(OnNetworkDeleted));
     }

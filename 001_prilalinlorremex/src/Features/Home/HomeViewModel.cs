@@ -154,7 +154,7 @@ public partial class HomeViewModel : BaseViewModel
         try
         {
             // Only OTA-triggered downloads refresh the list, and nothing is fetched while offline.
-            if (e.Trigger != DownloadTrigger.Ota) return;
+            if (e.DownloadTrigger != DownloadTrigger.Ota) return;
             if (ConnectionService.IsDisconnected()) return;
 
             await InnerRefreshNetworkList();

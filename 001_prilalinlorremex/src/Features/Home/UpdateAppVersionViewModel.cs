@@ -16,6 +16,15 @@ public partial class UpdateAppVersionViewModel(ISendMessages sender, IConnection
         await InnerGoToStore();
     }
 
+    public override Task OnNavigatedTo(object parameters)
+    {
+        // The app cannot be used until it is updated, so there is nowhere to go back to.
+        HasBackButton = false;
+        return base.OnNavigatedTo(parameters);
+    }
+
+    public override Task NavigateBack() => Task.CompletedTask;
+
     private async Task InnerGoToStore()
     {
         // Every platform other than Android gets the App Store link.

@@ -50,7 +50,7 @@ public class BlockingPageViewModel : BaseViewModel
     /// </summary>
     private async void OnDownloadCompleted(object sender, DownloadTriggerEventArgs e)
     {
-        if (e.Trigger == DownloadTrigger.Download) //Timer after load, normal operation...no execution not necessary
+        if (e.DownloadTrigger == DownloadTrigger.Download) //Timer after load, normal operation...no execution not necessary
         {
             //Caso: se stà scaricando e il dispositivo si disconnette. In questo caso scatta l'evento di download
             // senza che però sia stato scaricato nulla.

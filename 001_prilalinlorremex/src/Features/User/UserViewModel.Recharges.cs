@@ -368,20 +368,20 @@ public partial class UserViewModel
             x.EvseInfoBoxEvseNameVisible = true;
             x.AuthenticationStatusString = x.AuthenticationStatus switch
             {
-                AuthenticationStatus.NoAuth => Localizator.Instance["SessionsNoAuth"],
-                AuthenticationStatus.MySession => Localizator.Instance["SessionsMySession"],
-                AuthenticationStatus.OtherSession => Localizator.Instance["SessionsAuthByOther"],
+                AuthenticationStatus.Unknown => Localizator.Instance["SessionsNoAuth"],
+                AuthenticationStatus.Me => Localizator.Instance["SessionsMySession"],
+                AuthenticationStatus.SomeoneElse => Localizator.Instance["SessionsAuthByOther"],
                 _ => x.AuthenticationStatusString
             };
             x.SessionTypeString = x.SessionType switch
             {
-                SessionType.SessionUnknown => Localizator.Instance["SessionsNoAuth"],
-                SessionType.SessionFromApp => Localizator.Instance["SessionTypeAuthWithApp"],
-                SessionType.SessionFromKey => Localizator.Instance["SessionTypeKey"],
-                SessionType.SessionFromRFID => Localizator.Instance["SessionTypeRFID"],
-                SessionType.SessionFromAppWithRFID => Localizator.Instance["SessionTypeAuthWithRFID"],
-                SessionType.SessionAutostart => Localizator.Instance["SessionTypeAutostartOn"],
-                SessionType.SessionObsoleteApp => Localizator.Instance["SessionTypeObsoleteApp"],
+                SessionType.SessionTypeUnknown => Localizator.Instance["SessionsNoAuth"],
+                SessionType.SessionTypeAuthWithApp => Localizator.Instance["SessionTypeAuthWithApp"],
+                SessionType.SessionTypeKey => Localizator.Instance["SessionTypeKey"],
+                SessionType.SessionTypeRFID => Localizator.Instance["SessionTypeRFID"],
+                SessionType.SessionTypeAuthWithRFID => Localizator.Instance["SessionTypeAuthWithRFID"],
+                SessionType.SessionTypeAutostartOn => Localizator.Instance["SessionTypeAutostartOn"],
+                SessionType.SessionTypeObsoleteApp => Localizator.Instance["SessionTypeObsoleteApp"],
                 _ => null
             };
         }

@@ -133,14 +133,19 @@ public partial class UserViewModel : BaseViewModel
         }
     }
 
+    partial void OnSelectedViewIndexChanged(int value)
+    {
+        // The tab headers follow at once, even while the previous tab is still loading.
+        for (var i = 0; i < Tabs.Count; i++)
+        {
+            Tabs[i].IsSelected = i == value;
+        }
+    }
+
     [RelayCommand(AllowConcurrentExecutions = false)]
     private async Task TabView_SelectedIndexChanged(int index)
     {
         SelectedViewIndex = index;
-        for (var i = 0; i < Tabs.Count; i++)
-        {
-            Tabs[i].IsSelected = i == index;
-        }
 
         // Leaving the sessions ends a selection started there.
         if (!IsTransactionSelected && IsSelectionMode)

@@ -76,7 +76,7 @@ public partial class VehicleSchedulePopupViewModel : BasePopupViewModel
 
     partial void OnTimeChanged(TimeSpan? value)
     {
-        if (!_isLoadingDay)
+        if (!_isLoadingDay && OrderedDays != null)
         {
             _settings[SelectedDay].Time = value;
         }
@@ -84,7 +84,7 @@ public partial class VehicleSchedulePopupViewModel : BasePopupViewModel
 
     partial void OnPercentageChanged(long? value)
     {
-        if (!_isLoadingDay)
+        if (!_isLoadingDay && OrderedDays != null)
         {
             _settings[SelectedDay].Percentage = value;
         }

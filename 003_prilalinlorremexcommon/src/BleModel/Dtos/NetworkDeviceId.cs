@@ -10,5 +10,9 @@ public enum NetworkDeviceId
     Lan3,
     Usb0,
     Wlan0,
-    Br0
+    Br0,
+    // The device that carries each internet connection.
+    WanEthernet,
+    WanWifi,
+    WanMobile
 }

@@ -10,4 +10,6 @@ public enum EcoModeType
     ScheduledCharging,        // 2
     SmartTariff,       // 3
     Scheduled = ScheduledCharging,
+    Off = Nothing,
+    Schedule = ScheduledCharging,
 }

@@ -30,4 +30,19 @@ public enum NetworkType
     EXTERNAL_MASTER = ExternalMaster,
     POWER_SHARING = SteadyPower,
     STEADY_POWER = SteadyPower,
+    // Names the network pages use
+    NoType = NoWallbox,
+    Optimized = MasterSlave,
+    Scalable = SteadyPower,
+    Customized = PowerManagementEnabled,
+    SmartMeter = PowerManagementEnabled,
+    Master = MasterSlave,
+    MasterSlaveV2 = MasterSlave,
+    Balanced = SteadyPower,
+    // Layouts with no counterpart above
+    Type1 = 5,
+    Scheduled = 6,
+    NotFound = 7,
+    LocalMaster = 8,
+    Wallbox = SteadyPower,
 }

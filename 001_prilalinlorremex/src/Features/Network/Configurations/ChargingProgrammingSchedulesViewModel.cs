@@ -66,10 +66,9 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
             // The self-consumption option appears only for smart-meter networks with
             // photovoltaics.
             IsChoiceSelfConsumptionVisible = inputParameter.NetworkDto.NetworkAttributeDto.NetworkType == NetworkType.SmartMeter && inputParameter.NetworkDto.NetworkAttributeDto.IsPhotovoltaic;
-            // This reads the visibility set above, so it must come after it. Single() throws
-            // unless there is exactly one wallbox, and that exception goes to
-            // ManageExceptionAsync.
-            IsChoiceSelfConsumptionDisabled = !IsChoiceSelfConsumptionVisible || inputParameter.Wallboxes.Single().WallboxAttribute.EcoModeEnabled;
+            // This reads the visibility set above, so it must come after it. Any wallbox with its
+            // eco mode on disables the choice (for one wallbox, the same as reading that one).
+            IsChoiceSelfConsumptionDisabled = !IsChoiceSelfConsumptionVisible || inputParameter.Wallboxes.Any(x => x.WallboxAttribute.EcoModeEnabled);
             SetInitialValues(inputParameter.Schedules, inputParameter.NetworkDto.NetworkAttributeDto.SelfConsumptionEnabledOutOfTimeSlot);
         }
         catch (Exception ex)
@@ -250,7 +249,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
     private async Task InnerSaveNewRangeHour()
     {
         // The end must be after the start and cannot be 00:00, so no slot can run up to midnight.
-        if (NewStart >= NewEnd || NewEnd is null || NewEnd == TimeSpan.Zero)
+        if (!IsRangeValid(NewStart, NewEnd))
         {
             await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["WallboxScheduleSelectTimeError"], Localizator.Instance["Ok"]);
             return;
@@ -328,7 +327,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
     /// returns false, and so does 07:00–12:00, which encloses it. A new 06:00–07:00 or 10:30–11:00
     /// returns true.
     /// </summary>
-    private static bool VerifyRangesTimeOverlapping(TimeSpan oldStart, TimeSpan oldEnd, TimeSpan newStart,
+    public static bool VerifyRangesTimeOverlapping(TimeSpan oldStart, TimeSpan oldEnd, TimeSpan newStart,
         TimeSpan newEnd)
     {
         if (newStart >= oldStart && newStart <= oldEnd)
@@ -339,5 +338,39 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
         // A start inside the old range was handled above. So a later start here must also fall
         // after oldEnd, and an earlier start passes only if it ends strictly before oldStart.
         return newStart > oldStart || newEnd < oldStart;
+    }
+
+    /// <summary>
+    /// A new range needs a start before its end, and an end other than 00:00. For example
+    /// 08:00–10:00 is valid; 10:00–08:00, 08:00–08:00 and 22:00–00:00 are not.
+    /// </summary>
+    public static bool IsRangeValid(TimeSpan? start, TimeSpan? end)
+    {
+        return !(start >= end || end is null || end == TimeSpan.Zero);
+    }
+
+    /// <summary>
+    /// Shows the ranges of the selected day: each filled slot with its times, the add button
+    /// while a slot is free, and whether any day of the week holds a range.
+    /// </summary>
+    private void RechargeValues()
+    {
+        var day = NewWeekSchedules[SelectedDay];
+
+        Start1 = day.Start1;
+        End1 = day.End1;
+        ShowRange1 = day.Start1.HasValue;
+
+        Start2 = day.Start2;
+        End2 = day.End2;
+        ShowRange2 = day.Start2.HasValue;
+
+        Start3 = day.Start3;
+        End3 = day.End3;
+        ShowRange3 = day.Start3.HasValue;
+
+        ShowAddRangeHour = false;
+        ShowAddButton = !day.Start3.HasValue;
+        HasRanges = NewWeekSchedules.GetActiveSchedules().Count > 0;
     }
 }

@@ -17,6 +17,8 @@ public partial class AddRfidPage : BasePage
             {
                 handler.PlatformView.PerformClick();
             }
+#else
+            pickerUser.Focus();
 #endif
         };
     }

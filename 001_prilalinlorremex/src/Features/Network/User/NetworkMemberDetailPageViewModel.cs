@@ -59,10 +59,12 @@ public partial class NetworkMemberDetailPageViewModel : BaseViewModel
 
     public NetworkMemberDetailPageViewModel(ISendMessages sender, IConnectionService connectionService,
         IWallboxService wallboxService, INetworkService networkService, IMaintenanceService maintenanceService,
-        IDeviceProfileService deviceProfileService, IRfidService rfidService, ISecureStorageHelper secureStorageHelper)
+        IDeviceProfileService deviceProfileService, IRfidService rfidService, ISecureStorageHelper secureStorageHelper,
+        IEvseService evseService)
         : base(sender, connectionService)
     {
         _wallboxService = wallboxService;
+        _evseService = evseService;
         _networkService = networkService;
         _maintenanceService = maintenanceService;
         _deviceProfileService = deviceProfileService;

@@ -12,10 +12,14 @@ public partial class NewNetworkMemberPage : BasePage
         {
             // The picker is hidden, so tapping its native view opens it; without a handler,
             // nothing opens.
+#if ANDROID
             if (typepicker.Handler is IPickerHandler handler)
             {
                 ((Android.Views.View)handler.PlatformView).PerformClick();
             }
+#else
+            typepicker.Focus();
+#endif
         };
     }
 }

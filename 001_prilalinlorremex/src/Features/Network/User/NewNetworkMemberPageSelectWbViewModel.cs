@@ -58,8 +58,8 @@ namespace prilalin.lorremex.Features.Network.User
                 var configParameters = (SelectWbPageDto)parameters;
                 // Edits go to the first collection and back returns the second, so closing with
                 // back hands over the list as it arrived.
-                SelectedWallboxesDataSource = new ObservableCollection<SelectableWallboxDto>(configParameters.SelectedWallboxes.DeepCopy());
-                SelectedWallboxesDataSourceInput = new ObservableCollection<SelectableWallboxDto>(configParameters.SelectedWallboxes.DeepCopy());
+                SelectedWallboxesDataSource = new ObservableCollection<SelectableWallboxDto>(CopyOf(configParameters.SelectedWallboxes));
+                SelectedWallboxesDataSourceInput = new ObservableCollection<SelectableWallboxDto>(CopyOf(configParameters.SelectedWallboxes));
                 WallboxListIsEmpty = !configParameters.SelectedWallboxes.SafeAny();
                 // Set before AllSelected so that loading the initial state does not overwrite each
                 // wallbox's own IsSelected; the finally block clears it again.
@@ -84,6 +84,15 @@ namespace prilalin.lorremex.Features.Network.User
             // Only user toggles reach here; the initial load is skipped by the flag.
             if(PreventAllSelectedTrigger) return;
             SelectedWallboxesDataSource.ToList().ForEach(x => x.IsSelected = AllSelected);
+        }
+
+        /// <summary>
+        /// New items with the same values, so ticks made in the popup do not reach the caller's
+        /// list until it is returned.
+        /// </summary>
+        private static IEnumerable<SelectableWallboxDto> CopyOf(IEnumerable<SelectableWallboxDto> wallboxes)
+        {
+            return wallboxes.Select(x => new SelectableWallboxDto(x.WallboxType, x.SerialNumber, x.WallboxName, x.Network, x.IsSelected)).ToList();
         }
     }
 }

@@ -53,7 +53,8 @@ namespace prilalin.lorremex.Features.Network.User
                         x.WallboxType,
                         x.SerialNumber,
                         x.WallboxAttribute.WallboxName,
-                        Network.NetworkAttributeDto.DisplayName));
+                        Network.NetworkAttributeDto.DisplayName,
+                        false));
             }
             catch (Exception e)
             {

@@ -14,8 +14,12 @@ namespace prilalin.lorremex.Features.Network.Wizard
             {
                 // The Picker is hidden in XAML, so the tappable field opens the native dialog by
                 // clicking its platform view; before the handler exists this does nothing.
+#if ANDROID
                 if (picker.Handler is Microsoft.Maui.Handlers.IPickerHandler pickerHandler)
                     pickerHandler.PlatformView.PerformClick();
+#else
+                picker.Focus();
+#endif
             };
         }
 

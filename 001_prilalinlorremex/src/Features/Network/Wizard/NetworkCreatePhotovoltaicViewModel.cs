@@ -12,7 +12,6 @@ using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.services.Services;
 using Microsoft.Extensions.Logging;
-using Microsoft.IdentityModel.Tokens;
 
 namespace prilalin.lorremex.Features.Network.Wizard;
 
@@ -302,7 +301,7 @@ public partial class NetworkCreatePhotovoltaicViewModel : BaseViewModel
             return;
         }
 
-        if (Wallboxes.IsNullOrEmpty())
+        if (!Wallboxes.SafeAny())
         {
             return;
         }

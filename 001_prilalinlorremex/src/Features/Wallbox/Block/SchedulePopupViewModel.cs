@@ -246,7 +246,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
     /// inclusive, is rejected. With old 08:00–10:00: 10:00–11:00 and 06:00–08:00 are rejected,
     /// while 06:00–07:59 and 10:01–12:00 are accepted.
     /// </summary>
-    private static bool VerifyRangesTimeOverlapping(TimeSpan oldStart, TimeSpan oldEnd, TimeSpan newStart, TimeSpan newEnd)
+    public static bool VerifyRangesTimeOverlapping(TimeSpan oldStart, TimeSpan oldEnd, TimeSpan newStart, TimeSpan newEnd)
     {
         if (newStart >= oldStart && newStart <= oldEnd)
         {
@@ -386,4 +386,27 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
         };
 
     private async Task InnerCancelAsync() => await Popup.CloseAsync(null);
+
+    /// <summary>
+    /// Loads the selected day's ranges into the editor: the times, which range rows show, and
+    /// whether another range can be added. The add-range editor starts closed.
+    /// </summary>
+    private void RechargeValues()
+    {
+        var day = NewWeekSchedules[SelectedDay];
+        Start1 = day.Start1;
+        End1 = day.End1;
+        Start2 = day.Start2;
+        End2 = day.End2;
+        Start3 = day.Start3;
+        End3 = day.End3;
+        ShowRange1 = day.Start1 is not null;
+        ShowRange2 = day.Start2 is not null;
+        ShowRange3 = day.Start3 is not null;
+        HasRanges = NewWeekSchedules.GetActiveSchedules().Count > 0;
+        ShowAddRangeHour = false;
+        ShowAddButton = day.Start3 is null;
+        NewStart = TimeSpan.Zero;
+        NewEnd = TimeSpan.Zero;
+    }
 }

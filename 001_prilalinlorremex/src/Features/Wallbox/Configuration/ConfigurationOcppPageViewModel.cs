@@ -15,7 +15,6 @@ using prilalin.lorremex.Helpers;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.services.Helpers;
 using prilalin.lorremex.services.Services;
-using Microsoft.IdentityModel.Tokens;
 using Microsoft.Maui.ApplicationModel;
 using Serilog;
 using System;
@@ -212,7 +211,7 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration
         /// </summary>
         private async Task<bool> UpdateWallboxToCpoVersion(IWallboxDto preEditWb)
         {
-            if (CurrentCpo == null || string.IsNullOrWhiteSpace(OcppServer) || string.IsNullOrWhiteSpace(OcppId))
+            if (!IsOcppConfigurationComplete(CurrentCpo, OcppServer, OcppId))
                 throw new ValidationException(Localizator.Instance[nameof(AppResources.ValidationOcppConfig)]);
 
             var cpoOta = CurrentCpo.GetOtaBySerial(WallboxDto.SerialNumber);
@@ -281,6 +280,13 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration
         }
 
         /// <summary>
+        /// OCPP on needs a provider, a server and the main OCPP ID; a blank or whitespace-only
+        /// field is refused. The server is not checked for a URL form.
+        /// </summary>
+        public static bool IsOcppConfigurationComplete(CpoDto cpo, string ocppServer, string ocppId) =>
+            cpo != null && !string.IsNullOrWhiteSpace(ocppServer) && !string.IsNullOrWhiteSpace(ocppId);
+
+        /// <summary>
         /// An update is needed when the ESP and STM pair is below the provider's OTA versions.
         /// </summary>
         private static bool NeedToUpdateWallbox(string esp, string stm, OtaDto cpoOta) => !OtaHelper.IsGreaterOrEqualOtaVersion(esp, stm, cpoOta.VersionEsp, cpoOta.VersionStm);
@@ -304,7 +310,7 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration
         private async Task NormalizeCpos()
         {
             // With no providers, the user is warned and the page is closed. CpoNames stays unset.
-            if (CpoDtos.IsNullOrEmpty())
+            if (!CpoDtos.SafeAny())
             {
                 await DisplayAlert(
                     Localizator.Instance[nameof(AppResources.Warning)],

@@ -87,6 +87,9 @@ public partial class WallboxConfigurationDetailsPageViewModel:BaseViewModel
         // The confirmation appears only when the popup reports success.
         if (changeNameSuccess)
         {
+            // The popup renamed this same wallbox object, whose attributes raise no change
+            // notification, so the bound name is read again.
+            OnPropertyChanged(nameof(WallboxDto));
             await DisplayAlert(Localizator.Instance["Info"],Localizator.Instance["WallboxNameUpdated"],Localizator.Instance["Ok"]);
         }
     }
@@ -95,7 +98,7 @@ public partial class WallboxConfigurationDetailsPageViewModel:BaseViewModel
     {
         // A missing expiry shows the localized "NA". Otherwise "d" formats the date in the short
         // date pattern of the current culture.
-        WarrantyLabel = WallboxDto.WallboxAttribute.WarrantyExpiration is null? Localizator.Instance["NA"] :  WallboxDto.WallboxAttribute.WarrantyExpiration.Value.ToString("d",common.LorraLor.CurrentCulture);
+        WarrantyLabel = WallboxDto.WallboxAttribute.WarrantyExpiration is null? Localizator.Instance["NA"] :  WallboxDto.WallboxAttribute.WarrantyExpiration.Value.ToString("d",common.PrilalinSettings.CurrentCulture);
     }
     #endregion
 }

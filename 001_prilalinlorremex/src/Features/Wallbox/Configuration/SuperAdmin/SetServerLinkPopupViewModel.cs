@@ -2,10 +2,12 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.BLE.ConnectionWrapper;
 using prilalin.lorremex.common;
+using prilalin.lorremex.common.Constants;
 using prilalin.lorremex.Dto;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.repositories;
 using prilalin.lorremex.services.Services;
+using Microsoft.Extensions.Logging;
 
 namespace prilalin.lorremex.Features.Wallbox.Configuration.SuperAdmin
 {
@@ -17,6 +19,11 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.SuperAdmin
 
         [ObservableProperty]
         private string _serialNumber;
+
+        [ObservableProperty]
+        private string _serverLink;
+
+        private SetServerLinkPopupDto _info;
 
         /// <summary>
         /// While a save is running the command cannot execute, so repeated taps do not start
@@ -50,8 +57,55 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.SuperAdmin
             // SerialNumber is read.
             var info = (SetServerLinkPopupDto)data;
             SerialNumber = info.SerialNumber;
+            _info = info;
             
             return base.OnNavigatedTo(info);
+        }
+
+        /// <summary>
+        /// Writes the link over Bluetooth and closes the popup once the wallbox confirmed it; the
+        /// superadmin page then reads the link back. A blank or malformed link is refused before
+        /// anything is written.
+        /// </summary>
+        private async Task InnerSetServerLink()
+        {
+            if (!Uri.TryCreate(ServerLink?.Trim(), UriKind.Absolute, out _))
+            {
+                await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["ServerLinkNotValid"], Localizator.Instance["Ok"]);
+                return;
+            }
+
+            try
+            {
+                IsBusy = true;
+                if (!_bleServiceWrapper.IsConnectedTo(SerialNumber))
+                {
+                    await ConnectToWb();
+                    if (!_bleServiceWrapper.IsConnectedTo(SerialNumber))
+                    {
+                        return;
+                    }
+                }
+
+                using var cts = new CancellationTokenSource(BleServiceWrapperConsts.DefaultCancellationTokenTimeout);
+                var result = await _bleServiceWrapper.WriteServerLink(ServerLink.Trim(), cts);
+                if (result.State != ChargerServiceState.ServerLinkWritten)
+                {
+                    _logger.LogError("{@Method} {@State} {@Message}", nameof(IBleServiceWrapper.WriteServerLink), result.State, result.ErrorMessage);
+                    await DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["ErrorCommunicationBluetooth"], Localizator.Instance["Ok"]);
+                    return;
+                }
+
+                await Popup.CloseAsync(_info);
+            }
+            catch (Exception e)
+            {
+                await ManageExceptionAsync(e);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         private async Task ConnectToWb()
@@ -65,21 +119,21 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.SuperAdmin
 
             switch (response.State)
             {
-                case Constants.ChargerServiceState.Connected:
+                case ChargerServiceState.Connected:
                     isWallboxConnected = true;
 
                     break;
-                case Constants.ChargerServiceState.Error:
+                case ChargerServiceState.Error:
                     await ManageExceptionAsync(new Exception(response.ErrorMessage));
 
                     await NavigateBack();
 
                     break;
-                case Constants.ChargerServiceState.ManuallyDisconnected:
+                case ChargerServiceState.Disconnected:
                     break;
             }
 
-            // Every state except Connected ends here, including Error and ManuallyDisconnected, so
+            // Every state except Connected ends here, including Error and Disconnected, so
             // an Error response reports its message and then also shows this warning.
             if (!isWallboxConnected)
             {

@@ -115,19 +115,19 @@ public partial class SuperadminConfigurationViewModel : BaseViewModel
     {
         var isWallboxConnected = false;
 
-        // CS_NOT_FOUND and unknown states fall through without an error dialog; only a Bluetooth
+        // NotFound and unknown states fall through without an error dialog; only a Bluetooth
         // error is routed to ManageExceptionAsync before the warning.
         var result = await ConnectToDevice(_bleServiceWrapper, await CreateConnectionRequest(_wallboxRepository, serialNumber));
 
         switch (result.State)
         {
-            case ChargerServiceState.CS_SUCCESS:
+            case ChargerServiceState.Success:
                 isWallboxConnected = true;
                 break;
-            case ChargerServiceState.CS_BLUETOOTH_ERROR:
+            case ChargerServiceState.Error:
                 await ManageExceptionAsync(new Exception(result.ErrorMessage));
                 break;
-            case ChargerServiceState.CS_NOT_FOUND:
+            case ChargerServiceState.NotFound:
             default:
                 break;
         }
@@ -165,6 +165,31 @@ public partial class SuperadminConfigurationViewModel : BaseViewModel
         AbortConnection();
         await PushHelper.ShowSetServerLinkPopup(this, SetServerLinkPopupDto.Create(WallboxDto.SerialNumber));
         TbServerLink = await GetWbServerLink();
+    }
+
+    /// <summary>
+    /// The server link as the wallbox holds it; when the wallbox does not answer, the "NA" text
+    /// is shown instead of a stale link.
+    /// </summary>
+    private async Task<string> GetWbServerLink()
+    {
+        try
+        {
+            using var cts = new CancellationTokenSource(BleServiceWrapperConsts.DefaultCancellationTokenTimeout);
+            var result = await _bleServiceWrapper.ReadServerLinkAsync(cts);
+            if (result.State == ChargerServiceState.ServerLinkRead)
+            {
+                return result.Result;
+            }
+
+            _logger.LogError("{@Method} {@State} {@Message}", nameof(IBleServiceWrapper.ReadServerLinkAsync), result.State, result.ErrorMessage);
+        }
+        catch (TimeoutException e)
+        {
+            _logger.LogError("{@Exception}", e);
+        }
+
+        return Localizator.Instance["NA"];
     }
 
     private void BleService_DeviceConnectionLost(object sender, EventArgs e)

@@ -15,41 +15,24 @@ namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews.ConfigurationV
 
 public partial class UrbanConfigurationViewModel : BaseConfigurationViewModel<UrbanConfigurationViewModel>, IConfigurationViewModel
 {
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private UserDto user;
 
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canConfigureMs;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canEditWiFi;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canEditOcpp;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canEditSuperAdmin;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty]
     private bool canEditAdvancedConfiguration;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canEditAutoUpdate;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canDeleteWb;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canEditSccLimit;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canEditBlockWb;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool isWallboxSlave;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool isMasterAndSlave;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool isExternalMaster;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool isSteadyPower;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool canConfigureParameters;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private bool isAdmin;
-    [property: ExcludeFromCodeCoverage]
     [ObservableProperty] private BleConnectionInfoDto bleConnectionInfoDto;
 
     public UrbanConfigurationViewModel(IWallboxDto wallboxDto, NetworkDto networkDto, bool isAdmin, UserDto user, BleConnectionInfoDto bleConnectionInfoDto)

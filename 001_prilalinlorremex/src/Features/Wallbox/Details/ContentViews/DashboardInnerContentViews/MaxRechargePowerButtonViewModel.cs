@@ -88,12 +88,14 @@ public partial class MaxRechargePowerButtonViewModel : ObservableObject
                 new WallboxDto
                 {
                     SerialNumber = WallboxDto.SerialNumber,
+                    // The write checks the firmware of this device profile.
+                    WallboxType = WallboxDto.WallboxType,
                     WallboxAttribute = WallboxDto.WallboxAttribute
                 });
                 
             networkWallboxDto.Wallbox.WallboxAttribute.MaxRechargePower = maxRechargePower;
             
-            await _bleServiceWrapper.WriteParametersWithSettingsAsync(networkWallboxDto, BLE.ParametersSettings.PowerLimit, cts);
+            await _bleServiceWrapper.WriteParametersWithSettingsAsync(networkWallboxDto, BLE.ParametersSettings.MaxRechargePower, cts);
         }
     }
     /// <summary>
