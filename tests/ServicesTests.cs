@@ -65,6 +65,7 @@ public class ServicesTests
     [InlineData("23DB070001", "2882545376", true)]
     [InlineData("23db070001 ", " 2882545376", true)]
     [InlineData("23DB070002", "0853112666", true)]
+    [InlineData("23DB071040", "0000504855", true)]
     [InlineData("23DB070001", "2882545377", false)]
     public void PukMustBeTheCrc32OfTheSerial(string serial, string puk, bool expected)
     {

@@ -278,7 +278,7 @@ public class WallboxService : IWallboxService
         var crcValue = Crc32Algorithm.Compute(Encoding.ASCII.GetBytes(serial));
         var crc32Str = crcValue.ToString();
 
-        for (int i = 0; i < 10 - crc32Str.Length; i++)
+        while (crc32Str.Length < 10)
         {
             crc32Str = "0" + crc32Str;
         }
