@@ -7,6 +7,8 @@
 using System.Reflection;
 using Backend;
 using HarmonyLib;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Handlers;
 using Microsoft.Extensions.DependencyInjection;
 using prilalin.lorremex;
 using prilalin.lorremex.repositories;
@@ -153,6 +155,20 @@ public class Phone : IPlatformApplication
         return screen;
     }
 
+    private Page _shown;
+
+    /// <summary>A page that comes on screen appears, as a renderer would make it, and the one it
+    /// covers disappears.</summary>
+    private bool ShowCurrentPage()
+    {
+        var page = _screen.CurrentPage;
+        if (page == _shown) return false;
+        _shown?.SendDisappearing();
+        _shown = page;
+        page?.SendAppearing();
+        return true;
+    }
+
     /// <summary>Waits until the UI thread has had nothing to do for a while and no loader shows.</summary>
     public async Task SettleAsync()
     {
@@ -162,7 +178,9 @@ public class Phone : IPlatformApplication
         {
             await Task.Delay(100);
             var busy = _ui.IsBusy || CommunityToolkit.Maui.Views.Popup.OpenPopups.Any(p => p.GetType().Name == "LoadingView");
-            quiet = busy ? 0 : quiet + 1;
+            var changed = false;
+            if (!busy) await _ui.Run(() => changed = ShowCurrentPage());
+            quiet = busy || changed ? 0 : quiet + 1;
         }
     }
 

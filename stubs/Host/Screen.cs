@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Reflection;
 using CommunityToolkit.Maui.Behaviors;
+using Microsoft.Maui.Controls.Internals;
 using CommunityToolkit.Maui.Views;
 using ZXing.Net.Maui.Controls;
 
@@ -60,7 +61,11 @@ public class Screen(Window window)
         {
             var page = window.Page;
             if (page?.Navigation.ModalStack.LastOrDefault() is Page modal) page = modal;
-            return page is Shell shell ? shell.CurrentPage ?? shell : page;
+            if (page is not Shell shell) return page;
+            // No renderer asks the shell for its content, so the shown section's page is made here.
+            if (shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
+                content.GetOrCreateContent();
+            return shell.CurrentPage ?? shell;
         }
     }
 
@@ -290,10 +295,15 @@ public class Screen(Window window)
         var items = Items();
         var exact = items.FirstOrDefault(i => i.Kind == kind && (Same(i.Text.Split(':')[0], name) || Same(i.Text, name)));
         if (exact != null) return exact.Element;
-        for (var i = 0; i < items.Count; i++)
-            if (items[i].Kind != kind && Contains(items[i].Text, name))
-                for (var j = i + 1; j < items.Count; j++)
-                    if (items[j].Kind == kind) return items[j].Element;
+        // Else the field of that kind nearest to the label that names it, after it first.
+        var label = items.FindIndex(i => i.Kind != kind && Contains(i.Text, name));
+        if (label >= 0)
+        {
+            var after = items.FindIndex(label, i => i.Kind == kind);
+            var before = items.FindLastIndex(label, i => i.Kind == kind);
+            var nearest = after < 0 ? before : before < 0 || after - label <= label - before ? after : before;
+            if (nearest >= 0) return items[nearest].Element;
+        }
         return items.FirstOrDefault(i => i.Kind == kind && Contains(i.Text, name))?.Element;
     }
 

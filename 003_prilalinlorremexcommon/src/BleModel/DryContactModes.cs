@@ -7,6 +7,9 @@ namespace prilalin.lorremex.common.BleModel
     {
         Off = 0,
         OnOff = 1,
-        PowerModulation = 2
+        PowerModulation = 2,
+        // Names the app's pages use for the members above.
+        RechargeInterruption = OnOff,
+        PowerReduction = PowerModulation,
     }
 }

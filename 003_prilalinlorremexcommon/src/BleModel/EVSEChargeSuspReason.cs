@@ -11,6 +11,10 @@ namespace prilalin.lorremex.common.BleModel
         User = 3,
         SelfConsumption = 4,
         ScheduledCharging = 5,
-        SmartTariff = 6
+        SmartTariff = 6,
+        // Names the app's pages use for the members above.
+        TemperatureHigh = Thermal,
+        ControlPilotAbort = User,
+        Error = 7,
     }
 }

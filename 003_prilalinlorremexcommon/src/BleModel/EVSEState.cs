@@ -21,6 +21,27 @@ namespace prilalin.lorremex.common.BleModel
         /// <summary>
         /// A favourite wallbox that now belongs to a network the user is not in.
         /// </summary>
-        DifferentNetwork
+        DifferentNetwork,
+        // Names the app's pages use for the members above.
+        StandBy = Standby,
+        Suspended = EVConnectedAuthorized,
+        Abort = EVConnectedWaitPower,
+        ChargingEnded = Finishing,
+        EndCharge = EVConnectedWaitAuth,
+        DetectionGFCI = EVSEError,
+        Faulted = EVSEError,
+        NotCharging = Standby,
+        Locked = EVConnectedWaitAuth,
+        Undefined = Unknown,
+        WAIT = Standby,
+        CONNECTED_TO_BOX = EVConnectedWaitAuth,
+        AUTHORIZED_CAR = EVConnectedAuthorized,
+        CHARGING = Charging,
+        FINISH = Finishing,
+        UNAUTHORIZED_CAR = Preparing,
+        ERROR = EVSEError,
+        Charging_CeasingSoon = Charging,
+        Charging_Reduced = Charging,
+        Charging_Reduced_HighTemperature = Charging,
     }
 }

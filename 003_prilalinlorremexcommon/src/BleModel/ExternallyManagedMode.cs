@@ -7,6 +7,10 @@ namespace prilalin.lorremex.common.BleModel
     {
         Off = 0,
         ScheduledCharging = 1,
-        SmartTariff = 2
+        SmartTariff = 2,
+        // Names the app's pages use for the members above.
+        Invalid = Off,
+        ExternallyManagedEco = SmartTariff,
+        ExternallyManagedMasterSlaveEco = SmartTariff,
     }
 }

@@ -10,6 +10,13 @@ namespace prilalin.lorremex.common.Constants
         ChargerNotActiveError,
         ChargerWriteExternalManageModeError,
         ChargerWriteConfigurationError,
-        DeviceNotConnectedToInternet
+        DeviceNotConnectedToInternet,
+        // Names the app's pages use for the members above.
+        Ok = Success,
+        Ko = ChargerWriteExternalManageModeError,
+        Crash = GenericError,
+        DeviceError = ChargerWriteConfigurationError,
+        CannotSetEcoIfDeviceIsNotActive = ChargerNotActiveError,
+        NodeOffline = DeviceNotConnectedToInternet,
     }
 }

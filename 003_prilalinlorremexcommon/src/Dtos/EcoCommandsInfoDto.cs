@@ -41,7 +41,14 @@ namespace prilalin.lorremex.common.Dtos
             SccLimitOutsideCurrentRangeForChargy3,
             WrongNetworkLayout,
             CurrentEcoModeAlreadyActive,
-            SelfConsumptionNotAvailableWithoutPhotovoltaic
+            SelfConsumptionNotAvailableWithoutPhotovoltaic,
+            // Names the app's pages use for the members above.
+            MissingFirmware = ObsoleteFirmware,
+            CommandUnsupported = UnsupportedParameter,
+            WallboxInImmutableState = SessionAlreadyStarted,
+            WallBoxOffline = DeviceOffline,
+            MissingSmartTariffCombination = NetworkWithWrongEcoConfig,
+            CannotBeManaged = WrongNetworkLayout,
         }
     }
 }

@@ -33,6 +33,22 @@ public enum DeviceCommand
     DisableFwOTA = 12,
     DisableOTA = 13,
     SetISetModeConfigUrban = SetDynamicMModeConfig,
+    // Names the app's pages use for the members above.
+    StartCharging = Start,
+    StopCharge = Pause,
+    PlayCharge = Play,
+    Autostart = SetAutostart,
+    PostWifiConfiguration = SetAutostart,
+    OpenEvse = SetAutostart,
+    CloseEvse = SetAutostart,
+    Scheduling = SetScheduling,
+    PostChargingAccessTimeSlots = SetScheduling,
+    SccLimit = SetSccLimit,
+    SetNetworkConfiguration = SetSccLimit,
+    SetLocalMasterStaticAvailablePower = SetLocalMasterStaticAvailablePowerHandler,
+    RestartDeviceApp = 14,
+    SetLpMode = 15,
+    SetPwmMode = 16,
 }
 
 /// <summary>

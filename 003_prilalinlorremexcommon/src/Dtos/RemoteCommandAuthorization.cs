@@ -12,4 +12,9 @@ public enum RemoteCommandAuthorization
     RemoteStart = StartCharge,
     RemoteStop = StopCharge,
     ManualStart = PlayCharge,
+    // Names the app's pages use for the members above.
+    None = Nothing,
+    Start = StartCharge,
+    Stop = StopCharge,
+    Play = PlayCharge,
 }

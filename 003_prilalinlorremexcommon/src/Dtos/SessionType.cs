@@ -17,4 +17,14 @@ public enum SessionType
     LocalAuthorization = SessionTypeAuthWithRFID,
     Cable = SessionTypeKey,
     GreenPlug = SessionTypeAutostartOn,
+    // Names the app's pages use for the members above.
+    SessionUnknown = SessionTypeUnknown,
+    SessionFromApp = SessionTypeAuthWithApp,
+    SessionFromKey = SessionTypeKey,
+    SessionFromRFID = SessionTypeRFID,
+    SessionFromAppWithRFID = SessionTypeAuthWithRFID,
+    SessionAutostart = SessionTypeAutostartOn,
+    SessionObsoleteApp = SessionTypeObsoleteApp,
+    SessionUnknownWithTelemetry = NoSessionType,
+    TestNoAuth = SessionTypeAutostartOn,
 }

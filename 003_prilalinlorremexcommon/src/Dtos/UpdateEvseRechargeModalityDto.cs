@@ -10,6 +10,10 @@ namespace prilalin.lorremex.common.Dtos
             Standard = 1,
             SelfConsumption = 2,
             Scheduling = 3,
+            // Names the app's pages use for the members above.
+            Solar = Standard,
+            Eco = Scheduling,
+            ScheduledCharging = Scheduling,
         }
 
         public EvseRechargeModality NewRechargeModality { get; set; }

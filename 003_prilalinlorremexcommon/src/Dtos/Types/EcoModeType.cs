@@ -12,4 +12,9 @@ public enum EcoModeType
     Scheduled = ScheduledCharging,
     Off = Nothing,
     Schedule = ScheduledCharging,
+    // Names the app's pages use for the members above.
+    Default = Nothing,
+    Dynamic = SelfConsumption,
+    CtRel = SelfConsumption,
+    CtAbs = SelfConsumption,
 }

@@ -45,4 +45,6 @@ public enum NetworkType
     NotFound = 7,
     LocalMaster = 8,
     Wallbox = SteadyPower,
+    // Names the app's pages use for the members above.
+    MASTER_AND_SLAVE = MasterSlave,
 }

@@ -219,7 +219,17 @@ public partial class SuccessPageViewModel : BaseViewModel
             _successPageDto.Maintenance,
             _successPageDto.OffineMode,
             _successPageDto.CommandToExecute.DeviceParameterToWrite);
-        var result = await chain.HandleRequest(WallboxDto, NetworkDto);
+        ChargerServiceState result;
+        try
+        {
+            result = await chain.HandleRequest(WallboxDto, NetworkDto);
+        }
+        catch (ConnectivityException)
+        {
+            // Every handler saves online only after the wallbox took the change.
+            _isWrittenOnWallbox = true;
+            throw;
+        }
 
         // The handlers report success as CS_SUCCESS or Ok, both Success; a maintenance that could
         // not reach the server is kept finalized on the phone and uploaded later.
