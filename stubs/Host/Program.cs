@@ -177,11 +177,14 @@ public class Phone : IPlatformApplication
         while (quiet < 6 && DateTime.UtcNow < until)
         {
             await Task.Delay(100);
-            var busy = _ui.IsBusy || CommunityToolkit.Maui.Views.Popup.OpenPopups.Any(p => p.GetType().Name == "LoadingView");
+            // The loader on top means the app works; under a popup or an alert it waits for the user.
+            var busy = _ui.IsBusy || (CommunityToolkit.Maui.Views.Popup.OpenPopups.LastOrDefault()?.GetType().Name == "LoadingView" && _screen.CurrentDialog is null);
             var changed = false;
             if (!busy) await _ui.Run(() => changed = ShowCurrentPage());
             quiet = busy || changed ? 0 : quiet + 1;
         }
+        if (Environment.GetEnvironmentVariable("HOST_DEBUG") != null && quiet < 6)
+            Console.WriteLine($"(not settled: ui busy {_ui.IsBusy}, popups {string.Join(",", CommunityToolkit.Maui.Views.Popup.OpenPopups.Select(p => p.GetType().Name))})");
     }
 
     /// <summary>No renderer connects the pages, so they are marked as shown on a platform; else

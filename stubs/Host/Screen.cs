@@ -156,6 +156,29 @@ public class Screen(Window window)
     /// <summary>No renderer realises a list's rows, so they are made here from its templates.</summary>
     private static void WalkRows(ItemsView view, List<Item> items)
     {
+        if (view is StructuredItemsView { Header: { } header } headed)
+            WalkPart(view, header, headed.HeaderTemplate, items);
+        WalkItems(view, items);
+        if (view is StructuredItemsView { Footer: { } footer } footed)
+            WalkPart(view, footer, footed.FooterTemplate, items);
+    }
+
+    /// <summary>A list's header or footer: a view, or an object shown through its template.</summary>
+    private static void WalkPart(ItemsView view, object part, DataTemplate template, List<Item> items)
+    {
+        var content = part as View ?? template?.CreateContent() as View;
+        if (content is null)
+        {
+            Add(items, view, part.ToString(), "label");
+            return;
+        }
+        if (content != part) content.BindingContext = part;
+        if (content.Parent is null) content.Parent = view;
+        Walk(content, items);
+    }
+
+    private static void WalkItems(ItemsView view, List<Item> items)
+    {
         var source = view.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
         if (source.Count == 0 && view.EmptyView is View empty)
             Walk(empty, items);
@@ -199,10 +222,15 @@ public class Screen(Window window)
                 radio.IsChecked = true;
                 return true;
         }
-        if (item.Kind == "row" && item.Element.Parent is SelectableItemsView list && !HasGesture(item.Element))
+        if (item.Kind == "row")
         {
-            list.SelectedItem = item.Element.BindingContext;
-            return true;
+            if (Descendants(item.Element).FirstOrDefault(TapGesture) != null)
+                return true;
+            if (item.Element.Parent is SelectableItemsView list)
+            {
+                list.SelectedItem = item.Element.BindingContext;
+                return true;
+            }
         }
         for (var element = item.Element; element != null; element = element.Parent)
             if (TapGesture(element))
@@ -210,8 +238,10 @@ public class Screen(Window window)
         return false;
     }
 
-    private static bool HasGesture(Element element) =>
-        element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || view.Behaviors.OfType<TouchBehavior>().Any());
+    private static IEnumerable<Element> Descendants(Element element) =>
+        new[] { element }.Concat(element is IVisualTreeElement tree
+            ? tree.GetVisualChildren().OfType<Element>().SelectMany(Descendants)
+            : []);
 
     private static bool TapGesture(Element element)
     {
