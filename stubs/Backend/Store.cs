@@ -228,7 +228,8 @@ public sealed class Store
             ["authenticationStatus"] = s.S("email") == null && s.S("rfidSerialNumber") == null ? 0 : Eq(s.S("email"), requester) ? 1 : 2,
             ["sessionType"] = s.L("sessionType"), ["networkName"] = n?.S("name"), ["rfidSerialNumber"] = s.S("rfidSerialNumber"),
             ["startDate"] = Iso(start), ["endDate"] = Iso(end), ["evseInfoBoxEvseNameVisible"] = false, ["telemetryDate"] = Iso(end),
-            ["computedEnergyCostMulByThousand"] = energy * (n?.L("energyCostMulByThousand") ?? 0) / 1000,
+            // The app shows this divided by 1,000,000: Wh times the price per kWh times 1000.
+            ["computedEnergyCostMulByThousand"] = energy * (n?.L("energyCostMulByThousand") ?? 0),
             ["smartTariffSession"] = new JsonObject { ["state"] = 0, ["sessionCompleted"] = true, ["smartTariffEurCost"] = null, ["possibleStandardEurCost"] = null, ["savingPercentage"] = null }
         };
     }

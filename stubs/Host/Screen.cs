@@ -9,8 +9,25 @@ using ZXing.Net.Maui.Controls;
 
 namespace Host;
 
-public class Screen(Window window)
+public class Screen
 {
+    private readonly Window window;
+
+    public Screen(Window window)
+    {
+        this.window = window;
+        // MAUI hands a window's alerts to the phone when its page gets a handler and takes them
+        // back whenever the page changes; no page gets a handler here, so they are handed over
+        // when the window gets its handler and again each time MAUI takes them back.
+        var alerts = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
+        window.HandlerChanged += (_, _) => Reconnect(alerts);
+        if (!HarmonyLib.Harmony.HasAnyPatches("host.alerts"))
+            new HarmonyLib.Harmony("host.alerts").Patch(alerts.GetType().GetMethod("Unsubscribe"),
+                postfix: new HarmonyLib.HarmonyMethod(typeof(Screen).GetMethod(nameof(Reconnect), BindingFlags.Static | BindingFlags.NonPublic)));
+    }
+
+    private static void Reconnect(object __instance) => __instance.GetType().GetMethod("Subscribe")!.Invoke(__instance, null);
+
     /// <summary>One thing on the screen a user can see and act on.</summary>
     public record Item(Element Element, string Text, string Kind);
 
@@ -102,7 +119,7 @@ public class Screen(Window window)
     {
         var items = new List<Item>();
         Walk(element, items);
-        return string.Join(" ", items.Select(i => i.Text));
+        return string.Join(" ", items.Where(i => i.Kind != "icon").Select(i => i.Text));
     }
 
     private static void Walk(Element element, List<Item> items)
@@ -112,6 +129,14 @@ public class Screen(Window window)
         {
             case Button button:
                 Add(items, button, button.Text, "button");
+                return;
+            case ImageButton image:
+                // An icon a user taps, named by its image file.
+                Add(items, image, Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File), "icon");
+                return;
+            case WebView web:
+                // No browser draws the page: the address it shows.
+                Add(items, web, (web.Source as UrlWebViewSource)?.Url, "web");
                 return;
             case Entry entry:
                 Add(items, entry, $"{entry.Placeholder}: {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "****" : entry.Text)}", "entry");
@@ -209,7 +234,10 @@ public class Screen(Window window)
     public bool Tap(string text)
     {
         var items = Items();
-        var item = Find(items, text, "button") ?? Find(items, text, "radio") ?? Find(items, text, "row") ?? Find(items, text, "label");
+        // A control whose text is exactly the one asked for wins over one whose text only contains it.
+        string[] kinds = ["button", "radio", "row", "label", "icon"];
+        var item = kinds.Select(k => items.FirstOrDefault(i => i.Kind == k && Same(i.Text, text))).FirstOrDefault(i => i != null)
+            ?? kinds.Select(k => Find(items, text, k)).FirstOrDefault(i => i != null);
         if (item is null) return false;
         switch (item.Element)
         {
@@ -220,6 +248,11 @@ public class Screen(Window window)
                 return true;
             case RadioButton radio:
                 radio.IsChecked = true;
+                return true;
+            case ImageButton image when image.IsEnabled:
+                ((IButton)image).Pressed();
+                ((IButton)image).Released();
+                ((IButton)image).Clicked();
                 return true;
         }
         if (item.Kind == "row")
@@ -235,6 +268,12 @@ public class Screen(Window window)
         for (var element = item.Element; element != null; element = element.Parent)
             if (TapGesture(element))
                 return true;
+        // A radio button without text of its own is named by the label beside it.
+        if (item.Kind == "label" && FieldNamed(text, "radio") is RadioButton named)
+        {
+            named.IsChecked = true;
+            return true;
+        }
         return false;
     }
 
@@ -246,18 +285,16 @@ public class Screen(Window window)
     private static bool TapGesture(Element element)
     {
         if (element is not View view) return false;
-        if (view.Behaviors.OfType<TouchBehavior>().FirstOrDefault() is { } touch)
-        {
-            touch.Tap();
-            return true;
-        }
+        // A view may have both (a touch effect and a tap recognizer): a tap reaches both.
+        var touch = view.Behaviors.OfType<TouchBehavior>().FirstOrDefault();
+        touch?.Tap();
         if (view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
         {
             typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
                 .Invoke(tap, new object[] { view, null });
             return true;
         }
-        return false;
+        return touch != null;
     }
 
     public bool Type(string field, string text)
@@ -331,7 +368,10 @@ public class Screen(Window window)
         {
             var after = items.FindIndex(label, i => i.Kind == kind);
             var before = items.FindLastIndex(label, i => i.Kind == kind);
-            var nearest = after < 0 ? before : before < 0 || after - label <= label - before ? after : before;
+            // Equally near, the one in the label's own layout (a check box left of its text).
+            bool Beside(int i) => items[i].Element.Parent == items[label].Element.Parent;
+            var nearest = after < 0 ? before : before < 0 || after - label < label - before ? after
+                : after - label > label - before || Beside(before) && !Beside(after) ? before : after;
             if (nearest >= 0) return items[nearest].Element;
         }
         return items.FirstOrDefault(i => i.Kind == kind && Contains(i.Text, name))?.Element;

@@ -25,6 +25,7 @@ public partial class UserViewModel
     private readonly int _checkChargesUpToDaysAgo = 365;
     private long _chargesEndTs;
     private long _chargesStartTs;
+    private bool _isLoadingRecharges;
 
     // What the filter offers (the user's wallboxes and RFID cards); read once, on the first load.
     private List<SelectableWallboxDto> _filterWallboxes;
@@ -208,14 +209,16 @@ public partial class UserViewModel
 
     public async Task LoadTransactionTab(bool force = false)
     {
-        // Offline nothing is loaded, so the next call after the connection returns loads.
-        if (IsOffline || (AreRechargesLoaded && !force))
+        // Offline nothing is loaded, so the next call after the connection returns loads. A load
+        // already running (the tab appearing while it is selected) is not started twice.
+        if (IsOffline || _isLoadingRecharges || (AreRechargesLoaded && !force))
         {
             return;
         }
 
         try
         {
+            _isLoadingRecharges = true;
             SetBusy();
 
             // Paging restarts from now on every (re)load.
@@ -237,6 +240,7 @@ public partial class UserViewModel
         }
         finally
         {
+            _isLoadingRecharges = false;
             SetNotBusy();
         }
     }

@@ -37,7 +37,7 @@ public partial class InfoView : ContentView
     /// <summary>
     /// When true, the template's trigger drops the main picture to the opacity50 resource.
     /// </summary>
-    public static readonly BindableProperty HasErrorProperty = BindableProperty.Create("HasError", typeof(bool), typeof(InfoView), defaultValue: null, BindingMode.TwoWay, null, null, null, null, null);
+    public static readonly BindableProperty HasErrorProperty = BindableProperty.Create("HasError", typeof(bool), typeof(InfoView), defaultValue: false, BindingMode.TwoWay, null, null, null, null, null);
 
     public string ImageSrc
     {

@@ -224,7 +224,7 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration
                 var cts = new CancellationTokenSource(BleServiceWrapperConsts.MediumCancellationTokenTimeout);
                 var res = await _bleServiceWrapper.ReadFwVersionAsync(cts);
 
-                if (res.State != ChargerServiceState.Success)
+                if (res.State != ChargerServiceState.FwVersionRead)
                     throw new Exception("Read fw error");
 
                 SetOtaVersions(res.Result.WallboxAttribute.ESP32, res.Result.WallboxAttribute.StmVersion);

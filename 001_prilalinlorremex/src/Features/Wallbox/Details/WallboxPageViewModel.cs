@@ -85,6 +85,7 @@ public partial class WallboxPageViewModel : BaseViewModel
             new(WallboxTabsDto.EnumWallboxTab.Configuration, Localizator.Instance["Configuration"], false),
         };
         SelectedItemTab = Tabs[0];
+        AppDomain.CurrentDomain.FirstChanceException += (_, e) => Console.WriteLine("J12DEBUG FCE " + e.Exception.GetType().Name + ": " + e.Exception.Message + " @ " + e.Exception.TargetSite);
     }
 
     public override async Task OnNavigatedTo(object parameters)

@@ -162,6 +162,7 @@ public partial class DefaultConfigurationViewModel : BaseConfigurationViewModel<
         switch (result.State)
         {
             case ChargerServiceState.Ok:
+            case ChargerServiceState.FwVersionRead:
 
                 string stmVersion = result.Result.WallboxAttribute.StmVersion, espVersion = result.Result.WallboxAttribute.ESP32;
                 await SyncWallboxVersionOnTb(espVersion, stmVersion);
