@@ -120,15 +120,6 @@ public class UserRulesTests
         Assert.Equal(expected, UserRules.ChargeSettingBrokenRule(TimeSpan.FromHours(7), percentage));
     }
 
-    [Theory]
-    [InlineData("2024-03-14 00:00", "2024-03-13 23:59", "DateFilterConsistencyError")]
-    [InlineData("2024-03-14 18:00", "2024-03-14 08:00", null)]
-    [InlineData("2024-03-14 00:00", "2024-03-15 00:00", null)]
-    public void TheFilterMayNotEndBeforeItStarts(string start, string end, string expected)
-    {
-        Assert.Equal(expected, UserRules.FilterDatesBrokenRule(DateTime.Parse(start), DateTime.Parse(end)));
-    }
-
     [Fact]
     public void TheServerOfflineMarkLastsUntilTheDeviceLosesTheInternet()
     {

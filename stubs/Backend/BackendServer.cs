@@ -82,9 +82,10 @@ public sealed class BackendServer : IAsyncDisposable
         await App.DisposeAsync();
     }
 
-    // seed.json beside the assembly (copied to output), else the copy embedded in it.
+    // The seed asked for (else the file named by env BACKEND_SEED), else seed.json beside the assembly (copied to output), else the copy embedded in it.
     static string ReadSeed(string seedPath)
     {
+        seedPath ??= Environment.GetEnvironmentVariable("BACKEND_SEED");
         var path = seedPath ?? Path.Combine(Path.GetDirectoryName(typeof(BackendServer).Assembly.Location) ?? AppContext.BaseDirectory, "seed.json");
         if (File.Exists(path)) return File.ReadAllText(path);
         if (seedPath != null) throw new FileNotFoundException("Seed file not found", seedPath);

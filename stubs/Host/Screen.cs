@@ -101,6 +101,10 @@ public class Screen
 
     public string Render()
     {
+        // Rows are made from their templates while rendering: on the UI thread, where their
+        // bindings apply at once instead of being queued to it.
+        if (window.Dispatcher.IsDispatchRequired)
+            return window.Dispatcher.DispatchAsync(Render).GetAwaiter().GetResult();
         var lines = new List<string>();
         var page = CurrentPage;
         lines.Add($"=== {(CurrentPopup is { } popup ? $"popup {popup.GetType().Name}" : $"{page?.GetType().Name} {Title(page)}")} ===");
@@ -124,9 +128,16 @@ public class Screen
 
     private static void Walk(Element element, List<Item> items)
     {
-        if (element is VisualElement { IsVisible: false }) return;
+        // A time picker may hide behind a field that opens the phone's time dialog: it is that dialog.
+        if (element is VisualElement { IsVisible: false } and not TimePicker) return;
         switch (element)
         {
+            case TimePicker time:
+                Add(items, time, time.Time?.ToString(@"hh\:mm"), "time");
+                return;
+            case DatePicker date:
+                Add(items, date, date.Date?.ToString("d"), "time");
+                return;
             case Button button:
                 Add(items, button, button.Text, "button");
                 return;
@@ -234,6 +245,15 @@ public class Screen
     public bool Tap(string text)
     {
         var items = Items();
+        // "tap Update @ URL": the first "Update" after the text "URL", where one text stands several times.
+        var at = text.IndexOf(" @ ", StringComparison.Ordinal);
+        if (at > 0)
+        {
+            var near = items.FindIndex(i => Contains(i.Text, text[(at + 3)..]));
+            if (near < 0) return false;
+            items = items.Skip(near + 1).ToList();
+            text = text[..at];
+        }
         // A control whose text is exactly the one asked for wins over one whose text only contains it.
         string[] kinds = ["button", "radio", "row", "label", "icon"];
         var item = kinds.Select(k => items.FirstOrDefault(i => i.Kind == k && Same(i.Text, text))).FirstOrDefault(i => i != null)
@@ -264,6 +284,14 @@ public class Screen
                 list.SelectedItem = item.Element.BindingContext;
                 return true;
             }
+        }
+        // A tappable piece of a label's text.
+        if (item.Element is Label { FormattedText: { } formatted } spanned
+            && formatted.Spans.FirstOrDefault(x => Contains(x.Text, text) && x.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is { } span)
+        {
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .Invoke(span.GestureRecognizers.OfType<TapGestureRecognizer>().First(), new object[] { spanned, null });
+            return true;
         }
         for (var element = item.Element; element != null; element = element.Parent)
             if (TapGesture(element))
@@ -299,9 +327,15 @@ public class Screen
 
     public bool Type(string field, string text)
     {
-        var entry = FieldNamed(field, "entry");
+        var entry = FieldNamed(field, "entry") ?? FieldNamed(field, "time");
         switch (entry)
         {
+            case TimePicker time when TimeSpan.TryParse(text, out var picked):
+                time.Time = picked;
+                return true;
+            case DatePicker date when DateTime.TryParse(text, out var day):
+                date.Date = day;
+                return true;
             case Entry e:
                 e.Text = text;
                 ((IEntry)e).Completed();
@@ -368,6 +402,10 @@ public class Screen
         {
             var after = items.FindIndex(label, i => i.Kind == kind);
             var before = items.FindLastIndex(label, i => i.Kind == kind);
+            // One that shares a deeper layout with the label (the label's own field set) wins.
+            int Shared(int i) => Chain(items[i].Element).Intersect(Chain(items[label].Element)).Count();
+            if (after >= 0 && before >= 0 && Shared(after) != Shared(before))
+                return items[Shared(after) > Shared(before) ? after : before].Element;
             // Equally near, the one in the label's own layout (a check box left of its text).
             bool Beside(int i) => items[i].Element.Parent == items[label].Element.Parent;
             var nearest = after < 0 ? before : before < 0 || after - label < label - before ? after
@@ -375,6 +413,12 @@ public class Screen
             if (nearest >= 0) return items[nearest].Element;
         }
         return items.FirstOrDefault(i => i.Kind == kind && Contains(i.Text, name))?.Element;
+    }
+
+    private static IEnumerable<Element> Chain(Element element)
+    {
+        for (; element != null; element = element.Parent)
+            yield return element;
     }
 
     private static Item Find(List<Item> items, string text, string kind) =>

@@ -213,16 +213,19 @@ public class DownloadService : IDownloadService
 
             foreach (var item in wallboxesToUpdate)
             {
-                // ActualEsp32Version and ActualStmVersion take the package versions assigned by
-                // the backend. AssignedEsp32Version and AssignedStmVersion take the versions in
-                // the charger's data info. A missing package version becomes an empty string.
+                // ActualEsp32Version and ActualStmVersion take the versions the charger runs (its
+                // data info); AssignedEsp32Version and AssignedStmVersion and their sizes take the
+                // packages assigned by the backend, as the OTA assignment and the dashboard read
+                // them. A missing version becomes an empty string.
                 var currentItemUpdateableWallboxVersions = new Services.Dtos.DeviceVersion
                 {
                     SerialNumber = item.SerialNumber,
-                    ActualEsp32Version = item.AssignedSoftwarePackage?.Version ?? string.Empty,
-                    ActualStmVersion = item.AssignedFirmwarePackage?.Version ?? string.Empty,
-                    AssignedEsp32Version = item.SoftwareVersion ?? string.Empty,
-                    AssignedStmVersion = item.FirmwareVersion ?? string.Empty,
+                    ActualEsp32Version = item.SoftwareVersion ?? string.Empty,
+                    ActualStmVersion = item.FirmwareVersion ?? string.Empty,
+                    AssignedEsp32Version = item.AssignedSoftwarePackage?.Version ?? string.Empty,
+                    AssignedEsp32Size = item.AssignedSoftwarePackage?.SizeInBytes ?? 0,
+                    AssignedStmVersion = item.AssignedFirmwarePackage?.Version ?? string.Empty,
+                    AssignedStmSize = item.AssignedFirmwarePackage?.SizeInBytes ?? 0,
                     DeviceProfileId = item.DeviceProfileId
                 };
                 localDeviceVersion.Add(currentItemUpdateableWallboxVersions);
@@ -358,7 +361,7 @@ public class DownloadService : IDownloadService
 
         var localOtas = await _firmwareRepository.GetAllAsync();
 
-        // Chargers whose reported ESP or STM version is blank are left out of both the
+        // Chargers whose assigned ESP or STM version is blank are left out of both the
         // pending-update table and the firmware cleanup.
         var realUpdateableWallboxVersions =
             updateableWallboxVersions
@@ -367,8 +370,8 @@ public class DownloadService : IDownloadService
 
         foreach (var item in realUpdateableWallboxVersions)
         {
-            // A charger is pending when either chip differs. For example, reported ESP "2.1" with
-            // package "2.1" but reported STM "1.4" with package "1.5" is still inserted.
+            // A charger is pending when either chip differs. For example, package ESP "2.1" with
+            // reported "2.1" but package STM "1.5" with reported "1.4" is still inserted.
             if (!item.AssignedEsp32Version.Equals(item.ActualEsp32Version) ||
                 !item.AssignedStmVersion.Equals(item.ActualStmVersion))
             {
@@ -379,7 +382,7 @@ public class DownloadService : IDownloadService
 
         foreach (var item in localOtas)
         {
-            // A stored firmware is kept only if some charger with the same profile reports that
+            // A stored firmware is kept only if some charger with the same profile is assigned that
             // exact version on either chip. Otherwise its row is deleted.
             var version = realUpdateableWallboxVersions.FirstOrDefault(x =>
                 x.DeviceProfileId.Equals(item.ProfileType) && (x.AssignedEsp32Version.Equals(item.VersionNumber) ||

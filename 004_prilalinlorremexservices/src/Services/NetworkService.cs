@@ -239,9 +239,13 @@ public partial class NetworkService : INetworkService
         var members = _mapper.Map<IList<MemberDto>>(membersContract);
 
         // Every member gets the caller's network instance, so cached members point at that same
-        // DTO.
+        // DTO. The only administrator is marked, since the network cannot be left without one.
+        var admins = members.Count(x => x.Role == MemberRole.Administrator);
         foreach (var memberDto in members)
+        {
             memberDto.Network = networkDto;
+            memberDto.IsLastAdmin = admins == 1 && memberDto.Role == MemberRole.Administrator;
+        }
 
         if (cache)
             _cacheRepository.Add(cacheKey, members);

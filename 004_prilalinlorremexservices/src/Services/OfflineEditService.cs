@@ -92,8 +92,10 @@ public class OfflineEditService : IOfflineEditService
                     wallbox.WallboxAttribute.ThreePhaseAutoSwitchOn = newWallbox.ThreePhaseAutoSwitchOn;
                     wallbox.WallboxAttribute.SupplyGridCurrentExtendedRangeSensorOn = newWallbox.SupplyGridCurrentExtendedRangeSensorOn;
                     // Schedules are stored locally as JSON text and become a list of ScheduleDto
-                    // here.
-                    wallbox.WallboxAttribute.Schedules = JsonHelper.Deserialize<List<ScheduleDto>>(newWallbox.Schedules);
+                    // here; no schedules are stored as null, not as "[]".
+                    wallbox.WallboxAttribute.Schedules = newWallbox.Schedules is null
+                        ? new List<ScheduleDto>()
+                        : JsonHelper.Deserialize<List<ScheduleDto>>(newWallbox.Schedules);
                     wallbox.WallboxAttribute.DryContact = newWallbox.DryContact;
                 }
                 await _wallboxService.UpdateWallboxAsync(wallbox);

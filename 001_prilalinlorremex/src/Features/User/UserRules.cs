@@ -69,13 +69,4 @@ public static class UserRules
 
         return null;
     }
-
-    /// <summary>
-    /// The date filter of the recharge lists: only the calendar days are compared, so a range that
-    /// starts and ends on the same day is kept whatever the times.
-    /// </summary>
-    public static string FilterDatesBrokenRule(DateTime start, DateTime end)
-    {
-        return end.Date < start.Date ? "DateFilterConsistencyError" : null;
-    }
 }

@@ -113,6 +113,7 @@ public partial class WallboxUpdatePageViewModel : BaseViewModel
         }
         catch (Exception e)
         {
+            Console.WriteLine("J12DEBUG ota " + e);
             _logger.LogError("{@Exception}", e);
             Complete(false, Localizator.Instance["FwUpdateFailed"]);
         }
@@ -152,6 +153,7 @@ public partial class WallboxUpdatePageViewModel : BaseViewModel
     /// </summary>
     private void OnBleMessage(BleMessage message)
     {
+        Console.WriteLine("J12DEBUG ota msg " + DateTime.Now.ToString("HH:mm:ss.fff ") + message.Message + " " + message.ErrorMessageDescription);
         switch (message.Message)
         {
             case BleMessages.OTASuccessful:

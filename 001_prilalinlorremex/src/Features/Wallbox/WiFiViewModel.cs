@@ -36,6 +36,13 @@ public partial class WiFiViewModel : BaseViewModel
     [ObservableProperty]
     private WifiResultDto _selectedWifiResult;
 
+    /// <summary>
+    /// The page's switch. The wallbox attributes raise no change notifications, so the switch is
+    /// bound here and the list under it follows this property.
+    /// </summary>
+    [ObservableProperty]
+    private bool _wifiEnabled;
+
 
     [ObservableProperty]
     private ObservableCollection<WifiResultDto> _wifiResults;
@@ -78,6 +85,7 @@ public partial class WiFiViewModel : BaseViewModel
             NetworkWallbox.Wallbox.EraseWifi();
         }
         IsPairing = isPairing;
+        WifiEnabled = NetworkWallbox.Wallbox.WallboxAttribute.WifiEnabled;
         return base.OnNavigatedTo(parameters);
     }
 
@@ -208,6 +216,11 @@ public partial class WiFiViewModel : BaseViewModel
     /// Keeps exactly one row flagged as selected and copies its SSID into the charger attributes,
     /// so the credentials step starts from the chosen network.
     /// </summary>
+    partial void OnWifiEnabledChanged(bool value)
+    {
+        NetworkWallbox.Wallbox.WallboxAttribute.WifiEnabled = value;
+    }
+
     partial void OnSelectedWifiResultChanged(WifiResultDto value)
     {
         WifiResults.ToList().ForEach(f => f.IsSelected = false);

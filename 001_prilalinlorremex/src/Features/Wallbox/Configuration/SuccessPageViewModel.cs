@@ -35,6 +35,7 @@ public partial class SuccessPageViewModel : BaseViewModel
     private readonly IMaintenanceService _maintenanceService;
     private readonly IRpcService _rpcService;
     private readonly IOTAService _otaService;
+    private readonly ICpoService _cpoService;
 
     private SuccessPageDto _successPageDto;
     private bool _isWrittenOnWallbox;
@@ -47,7 +48,7 @@ public partial class SuccessPageViewModel : BaseViewModel
     public SuccessPageViewModel(ILogger<SuccessPageViewModel> logger, ISendMessages sender, IConnectionService connectionService,
         IBleServiceWrapper bleServiceWrapper, IWallboxRepository wallboxRepository, IWallboxService wallboxService,
         IEvseService evseService, INetworkService networkService, IMaintenanceService maintenanceService,
-        IRpcService rpcService, IOTAService otaService)
+        IRpcService rpcService, IOTAService otaService, ICpoService cpoService)
         : base(sender, connectionService, logger)
     {
         _bleServiceWrapper = bleServiceWrapper;
@@ -58,6 +59,7 @@ public partial class SuccessPageViewModel : BaseViewModel
         _maintenanceService = maintenanceService;
         _rpcService = rpcService;
         _otaService = otaService;
+        _cpoService = cpoService;
     }
 
     public override async Task OnNavigatedTo(object parameters)
@@ -128,6 +130,7 @@ public partial class SuccessPageViewModel : BaseViewModel
                 return;
             }
 
+            await LinkCpoAsync();
             await AssignOtaAsync();
 
             ProgressText = Localizator.Instance["ConfigurationSaved"];
@@ -249,6 +252,18 @@ public partial class SuccessPageViewModel : BaseViewModel
 
         _isWrittenOnWallbox = true;
         return true;
+    }
+
+    /// <summary>
+    /// A wallbox put in OCPP mode belongs from now on to the provider chosen for it, which the
+    /// OCPP page shows when opened again.
+    /// </summary>
+    private async Task LinkCpoAsync()
+    {
+        if (_successPageDto.OcppConfigurationDto?.CpoDto is { Name.Length: > 0 } cpo && WallboxDto.WallboxAttribute.IsOcppMode)
+        {
+            await _cpoService.AddEvseToCpo(cpo.Name, WallboxDto.SerialNumber);
+        }
     }
 
     /// <summary>
