@@ -128,8 +128,8 @@ public class Screen
 
     private static void Walk(Element element, List<Item> items)
     {
-        // A time picker may hide behind a field that opens the phone's time dialog: it is that dialog.
-        if (element is VisualElement { IsVisible: false } and not TimePicker) return;
+        // A time or date picker may hide behind a field that opens the phone's dialog: it is that dialog.
+        if (element is VisualElement { IsVisible: false } and not TimePicker and not DatePicker) return;
         switch (element)
         {
             case TimePicker time:

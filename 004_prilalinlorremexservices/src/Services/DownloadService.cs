@@ -207,6 +207,7 @@ public class DownloadService : IDownloadService
                     wallbox.SoftwareVersion,
                     wallbox.FirmwareVersion,
                     wallbox.SerialNumber,
+                    wallbox.EvseName,
                     wallbox.Network,
                     wallbox.DeviceProfileId
                 };
@@ -220,6 +221,7 @@ public class DownloadService : IDownloadService
                 var currentItemUpdateableWallboxVersions = new Services.Dtos.DeviceVersion
                 {
                     SerialNumber = item.SerialNumber,
+                    DeviceName = item.EvseName,
                     ActualEsp32Version = item.SoftwareVersion ?? string.Empty,
                     ActualStmVersion = item.FirmwareVersion ?? string.Empty,
                     AssignedEsp32Version = item.AssignedSoftwarePackage?.Version ?? string.Empty,

@@ -46,7 +46,17 @@ public static class ApiUtils
         }
         catch
         {
-            return null;
+            // An error body whose data cannot be read as T (e.g. "data": null for a bool) still
+            // carries its message and codes.
+            try
+            {
+                var errors = JsonSerializer.Deserialize<ResponseContract>(body, _serializerOptions);
+                return errors is null ? null : new ResponseContract<T> { Message = errors.Message, Errors = errors.Errors };
+            }
+            catch
+            {
+                return null;
+            }
         }
     }
 
@@ -138,6 +148,6 @@ public static class ApiUtils
     /// </summary>
     public static bool IsApiExceptionWithStatus(Exception e, ServiceResponseErrorStatus status)
     {
-        return e is ApiException && ((ApiException) e).ErrorCodes.Any(x => x.Equals(status));
+        return e is ApiException && ((ApiException) e).ErrorCodes?.Any(x => x.Equals(status)) == true;
     }
 }

@@ -101,6 +101,7 @@ public class BlockingPageViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
+            Console.WriteLine("J17DEBUG " + ex);
             await ManageExceptionAsync(ex);
         }
         finally

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using prilalin.lorremex.BLE.ConnectionWrapper;
 using prilalin.lorremex.Helpers;
+using prilalin.lorremex.Localizations;
 using prilalin.lorremex.common.Dtos;
 
 using System.Threading;
@@ -95,7 +96,13 @@ public partial class MaxRechargePowerButtonViewModel : ObservableObject
                 
             networkWallboxDto.Wallbox.WallboxAttribute.MaxRechargePower = maxRechargePower;
             
-            await _bleServiceWrapper.WriteParametersWithSettingsAsync(networkWallboxDto, BLE.ParametersSettings.MaxRechargePower, cts);
+            var result = await _bleServiceWrapper.WriteParametersWithSettingsAsync(networkWallboxDto, BLE.ParametersSettings.MaxRechargePower, cts);
+            Console.WriteLine("J12DEBUG maxpower " + result.State + " " + result.HasErrors + " " + maxRechargePower);
+            // A wallbox that refused the value keeps its old limit; the user is told so.
+            if (result.HasErrors)
+            {
+                await BaseViewModel.DisplayAlert(Localizator.Instance["Warning"], Localizator.Instance["ErrorCommunicationBluetooth"], Localizator.Instance["Ok"]);
+            }
         }
     }
     /// <summary>
