@@ -1,6 +1,10 @@
 using Xunit;
 using System.Diagnostics;
 
+// One phone at a time: the job tests drive real timeouts (BLE, firmware transfer), which a machine
+// running several phones and their backends at once would miss.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace prilalin.lorremex.Tests;
 
 /// <summary>
@@ -13,10 +17,13 @@ public sealed class PhoneScript : IDisposable
 
     private readonly string _data = Directory.CreateTempSubdirectory("phone").FullName;
 
+    /// <summary>The serial of the simulated wallbox in range (the host's default when null).</summary>
+    public string Serial { get; init; }
+
     public string Run(params string[] commands)
     {
         var host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
-        var start = new ProcessStartInfo("dotnet", [host, "--data", _data])
+        var start = new ProcessStartInfo("dotnet", [host, "--data", _data, .. Serial is null ? Array.Empty<string>() : ["--serial", Serial]])
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,

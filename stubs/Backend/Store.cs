@@ -140,7 +140,7 @@ public sealed class Store
             ["id"] = StableId("evse:" + sn), ["serialNumber"] = sn, ["deviceProfile"] = profile?.S("name") ?? (sn.Length >= 6 ? sn.Substring(2, 4) : null),
             ["deviceProfileId"] = profile?.S("id"), ["evseName"] = sn, ["autostart"] = false, ["photovoltaic"] = false, ["supplyGrid3F"] = three,
             ["supplyGridMaxPower"] = 0, ["softwareVersion"] = null, ["firmwareVersion"] = null, ["assignedFirmwarePackage"] = null,
-            ["assignedSoftwarePackage"] = null, ["sccLimit"] = 32, ["evseIsThreePhase"] = three, ["updated"] = Iso(now), ["schedules"] = new JsonArray(),
+            ["assignedSoftwarePackage"] = null, ["sccLimit"] = 32000, ["evseIsThreePhase"] = three, ["updated"] = Iso(now), ["schedules"] = new JsonArray(),
             ["wifiEnabled"] = false, ["wifiSSID"] = null, ["scheduling"] = false, ["isOcppMode"] = false, ["ocppServer"] = null,
             ["canBeAutomaticallyUpdate"] = true, ["lastStatus"] = 1, ["operationMode"] = 0, ["isMode2On"] = false, ["slaveId"] = 0,
             ["active"] = Settings.B("newEvsesActive"), ["acPhaseLineId1"] = 0, ["acPhaseLineId2"] = 0, ["acPhaseLineId3"] = 0,
@@ -204,8 +204,8 @@ public sealed class Store
     public JsonArray Tokens(JsonObject evse) =>
         evse.A("sockets").OfType<JsonObject>().Select(s => (JsonNode)new JsonObject { ["token"] = s.S("deviceToken"), ["serialNumber"] = s.S("serialNumber") }).ToJsonArray();
 
-    /// <summary>Charging power in W from the current limit (A) and the phases.</summary>
-    public static long Power(JsonObject evse) => (evse.L("sccLimit") > 0 ? evse.L("sccLimit") : 16) * 230 * (evse.B("evseIsThreePhase") ? 3 : 1);
+    /// <summary>Charging power in W from the current limit (mA, as the app keeps it) and the phases.</summary>
+    public static long Power(JsonObject evse) => (evse.L("sccLimit") > 0 ? evse.L("sccLimit") : 16000) * 230 / 1000 * (evse.B("evseIsThreePhase") ? 3 : 1);
 
     // ---- recharge sessions
 

@@ -178,9 +178,15 @@ public class Screen
                 return;
         }
 
+        var inner = new List<Item>();
         if (element is IVisualTreeElement tree)
             foreach (var child in tree.GetVisualChildren().OfType<Element>())
-                Walk(child, items);
+                Walk(child, inner);
+        // A selected segment or tab is told apart by its look only: a user sees which one it is.
+        if (element.GetType().GetField("IsSelectedProperty", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) is BindableProperty selected
+            && element.GetValue(selected) is true)
+            Add(items, element, string.Join(" ", inner.Where(i => i.Kind == "label").Select(i => i.Text)), "selected");
+        items.AddRange(inner);
     }
 
     private static void Add(List<Item> items, Element element, string text, string kind)

@@ -27,7 +27,8 @@ public class EvseStateVerboseDtoToDescriptionConverter : IValueConverter
             EVSEState.EVSEError => Localizator.Instance["Error"],
             EVSEState.EVConnectedWaitPower when dto.EVSEChargeSuspReason != EVSEChargeSuspReason.Unknown =>
                 new EcoModeReasonConverter().Convert(dto.EVSEChargeSuspReason, targetType, parameter, culture),
-            _ => Localizator.Instance[$"EvseState_{dto.EvseState}"],
+            // The first declared name of the state: later members are other names of the same value.
+            _ => Localizator.Instance[$"EvseState_{Enum.GetNames<EVSEState>().First(n => Enum.Parse<EVSEState>(n) == dto.EvseState)}"],
         };
     }
 

@@ -358,8 +358,10 @@ public class DownloadService : IDownloadService
     /// </summary>
     private async Task StartUpdateableFirmwaresDownloadAsync(List<Services.Dtos.DeviceVersion> updateableWallboxVersions)
     {
-        await _updateableFirmwaresRepository.DeleteTable();
+        // The rows are deleted, not the table: the favourites and networks pages read it while
+        // this sync runs (both reload when the Internet returns), and a dropped table fails them.
         await _updateableFirmwaresRepository.Init();
+        await _updateableFirmwaresRepository.TryDeleteAllAsync();
 
         var localOtas = await _firmwareRepository.GetAllAsync();
 

@@ -101,7 +101,6 @@ public class BlockingPageViewModel : BaseViewModel
         }
         catch (Exception ex)
         {
-            Console.WriteLine("J17DEBUG " + ex);
             await ManageExceptionAsync(ex);
         }
         finally

@@ -113,7 +113,6 @@ public partial class WallboxUpdatePageViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            Console.WriteLine("J12DEBUG ota " + e);
             _logger.LogError("{@Exception}", e);
             Complete(false, Localizator.Instance["FwUpdateFailed"]);
         }
@@ -153,7 +152,6 @@ public partial class WallboxUpdatePageViewModel : BaseViewModel
     /// </summary>
     private void OnBleMessage(BleMessage message)
     {
-        Console.WriteLine("J12DEBUG ota msg " + DateTime.Now.ToString("HH:mm:ss.fff ") + message.Message + " " + message.ErrorMessageDescription);
         switch (message.Message)
         {
             case BleMessages.OTASuccessful:

@@ -85,7 +85,6 @@ public partial class WallboxPageViewModel : BaseViewModel
             new(WallboxTabsDto.EnumWallboxTab.Configuration, Localizator.Instance["Configuration"], false),
         };
         SelectedItemTab = Tabs[0];
-        AppDomain.CurrentDomain.FirstChanceException += (_, e) => Console.WriteLine("J12DEBUG FCE " + DateTime.Now.ToString("HH:mm:ss.fff ") + e.Exception.GetType().Name + ": " + e.Exception.Message + " @ " + e.Exception.TargetSite + (e.Exception is NullReferenceException or TaskCanceledException ? Environment.StackTrace : ""));
     }
 
     public override async Task OnNavigatedTo(object parameters)

@@ -97,7 +97,6 @@ public partial class MaxRechargePowerButtonViewModel : ObservableObject
             networkWallboxDto.Wallbox.WallboxAttribute.MaxRechargePower = maxRechargePower;
             
             var result = await _bleServiceWrapper.WriteParametersWithSettingsAsync(networkWallboxDto, BLE.ParametersSettings.MaxRechargePower, cts);
-            Console.WriteLine("J12DEBUG maxpower " + result.State + " " + result.HasErrors + " " + maxRechargePower);
             // A wallbox that refused the value keeps its old limit; the user is told so.
             if (result.HasErrors)
             {

@@ -1,0 +1,187 @@
+using Xunit;
+
+namespace prilalin.lorremex.Tests;
+
+/// <summary>Jobs D1–D10 and E1–E11: a wallbox's page, its dashboard, history and configuration, run
+/// on the phone stand-in against the backend stand-in (network "Home" with the wallbox "Garage") and
+/// the simulated wallbox "Garage" in Bluetooth range.</summary>
+public class WallboxJobsTests
+{
+    private static readonly string[] OpenGarage = ["tab Networks", "tap Home", "tap Garage"];
+    private static readonly string[] OpenConfiguration = [.. OpenGarage, "tab Configuration"];
+
+    /// <summary>The OCPP provider of the seed needs newer firmware than the wallbox runs.</summary>
+    private static readonly string[] ChooseOcppProvider =
+    [
+        .. OpenConfiguration, "tap OCPP", "toggle Activate OCPP", "tap End", "answer OK",
+        "tap Update @ OCPP provider", "tap OpenField Charging", "tap Save",
+        "tap Update @ URL", "tap Save", "type URL = wss://ocpp.example.com/ws", "tap Save",
+        "tap Update @ OCPP ID", "type OCPP ID = GARAGE-01", "tap Save", "tap End",
+    ];
+
+    private static string Run(params string[] steps)
+    {
+        using var phone = new PhoneScript();
+        return phone.Run(PhoneScript.FirstLogin.Concat(steps).ToArray());
+    }
+
+    [Fact]
+    public void AFavouriteWallboxOpensOnItsDashboardWithTheStateReadOverBluetooth()
+    {
+        var output = Run([.. OpenGarage, "tap ico_favorite_empty", "tab Favorites", "tap Garage"]);
+
+        var dashboard = PhoneScript.After(output, "tap Garage");
+        Assert.Contains("=== WallboxPage", dashboard);
+        Assert.Contains("tabs: [Favorites]", dashboard);
+        Assert.Contains("Vehicle connected, waiting for authorization", dashboard);
+        // The maximum charging power is offered only once the wallbox answers over Bluetooth.
+        Assert.Contains("[button] Maximum charging power", dashboard);
+        Assert.DoesNotContain("[button] Retry", dashboard);
+    }
+
+    /// <summary>Scheduled charging needs the network's charging programming first.</summary>
+    [Fact]
+    public void TheChargingModeIsSwitchedToScheduled()
+    {
+        var output = Run("tab Networks", "tap Home", "tab Settings", "tap Charging programming", "tap Manual", "tap Add",
+            "type Start = 08:00", "type End = 10:00", "tap Add", "tap Save", "tap Save", "tab Wallboxes", "tap Garage",
+            "tap Scheduled", "back", "tap Garage");
+
+        Assert.Contains("[selected] Standard", output.Split("> tap Garage")[1]);
+        var reopened = PhoneScript.After(output, "tap Garage");
+        Assert.Contains("[selected] Scheduled", reopened);
+        Assert.DoesNotContain("[selected] Standard", reopened);
+    }
+
+    [Fact]
+    public void TheMaximumChargingPowerIsWrittenToTheWallbox()
+    {
+        var output = Run([.. OpenGarage, "tap Maximum charging power", "pick = 3.7", "tap Save"]);
+
+        var dashboard = PhoneScript.After(output, "tap Save");
+        Assert.Contains("=== WallboxPage", dashboard);
+        Assert.DoesNotContain(">>> alert", dashboard);
+    }
+
+    [Fact]
+    public void TheRechargeHistoryListsTheSessionsAndOneOpensOnItsChart()
+    {
+        var output = Run([.. OpenGarage, "tab Recharges", "tap 11.2 kWh"]);
+
+        var history = PhoneScript.After(output, "tab Recharges");
+        Assert.Contains("| 4.38 € | 17.5 kWh | 02:30 | My session", history);
+        Assert.Contains("No authentication", history);
+        var chart = PhoneScript.After(output, "tap 11.2 kWh");
+        Assert.Contains("=== TelemetryChartPage", chart);
+        Assert.Contains("Wallbox\nGarage (23DB070001)", chart);
+        Assert.Contains("Energy delivered\n11.2 kWh", chart);
+        Assert.Contains("Power trend", chart);
+    }
+
+    [Fact]
+    public void TheWallboxIsRenamedAndTheNetworkListsItsNewName()
+    {
+        var output = Run([.. OpenConfiguration, "tap Details", "tap Change name", "type Garage = Carport", "tap Save",
+            "answer OK", "back", "back"]);
+
+        Assert.Contains("The wallbox name was updated.", PhoneScript.After(output, "tap Save"));
+        Assert.Contains("[row] Carport | Standalone", PhoneScript.After(output, "back"));
+    }
+
+    [Fact]
+    public void ALockedWallboxIsUnlocked()
+    {
+        var output = Run([.. OpenConfiguration, "tap Lock / unlock", "tap Unlocked charger", "tap Confirm", "tap Lock / unlock"]);
+
+        Assert.Contains("Blocked charging (authorization needed)\n[radio] (•)", output.Split("> tap Lock / unlock")[1]);
+        var reopened = PhoneScript.After(output, "tap Lock / unlock");
+        Assert.Contains("Unlocked charger\n[radio] (•)", reopened);
+        Assert.Contains("Blocked charging (authorization needed)\n[radio] ( )", reopened);
+    }
+
+    [Fact]
+    public void ScheduledAccessNeedsATimeSlotAndKeepsTheOneGiven()
+    {
+        var output = Run([.. OpenConfiguration, "tap Lock / unlock", "tap Scheduled access", "tap Confirm", "answer OK",
+            "tap Update network details", "toggle Mon", "tap ico_add_blue", "type 00:00 = 08:00", "type 00:00 = 10:00",
+            "tap ico_check", "tap Save", "tap Confirm", "tap Lock / unlock"]);
+
+        Assert.Contains("Add at least one time slot.", output.Split("> tap Confirm")[1]);
+        var reopened = PhoneScript.After(output, "tap Lock / unlock");
+        Assert.Contains("Scheduled access\n[radio] (•)", reopened);
+        Assert.Contains("[row] Monday | 8:00-10:00", reopened);
+    }
+
+    [Fact]
+    public void TheWallboxJoinsAnotherWiFiNetwork()
+    {
+        var output = Run([.. OpenConfiguration, "tap Internet", "tap ico_refresh", "tap Office-Guest", "tap Next",
+            "type Password = guestpass1", "tap Save", "answer OK", "tap Internet", "tap Enter manually"]);
+
+        Assert.Contains("The configuration was saved.", PhoneScript.After(output, "tap Save"));
+        Assert.Contains("Network name (SSID): Office-Guest", PhoneScript.After(output, "tap Enter manually"));
+    }
+
+    [Fact]
+    public void OcppNeedsEveryFieldAndIsSavedOnceTheProvidersFirmwareIsOnTheWallbox()
+    {
+        var output = Run([.. ChooseOcppProvider, "answer Yes", "tap End", "wait Retry", "tap Retry", "wait alert: Info",
+            "answer OK", "tap OCPP"]);
+
+        var ends = output.Split("> tap End\n");
+        Assert.Contains("Choose a provider and enter the server URL and the OCPP ID.", ends[1]);
+        // A blank URL cannot be saved.
+        Assert.Contains("! cannot tap Save", output.Split("> tap Update @ URL")[1]);
+        Assert.Contains("This OCPP provider needs a firmware update.", ends[2]);
+        var reopened = PhoneScript.After(output, "tap OCPP");
+        Assert.Contains("[switch] on", reopened);
+        Assert.Contains("OCPP provider\nOpenField Charging", reopened);
+        Assert.Contains("URL\nwss://ocpp.example.com/ws", reopened);
+        Assert.Contains("OCPP ID\nGARAGE-01", reopened);
+    }
+
+    [Fact]
+    public void AFirmwareUpdateRunsToTheEnd()
+    {
+        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated"]);
+
+        var update = PhoneScript.After(output, "wait was updated");
+        Assert.Contains("=== WallboxUpdatePage", update);
+        Assert.Contains("ESP32 1.3.0 - STM32 1.3.0", update);
+        Assert.Contains("The firmware was updated.", update);
+    }
+
+    [Fact]
+    public void TheDryContactIsSetToReducePower()
+    {
+        var output = Run([.. OpenConfiguration, "tap Advanced configurations", "tap Dry contact", "toggle External management",
+            "tap Power reduction", "tap Save", "answer OK", "tab Configuration", "tap Advanced configurations", "tap Dry contact"]);
+
+        Assert.Contains("The configuration was saved.", PhoneScript.After(output, "tap Save"));
+        var reopened = PhoneScript.After(output, "tap Dry contact");
+        Assert.Contains("External management\n[switch] on", reopened);
+        Assert.Contains("Power reduction\n[radio] (•)", reopened);
+    }
+
+    [Fact]
+    public void TheServerLinkIsWrittenToTheWallboxAndReadBack()
+    {
+        var output = Run([.. OpenConfiguration, "tap Superadmin configurations", "tap ico_edit", "type Server link = tb.example.com",
+            "tap Save", "answer OK", "type Server link = https://tb.example.com", "tap Save"]);
+
+        Assert.Contains("Enter a valid server link.", output.Split("> tap Save")[1]);
+        var page = PhoneScript.After(output, "tap Save");
+        Assert.Contains("=== SuperadminConfigurationPage", page);
+        Assert.Contains("Server link\nhttps://tb.example.com", page);
+    }
+
+    [Fact]
+    public void TheWallboxIsRemovedFromTheNetwork()
+    {
+        var output = Run([.. OpenConfiguration, "tap Remove wallbox", "answer Yes"]);
+
+        var list = PhoneScript.After(output, "answer Yes");
+        Assert.Contains("=== HomePage", list);
+        Assert.Contains("[row] Home | Wallboxes: 0", list);
+    }
+}
