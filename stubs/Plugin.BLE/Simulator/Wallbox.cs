@@ -98,7 +98,7 @@ public sealed partial class Wallbox
         // Operating mode configurations, keyed by their Get command.
         _modeConfigs = new()
         {
-            [0x1140] = W32(32),                                                                           // standalone static: SCC limit
+            [0x1140] = W32(32000),                                                                         // standalone static: SCC limit
             [0x1240] = [1, 2, 3, ..W32(6000), ..W32(25), ..W32(25), ..W32(25), ..W32(0), 1, 0],           // master
             [0x1260] = [1, 2, 3, 1],                                                                      // slave: phases, slave id
             [0x1190] = [0, 0, ..W32(6000)],                                                               // standalone dynamic
