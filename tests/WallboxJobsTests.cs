@@ -39,6 +39,22 @@ public class WallboxJobsTests
         Assert.DoesNotContain("[button] Retry", dashboard);
     }
 
+    /// <summary>Start and pause go to the wallbox over Bluetooth; with Bluetooth off, resume and
+    /// pause go through the backend, which learnt of the session from the wallbox.</summary>
+    [Fact]
+    public void AChargeIsStartedPausedAndResumedOverBluetoothThenOverTheBackend()
+    {
+        var output = Run([.. OpenGarage, "tap Start charging", "tap Pause", "bluetooth off", "answer OK", "tap Resume", "screen"]);
+
+        var started = PhoneScript.After(output, "tap Start charging");
+        Assert.Contains("Charging\n[button] Firmware upgrade\n[button] Pause", started);
+        Assert.Contains("Vehicle connected, authorized", PhoneScript.After(output, "tap Pause"));
+        var resumed = PhoneScript.After(output, "screen");
+        Assert.Contains("[button] Retry", resumed);
+        Assert.Contains("Charging\n[button] Firmware upgrade\n[button] Pause", resumed);
+        Assert.Contains("Meter power\n7.4 kW", resumed);
+    }
+
     /// <summary>Scheduled charging needs the network's charging programming first.</summary>
     [Fact]
     public void TheChargingModeIsSwitchedToScheduled()

@@ -38,6 +38,24 @@ public class WallboxRulesTests
     }
 
     /// <summary>
+    /// The dashboard's Start over Bluetooth is a manual start: refused in OCPP mode, under
+    /// autostart, and with scheduling outside every schedule; allowed with no session yet.
+    /// </summary>
+    [Fact]
+    public async Task AManualStartOverBluetoothFollowsOcppAutostartAndScheduling()
+    {
+        var compatibility = new WallboxCommandsCompatibilityService(null, null, null, null);
+        var ota = new OtaConfigurationDto { CommandCompatibilities = [] };
+        Task<bool> CanStart(WallboxAttributeDto attribute) => compatibility.CanExecuteBleCommand(Sockets.Primary,
+            new WallboxDto { WallboxAttribute = attribute }, DeviceCommand.StartCharging, 0, ota);
+
+        Assert.True(await CanStart(new WallboxAttributeDto()));
+        Assert.False(await CanStart(new WallboxAttributeDto { IsOcppMode = true }));
+        Assert.False(await CanStart(new WallboxAttributeDto { Autostart = true }));
+        Assert.False(await CanStart(new WallboxAttributeDto { Scheduling = true, Schedules = [] }));
+    }
+
+    /// <summary>
     /// The picker offers 1.5–7.4 kW (single phase) and 4.5–22 kW (three phase) in 0.2 steps, added
     /// up as doubles: every step is a current the wallbox takes, and more power never gives less.
     /// </summary>

@@ -525,8 +525,10 @@ static class Api
                     s["lastStatus"] = 3;
                     break;
                 case "stopcharge":
-                    if (session == null) return Err(422, WallBoxIsNotCharging, "No session is running");
-                    st.EndSession(e, s);
+                    // Stop pauses the session, as the wallbox does; playcharge resumes it.
+                    if (session == null || s.L("lastStatus") != 3) return Err(422, WallBoxIsNotCharging, "No session is charging");
+                    s["lastStatus"] = 5;
+                    s["lastPower"] = 0;
                     break;
                 case "playcharge":
                     if (session == null || s.L("lastStatus") == 3) return Err(422, WallBoxIsNotCharging, "No paused session");

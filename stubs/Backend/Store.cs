@@ -255,6 +255,28 @@ public sealed class Store
         return list;
     }
 
+    /// <summary>What a wallbox reports of its primary socket: its EVSE state and the session it runs
+    /// (the user's identity id and the session id the wallbox gave it).</summary>
+    public void Report(string serialNumber, long status, string userId, long sessionId)
+    {
+        lock (this)
+        {
+            if (!Evses.TryGetValue(serialNumber, out var evse)) return;
+            var socket = Primary(evse);
+            var charging = status is 3 or 5;
+            if (charging && socket["_session"] == null && userId != null)
+            {
+                socket["_session"] = new JsonObject { ["start"] = Ms(Now), ["email"] = Users.Values.FirstOrDefault(u => Eq(u.S("identityId"), userId) || Eq(u.S("id"), userId))?.S("email") };
+                socket["lastSessionId"] = sessionId;
+                socket["lastSessionIdDateTime"] = Iso(Now);
+            }
+            else if (!charging && socket["_session"] != null) EndSession(evse, socket);
+            socket["lastStatus"] = status;
+            socket["lastPower"] = status == 3 ? Power(evse) : 0;
+            evse["lastStatus"] = status;
+        }
+    }
+
     /// <summary>Ends the socket's running session and records it.</summary>
     public void EndSession(JsonObject evse, JsonObject socket)
     {

@@ -3,7 +3,7 @@
 //   dotnet run --project stubs/Host [-- --data <folder>] [--port <n>] [--serial <wallbox serial>]
 // or the variables HOST_DATA, HOST_PORT, PRILALIN_WALLBOX_SERIAL. Commands: screen, tap <text>,
 // type <field> = <text>, toggle <text>, pick <field> = <item>, answer <button>, back, tab <title>,
-// wait <text>, offline, online, scan <code>, quit.
+// wait <text>, offline, online, bluetooth on|off, scan <code>, quit.
 using System.Reflection;
 using Backend;
 using HarmonyLib;
@@ -33,6 +33,7 @@ public static class Program
         Environment.SetEnvironmentVariable("PRILALIN_WebApiBaseAddress", backend.BaseAddress);
         Environment.SetEnvironmentVariable("PRILALIN_IdentityAuthorityUrl", backend.Authority);
         if (serial != null) Plugin.BLE.Simulator.Wallbox.SerialNumber = serial;
+        Plugin.BLE.Simulator.Wallbox.StateReported += w => backend.Store.Report(w.Serial, w.EvseState, w.SessionUser, w.SessionId);
         DatabaseSettings.DatabasePath = Path.Combine(data, "prilalinlorremex.db3");
 
         var ui = new UiThread();
@@ -117,6 +118,7 @@ public class Phone : IPlatformApplication
                 "back" => await BackAsync(),
                 "offline" => Online(false),
                 "online" => Online(true),
+                "bluetooth" => Bluetooth(rest),
                 _ => false
             };
             if (!done) failure = $"! cannot {line}";
@@ -128,6 +130,13 @@ public class Phone : IPlatformApplication
     private static bool Online(bool online)
     {
         Essentials.Connectivity.Set(online);
+        return true;
+    }
+
+    private static bool Bluetooth(string state)
+    {
+        if (!Enum.TryParse<Plugin.BLE.Abstractions.Contracts.BluetoothState>(state, true, out var radio)) return false;
+        ((Plugin.BLE.Simulator.BluetoothLE)Plugin.BLE.CrossBluetoothLE.Current).SetState(radio);
         return true;
     }
 

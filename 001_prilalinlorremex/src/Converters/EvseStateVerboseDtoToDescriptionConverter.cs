@@ -28,7 +28,7 @@ public class EvseStateVerboseDtoToDescriptionConverter : IValueConverter
             EVSEState.EVConnectedWaitPower when dto.EVSEChargeSuspReason != EVSEChargeSuspReason.Unknown =>
                 new EcoModeReasonConverter().Convert(dto.EVSEChargeSuspReason, targetType, parameter, culture),
             // The first declared name of the state: later members are other names of the same value.
-            _ => Localizator.Instance[$"EvseState_{Enum.GetNames<EVSEState>().First(n => Enum.Parse<EVSEState>(n) == dto.EvseState)}"],
+            _ => Localizator.Instance[$"EvseState_{typeof(EVSEState).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).First(f => (EVSEState)f.GetValue(null) == dto.EvseState).Name}"],
         };
     }
 

@@ -34,7 +34,7 @@ public enum DeviceCommand
     DisableOTA = 13,
     SetISetModeConfigUrban = SetDynamicMModeConfig,
     // Names the app's pages use for the members above.
-    StartCharging = Start,
+    StartCharging = CarCharge,
     StopCharge = Pause,
     PlayCharge = Play,
     Autostart = SetAutostart,

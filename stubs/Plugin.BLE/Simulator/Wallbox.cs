@@ -168,6 +168,15 @@ public sealed partial class Wallbox
 
     public string LastUnlockUser { get; private set; }
 
+    /// <summary>The user and id of the session the wallbox runs or holds paused; null and 0 when none.</summary>
+    public string SessionUser => _sessionUser;
+
+    public long SessionId => _sessionId;
+
+    /// <summary>Raised when a command changes the EVSE state or the session, as the wallbox reports it
+    /// over its internet link.</summary>
+    public static event Action<Wallbox> StateReported;
+
     public string SecondaryThingsboardToken { get; private set; } = "";
 
     /// <summary>The wallbox clock, at the UTC offset last written with the timestamp.</summary>
@@ -299,6 +308,7 @@ public sealed partial class Wallbox
         _afterReply.Clear();
         ushort status = 0;
         byte[] data;
+        var before = (EvseState, _sessionId);
         try
         {
             if (Crc8(frame.AsSpan(0, frame.Length - 1)) != frame[^1]) throw new Fail(WRONGCRC);
@@ -316,6 +326,7 @@ public sealed partial class Wallbox
 
         Send(_replies, Frame((ushort)(command + 1), [..W16(status), ..data]));
         foreach (var notification in _afterReply) Send(_replies, notification);
+        if ((EvseState, _sessionId) != before) StateReported?.Invoke(this);
     }
 
     private static byte[] Frame(ushort command, byte[] body)
@@ -436,6 +447,10 @@ public sealed partial class Wallbox
         if (EvseState == Charging) throw new Fail(ONGOINGCHARGE);
         if (EvseState == Standby) throw new Fail(NOTLOCKEDYET);
         LastUnlockUser = user;
+        // The vehicle waiting for authorisation starts charging, in a session the wallbox numbers itself.
+        if (EvseState == EVConnectedWaitAuth)
+            (_sessionId, _sessionUser, _sessionStart, _chargedSeconds, EvseState, _suspReason, _chargingSince) =
+                (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), user, UnixNow, 0, Charging, 0, DateTime.UtcNow);
         return [];
     }
 
