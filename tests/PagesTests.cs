@@ -15,10 +15,7 @@ public class PagesTests(TempFolder folder)
     [Fact]
     public async Task EveryRegisteredPageAndPopupOpens()
     {
-        DatabaseSettings.DatabasePath = Path.Combine(folder.Path, "pages.db3");
-        var ui = new UiThread();
-        Essentials.Install(Path.Combine(folder.Path, "phone"), ui);
-        var phone = await Phone.StartAsync(ui);
+        var (ui, phone) = await StartPhoneAsync(folder);
 
         var views = typeof(MauiProgram).Assembly.GetTypes()
             .Where(t => !t.IsAbstract && (typeof(Page).IsAssignableFrom(t) || typeof(Popup).IsAssignableFrom(t)));
@@ -42,5 +39,18 @@ public class PagesTests(TempFolder folder)
 
         Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
         Assert.True(opened.Count >= 70, string.Join(", ", opened));
+    }
+
+    private static Task<(UiThread Ui, Phone Phone)> _phone;
+
+    /// <summary>The app on the phone stand-in, started once in this process (MAUI's statics allow one).</summary>
+    public static Task<(UiThread Ui, Phone Phone)> StartPhoneAsync(TempFolder folder) => _phone ??= StartAsync(folder);
+
+    private static async Task<(UiThread, Phone)> StartAsync(TempFolder folder)
+    {
+        DatabaseSettings.DatabasePath = Path.Combine(folder.Path, "pages.db3");
+        var ui = new UiThread();
+        Essentials.Install(Path.Combine(folder.Path, "phone"), ui);
+        return (ui, await Phone.StartAsync(ui));
     }
 }

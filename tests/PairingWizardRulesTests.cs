@@ -1,4 +1,9 @@
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.DependencyInjection;
 using prilalin.lorremex.common.Dtos;
+using prilalin.lorremex.common.MessagesCenter;
+using prilalin.lorremex.Dto;
+using prilalin.lorremex.services.Services;
 using prilalin.lorremex.common.BleModel;
 using prilalin.lorremex.Features.Network.Wizard;
 using prilalin.lorremex.Features.Wallbox.Configuration;
@@ -106,4 +111,57 @@ public class PairingWizardRulesTests
 
         Assert.Equal(valid, SetupThreePhaseMasterSlaveViewModel.IsPhaseCurrentValid(text, SetupThreePhaseMasterSlaveViewModel.MaxPhaseCurrent(network), out _));
     }
+}
+
+/// <summary>
+/// The wizard's refusals, as the app's own view models show them on the phone stand-in: a grid line
+/// taken twice by a three-phase wallbox, and a Modbus address not chosen or beyond the slave count.
+/// </summary>
+[Collection("Database")]
+public class PairingWizardRefusalsTests(TempFolder folder)
+{
+    [Fact]
+    public async Task AThreePhaseWallboxNeedsThreeDifferentGridLines()
+    {
+        var (ui, phone) = await PagesTests.StartPhoneAsync(folder);
+        var wiring = new MasterSlaveWiringViewModel(phone.Services.GetRequiredService<ISendMessages>(), phone.Services.GetRequiredService<IConnectionService>());
+        await ui.Run(async () =>
+        {
+            await wiring.OnNavigatedTo(MasterSlaveWiringDto.Create(NetworkWallbox(slaves: 0)));
+            wiring.SelectedLineL3 = wiring.SelectedLineL1;
+        });
+
+        Assert.Contains(">>> alert: Warning | The wiring is not valid.", await AlertAsync(wiring.NextCommand, "The wiring is not valid."));
+        Assert.Equal(AcPhaseLineId.None, wiring.NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId1);
+    }
+
+    [Fact]
+    public async Task APairedSlaveNeedsAModbusAddressWithinTheSlaveCount()
+    {
+        var (ui, phone) = await PagesTests.StartPhoneAsync(folder);
+        var parameters = new MasterSlaveParametersViewModel(phone.Services.GetRequiredService<ISendMessages>(),
+            phone.Services.GetRequiredService<IConnectionService>(), WallboxRulesTests.CallRecorder.Create<INetworkService>().Fake);
+        await ui.Run(() => parameters.OnNavigatedTo(MasterSlaveParametersDto.Create(NetworkWallbox(slaves: 2), true)));
+
+        Assert.Contains(">>> alert: Error | Enter a Modbus address.", await AlertAsync(parameters.NextCommand, "Enter a Modbus address."));
+        parameters.CurrentModbusAddress = new ModbusDto(3);
+        Assert.Contains(">>> alert: Error | The Modbus address is too large.", await AlertAsync(parameters.NextCommand, "The Modbus address is too large."));
+        Assert.Equal(0, parameters.NetworkWallbox.Wallbox.WallboxAttribute.SlaveId);
+    }
+
+    /// <summary>Answers what the app showed before (the backend is not running here), runs the
+    /// command and returns the screen once the expected alert shows, then answers it.</summary>
+    private async Task<string> AlertAsync(IAsyncRelayCommand command, string text)
+    {
+        var (ui, phone) = await PagesTests.StartPhoneAsync(folder);
+        while ((await phone.RunAsync("screen")).Contains(">>> alert")) await phone.RunAsync("answer OK");
+        await ui.Run(() => { _ = command.ExecuteAsync(null); });
+        var screen = await phone.RunAsync($"wait {text}");
+        await phone.RunAsync("answer OK");
+        return screen;
+    }
+
+    private static NetworkWallboxDto NetworkWallbox(byte slaves) => new(
+        new NetworkDto { NetworkAttributeDto = new NetworkAttributeDto { GridIsThreePhase = true, SlaveNumber = slaves } },
+        new WallboxDto { SerialNumber = "24DB070001", WallboxAttribute = new WallboxAttributeDto { EVSEIsThreePhase = true } });
 }
