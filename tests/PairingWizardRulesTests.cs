@@ -114,25 +114,33 @@ public class PairingWizardRulesTests
 }
 
 /// <summary>
-/// The wizard's refusals, as the app's own view models show them on the phone stand-in: a grid line
-/// taken twice by a three-phase wallbox, and a Modbus address not chosen or beyond the slave count.
+/// The wizard's wiring and Modbus rules, as the app's own pages and view models apply them on the
+/// phone stand-in: a grid line taken twice by a three-phase wallbox is refused, a single-phase grid
+/// leaves it L1 alone, and a Modbus address not chosen or beyond the slave count is refused.
 /// </summary>
 [Collection("Database")]
 public class PairingWizardRefusalsTests(TempFolder folder)
 {
+    /// <summary>On a three-phase grid a three-phase wallbox takes three different lines; on a
+    /// single-phase grid the page leaves one choice, L1.</summary>
     [Fact]
-    public async Task AThreePhaseWallboxNeedsThreeDifferentGridLines()
+    public async Task AThreePhaseWallboxIsWiredToThreeDifferentLinesOrToTheOnlyOne()
     {
         var (ui, phone) = await PagesTests.StartPhoneAsync(folder);
-        var wiring = new MasterSlaveWiringViewModel(phone.Services.GetRequiredService<ISendMessages>(), phone.Services.GetRequiredService<IConnectionService>());
+        MasterSlaveWiringViewModel threePhase = null, singlePhase = null;
         await ui.Run(async () =>
         {
-            await wiring.OnNavigatedTo(MasterSlaveWiringDto.Create(NetworkWallbox(slaves: 0)));
-            wiring.SelectedLineL3 = wiring.SelectedLineL1;
+            threePhase = (MasterSlaveWiringViewModel)phone.Services.GetRequiredService<MasterSlaveWiringPage>().BindingContext;
+            await threePhase.OnNavigatedTo(MasterSlaveWiringDto.Create(NetworkWallbox(gridIsThreePhase: true)));
+            threePhase.SelectedLineL3 = threePhase.SelectedLineL1;
+            singlePhase = (MasterSlaveWiringViewModel)phone.Services.GetRequiredService<MasterSlaveWiringPage>().BindingContext;
+            await singlePhase.OnNavigatedTo(MasterSlaveWiringDto.Create(NetworkWallbox(gridIsThreePhase: false)));
         });
 
-        Assert.Contains(">>> alert: Warning | The wiring is not valid.", await AlertAsync(wiring.NextCommand, "The wiring is not valid."));
-        Assert.Equal(AcPhaseLineId.None, wiring.NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId1);
+        Assert.Contains(">>> alert: Warning | The wiring is not valid.", await AlertAsync(threePhase.NextCommand, "The wiring is not valid."));
+        Assert.Equal(AcPhaseLineId.None, threePhase.NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId1);
+        Assert.Equal("L1", singlePhase.SelectedLineL1?.Description);
+        Assert.True(singlePhase.SelectedLineL2 is null && singlePhase.SelectedLineL3 is null);
     }
 
     [Fact]
@@ -141,7 +149,7 @@ public class PairingWizardRefusalsTests(TempFolder folder)
         var (ui, phone) = await PagesTests.StartPhoneAsync(folder);
         var parameters = new MasterSlaveParametersViewModel(phone.Services.GetRequiredService<ISendMessages>(),
             phone.Services.GetRequiredService<IConnectionService>(), WallboxRulesTests.CallRecorder.Create<INetworkService>().Fake);
-        await ui.Run(() => parameters.OnNavigatedTo(MasterSlaveParametersDto.Create(NetworkWallbox(slaves: 2), true)));
+        await ui.Run(() => parameters.OnNavigatedTo(MasterSlaveParametersDto.Create(NetworkWallbox(gridIsThreePhase: true, slaves: 2), true)));
 
         Assert.Contains(">>> alert: Error | Enter a Modbus address.", await AlertAsync(parameters.NextCommand, "Enter a Modbus address."));
         parameters.CurrentModbusAddress = new ModbusDto(3);
@@ -161,7 +169,7 @@ public class PairingWizardRefusalsTests(TempFolder folder)
         return screen;
     }
 
-    private static NetworkWallboxDto NetworkWallbox(byte slaves) => new(
-        new NetworkDto { NetworkAttributeDto = new NetworkAttributeDto { GridIsThreePhase = true, SlaveNumber = slaves } },
+    private static NetworkWallboxDto NetworkWallbox(bool gridIsThreePhase, byte slaves = 0) => new(
+        new NetworkDto { NetworkAttributeDto = new NetworkAttributeDto { GridIsThreePhase = gridIsThreePhase, SlaveNumber = slaves } },
         new WallboxDto { SerialNumber = "24DB070001", WallboxAttribute = new WallboxAttributeDto { EVSEIsThreePhase = true } });
 }

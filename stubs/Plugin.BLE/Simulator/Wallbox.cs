@@ -32,7 +32,7 @@ public sealed partial class Wallbox
     public const byte Standby = 1, EVConnectedWaitAuth = 2, Charging = 3, EVConnectedAuthorized = 5;
     private const byte SuspendedByUser = 3;
 
-    private const int ChargingCurrentMilliAmps = 16000, Volts = 230;
+    private const int ChargingCurrentMilliAmps = 16000, Volts = 230, ConnectionIntervalMs = 30;
     private static readonly int[] HouseLoadMilliAmps = [1800, 1200, 900];
     private static readonly (string Ssid, sbyte Rssi, byte Channel)[] Neighbours = [("HomeWiFi", -52, 6), ("Office-Guest", -67, 11), ("Neighbour-5G", -81, 36)];
 
@@ -262,10 +262,12 @@ public sealed partial class Wallbox
     }
 
     /// <summary>Queues a notification, cut to the ATT payload size (MTU - 3); notifications are
-    /// delivered one after another, after the write that caused them has returned.</summary>
+    /// delivered one after another, a connection interval after the write that caused them, as the
+    /// radio carries them only at the next connection event.</summary>
     private void Send(Characteristic characteristic, byte[] bytes)
     {
         var size = Device.Mtu - 3;
+        _outbox = _outbox.ContinueWith(_ => Task.Delay(ConnectionIntervalMs), TaskScheduler.Default).Unwrap();
         for (var i = 0; i < bytes.Length; i += size)
         {
             var chunk = bytes[i..Math.Min(bytes.Length, i + size)];

@@ -359,7 +359,10 @@ public partial class NetworkViewModel
         };
     }
 
-    private static List<ChargesTransactionDto> Localize(IEnumerable<ChargesTransactionDto> transactions)
+    /// <summary>
+    /// The texts of each session's authentication and type; the user's sessions tab uses it too.
+    /// </summary>
+    internal static List<ChargesTransactionDto> Localize(IEnumerable<ChargesTransactionDto> transactions)
     {
         var list = transactions.ToList();
         foreach (var x in list)
@@ -383,7 +386,7 @@ public partial class NetworkViewModel
                 SessionType.SessionTypeObsoleteApp => Localizator.Instance["SessionTypeObsoleteApp"],
                 _ => null
             };
-            // Network sessions come from several wallboxes, so each box names its own.
+            // Sessions of a network or of a user come from several wallboxes, so each row names its own.
             x.EvseInfoBoxEvseNameVisible = true;
         }
 

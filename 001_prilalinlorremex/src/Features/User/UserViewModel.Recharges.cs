@@ -344,7 +344,7 @@ public partial class UserViewModel
         var charges = (await _telemetryService.GetUserChargesTransactions(email, _chargesStartTs, _chargesEndTs, _chargesShownItemsLimit + 1)).ToList();
         ShowLoadMoreChargesButton = charges.Count > _chargesShownItemsLimit;
 
-        return Localize(charges.Take(_chargesShownItemsLimit));
+        return Network.NetworkViewModel.Localize(charges.Take(_chargesShownItemsLimit));
     }
 
     private async Task<List<ChargesTransactionDto>> GetFilteredTransactionsAsync(long startTs, long endTs)
@@ -360,37 +360,7 @@ public partial class UserViewModel
         var charges = (await _telemetryService.GetUserChargesTransactionsFiltered(email, filter)).ToList();
         ShowLoadMoreChargesButton = charges.Count > _chargesShownItemsLimit;
 
-        return Localize(charges.Take(_chargesShownItemsLimit));
-    }
-
-    private static List<ChargesTransactionDto> Localize(IEnumerable<ChargesTransactionDto> charges)
-    {
-        var transactions = charges.ToList();
-        foreach (var x in transactions)
-        {
-            // The user's sessions span several wallboxes, so each row names its wallbox.
-            x.EvseInfoBoxEvseNameVisible = true;
-            x.AuthenticationStatusString = x.AuthenticationStatus switch
-            {
-                AuthenticationStatus.Unknown => Localizator.Instance["SessionsNoAuth"],
-                AuthenticationStatus.Me => Localizator.Instance["SessionsMySession"],
-                AuthenticationStatus.SomeoneElse => Localizator.Instance["SessionsAuthByOther"],
-                _ => x.AuthenticationStatusString
-            };
-            x.SessionTypeString = x.SessionType switch
-            {
-                SessionType.SessionTypeUnknown => Localizator.Instance["SessionsNoAuth"],
-                SessionType.SessionTypeAuthWithApp => Localizator.Instance["SessionTypeAuthWithApp"],
-                SessionType.SessionTypeKey => Localizator.Instance["SessionTypeKey"],
-                SessionType.SessionTypeRFID => Localizator.Instance["SessionTypeRFID"],
-                SessionType.SessionTypeAuthWithRFID => Localizator.Instance["SessionTypeAuthWithRFID"],
-                SessionType.SessionTypeAutostartOn => Localizator.Instance["SessionTypeAutostartOn"],
-                SessionType.SessionTypeObsoleteApp => Localizator.Instance["SessionTypeObsoleteApp"],
-                _ => null
-            };
-        }
-
-        return transactions;
+        return Network.NetworkViewModel.Localize(charges.Take(_chargesShownItemsLimit));
     }
 
     /// <summary>
