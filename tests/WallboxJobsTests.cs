@@ -141,7 +141,7 @@ public class WallboxJobsTests
     [Fact]
     public void OcppNeedsEveryFieldAndIsSavedOnceTheProvidersFirmwareIsOnTheWallbox()
     {
-        var output = Run([.. ChooseOcppProvider, "answer Yes", "tap End", "wait Retry", "tap Retry", "wait alert: Info",
+        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated", "tap End", "wait Retry", "tap Retry", "wait alert: Info",
             "answer OK", "tap OCPP"]);
 
         var ends = output.Split("> tap End\n");
