@@ -451,8 +451,10 @@ public sealed partial class Wallbox
         LastUnlockUser = user;
         // The vehicle waiting for authorisation starts charging, in a session the wallbox numbers itself.
         if (EvseState == EVConnectedWaitAuth)
-            (_sessionId, _sessionUser, _sessionStart, _chargedSeconds, EvseState, _suspReason, _chargingSince) =
-                (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), user, UnixNow, 0, Charging, 0, DateTime.UtcNow);
+        {
+            OpenSession(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), user);
+            Charge();
+        }
         return [];
     }
 
@@ -497,10 +499,15 @@ public sealed partial class Wallbox
         if (EvseState == EVConnectedAuthorized && _sessionUser != null)
             CheckSession(force, sessionId, user);
         else
-            (_sessionId, _sessionUser, _sessionStart, _chargedSeconds) = (sessionId, user, UnixNow, 0);
-        (EvseState, _suspReason, _chargingSince) = (Charging, 0, DateTime.UtcNow);
+            OpenSession(sessionId, user);
+        Charge();
         return [];
     }
+
+    private void OpenSession(long sessionId, string user) =>
+        (_sessionId, _sessionUser, _sessionStart, _chargedSeconds) = (sessionId, user, UnixNow, 0);
+
+    private void Charge() => (EvseState, _suspReason, _chargingSince) = (Charging, 0, DateTime.UtcNow);
 
     /// <summary>Suspend charging session (the app's Stop): pauses the ongoing session.</summary>
     private byte[] Suspend(Reader r)
