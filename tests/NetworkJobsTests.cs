@@ -105,10 +105,12 @@ public class NetworkJobsTests
     public void AnRfidCardIsAddedRenamedAndDeleted()
     {
         var output = Run([.. OpenHome, "tab Settings", "tap Users and RFID", "tab RFID cards", "tap Add RFID",
-            "type Card name = Red card", "type Serial number = 0A0B0C0D", "tap Add", "tap Red card", "tap ico_edit",
+            "type Card name = Red card", "type Serial number = 0A0B0C0D", "tap Associated user",
+            "pick Associated user = user@example.com", "tap Add", "tap Red card", "tap ico_edit",
             "type Name = Garage card", "tap Save", "back", "tap Garage card", "tap Delete RFID card", "answer Yes"]);
 
         Assert.Contains("[row] Red card | 0A0B0C0D", PhoneScript.After(output, "tap Add"));
+        Assert.Contains("Associated user\nuser@example.com", PhoneScript.After(output, "tap Red card"));
         Assert.Contains("[row] Garage card | 0A0B0C0D", PhoneScript.After(output, "back"));
         var cards = PhoneScript.After(output, "answer Yes");
         Assert.Contains("[row] Blue card", cards);
@@ -133,9 +135,8 @@ public class NetworkJobsTests
     public void TheOnlyAdministratorMayNotLeaveButAnotherMemberMay()
     {
         var output = Run([.. OpenHome, "tab Settings", "tap Leave the network", "answer Yes", "answer OK",
-            "tap Users and RFID", "tap Add user", "type Email = friend@example.com", "tap Wallboxes to associate",
-            "tap All wallboxes", "tap Add", "tap Add", "answer OK", "tap friend@example.com", "tap ico_edit",
-            "answer Administrator", "back", "back", "tap Leave the network", "answer Yes"]);
+            "tap Users and RFID", "tap Add user", "type Email = friend@example.com", "tap Type", "pick Type = Administrator",
+            "tap Add", "answer OK", "back", "tap Leave the network", "answer Yes"]);
 
         Assert.Contains("You cannot remove yourself from the network.", First(output, "answer Yes"));
         var list = PhoneScript.After(output, "answer Yes");

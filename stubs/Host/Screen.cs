@@ -128,8 +128,8 @@ public class Screen
 
     private static void Walk(Element element, List<Item> items)
     {
-        // A time or date picker may hide behind a field that opens the phone's dialog: it is that dialog.
-        if (element is VisualElement { IsVisible: false } and not TimePicker and not DatePicker) return;
+        // A picker may hide behind a field that opens the phone's dialog: it is that dialog.
+        if (element is VisualElement { IsVisible: false } and not TimePicker and not DatePicker and not Picker) return;
         switch (element)
         {
             case TimePicker time:
@@ -144,6 +144,9 @@ public class Screen
             case ImageButton image:
                 // An icon a user taps, named by its image file.
                 Add(items, image, Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File), "icon");
+                return;
+            case Image picture when picture.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                Add(items, picture, Path.GetFileNameWithoutExtension((picture.Source as FileImageSource)?.File), "icon");
                 return;
             case WebView web:
                 // No browser draws the page: the address it shows.
@@ -244,7 +247,7 @@ public class Screen
     }
 
     private static string PickerText(Picker picker, object item) =>
-        item is null ? "" : picker.ItemDisplayBinding is Binding { Path: { } path } ? item.GetType().GetProperty(path)?.GetValue(item)?.ToString() : item.ToString();
+        item is null ? "" : picker.ItemDisplayBinding is Binding { Path: { } path and not "." } ? item.GetType().GetProperty(path)?.GetValue(item)?.ToString() : item.ToString();
 
     // What a user does.
 
@@ -264,7 +267,8 @@ public class Screen
         string[] kinds = ["button", "radio", "row", "label", "icon"];
         var item = kinds.Select(k => items.FirstOrDefault(i => i.Kind == k && Same(i.Text, text))).FirstOrDefault(i => i != null)
             ?? kinds.Select(k => Find(items, text, k)).FirstOrDefault(i => i != null);
-        if (item is null) return false;
+        // A disabled control, or one within a disabled layout, takes no tap.
+        if (item is null || item.Element is VisualElement { IsEnabled: false }) return false;
         switch (item.Element)
         {
             case Button button when button.IsEnabled:
@@ -303,7 +307,7 @@ public class Screen
             if (TapGesture(element))
                 return true;
         // A radio button without text of its own is named by the label beside it.
-        if (item.Kind == "label" && FieldNamed(text, "radio") is RadioButton named)
+        if (item.Kind == "label" && FieldNamed(text, "radio") is RadioButton { IsEnabled: true } named)
         {
             named.IsChecked = true;
             return true;
@@ -318,11 +322,12 @@ public class Screen
 
     private static bool TapGesture(Element element)
     {
-        if (element is not View view) return false;
+        if (element is not View { IsEnabled: true } view) return false;
         // A view may have both (a touch effect and a tap recognizer): a tap reaches both.
         var touch = view.Behaviors.OfType<TouchBehavior>().FirstOrDefault();
         touch?.Tap();
-        if (view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap)
+        if (view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is { } tap
+            && tap.Command?.CanExecute(tap.CommandParameter) != false)
         {
             typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)!
                 .Invoke(tap, new object[] { view, null });
@@ -357,10 +362,10 @@ public class Screen
     {
         switch (FieldNamed(text, "switch") ?? FieldNamed(text, "checkbox"))
         {
-            case Switch sw:
+            case Switch { IsEnabled: true } sw:
                 sw.IsToggled = !sw.IsToggled;
                 return true;
-            case CheckBox box:
+            case CheckBox { IsEnabled: true } box:
                 box.IsChecked = !box.IsChecked;
                 return true;
         }
