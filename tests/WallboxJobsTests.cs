@@ -119,13 +119,15 @@ public class WallboxJobsTests
     public void ScheduledAccessNeedsATimeSlotAndKeepsTheOneGiven()
     {
         var output = Run([.. OpenConfiguration, "tap Lock / unlock", "tap Scheduled access", "tap Confirm", "answer OK",
-            "tap Update network details", "toggle Mon", "tap ico_add_blue", "type 00:00 = 08:00", "type 00:00 = 10:00",
-            "tap ico_check", "tap Save", "tap Confirm", "tap Lock / unlock"]);
+            "tap Update network details", "toggle Wed", "tap ico_add_blue", "type 00:00 = 12:30", "type 00:00 = 14:00",
+            "tap ico_check", "tap Save", "tap Confirm", "back", "tap Garage", "tab Configuration", "tap Lock / unlock"]);
 
         Assert.Contains("Add at least one time slot.", output.Split("> tap Confirm")[1]);
+        Assert.Contains("Mon\n[checkbox] checked", PhoneScript.After(output, "tap Update network details"));
+        Assert.Contains("Mon\n[checkbox] unchecked\nTue\n[checkbox] unchecked\nWed\n[checkbox] checked", PhoneScript.After(output, "toggle Wed"));
         var reopened = PhoneScript.After(output, "tap Lock / unlock");
         Assert.Contains("Scheduled access\n[radio] (•)", reopened);
-        Assert.Contains("[row] Monday | 8:00-10:00", reopened);
+        Assert.Contains("[row] Monday\n[row] Tuesday\n[row] Wednesday | 12:30-14:00", reopened);
     }
 
     [Fact]

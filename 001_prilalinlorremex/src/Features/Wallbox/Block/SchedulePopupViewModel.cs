@@ -272,17 +272,17 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
 
     private void InnerSelectDay(DayDto day)
     {
-        // Tapping the already-selected day does nothing, which keeps exactly one day selected. The
-        // day must be an item of OrderedDays, or SelectedDay will throw.
-        if (day.Day != SelectedDay)
+        // The day's box has already set its Selected. A day unticked below, while the ticked one stays
+        // selected, selects nothing; the edited day unticked by the user is ticked again, which keeps
+        // exactly one day selected. The day must be an item of OrderedDays, or SelectedDay will throw.
+        if (day.Selected || !OrderedDays.Any(x => x.Selected))
         {
-            foreach (var item in OrderedDays)
+            foreach (var item in OrderedDays.Where(x => x != day))
             {
                 item.Selected = false;
             }
 
-            // Every item was just cleared, so this always ends as true.
-            day.Selected = !day.Selected;
+            day.Selected = true;
             RechargeValues();
         }
     }
@@ -341,6 +341,12 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
 
         // OrderedDays must be set before RechargeValues, because SelectedDay reads it.
         OrderedDays = GetDefaultDaySchedule();
+
+        // Each day's box sets its Selected; the selection follows it.
+        foreach (var day in OrderedDays)
+        {
+            day.PropertyChanged += (_, _) => InnerSelectDay(day);
+        }
 
         RechargeValues();
     }
