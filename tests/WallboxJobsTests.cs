@@ -144,7 +144,7 @@ public class WallboxJobsTests
     public void OcppNeedsEveryFieldAndIsSavedOnceTheProvidersFirmwareIsOnTheWallbox()
     {
         var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated", "tap End", "wait Retry", "tap Retry", "wait alert: Info",
-            "answer OK", "tap OCPP"]);
+            "answer OK", "back", "tap Garage", "tab Configuration", "tap OCPP"]);
 
         var ends = output.Split("> tap End\n");
         Assert.Contains("Choose a provider and enter the server URL and the OCPP ID.", ends[1]);

@@ -109,9 +109,9 @@ namespace prilalin.lorremex.services.AutoMapper
             // The resolver picks the concrete IWallboxDto for a given IEvse.
             CreateMap<IEvse, IWallboxDto>().ConvertUsing<IEvseDtoResolver>();
             // The nested WallboxAttribute is rebuilt on every map, so any attribute not listed
-            // here is lost on the way back. LastSessionId comes from the primary socket: First
-            // throws if Sockets has no socket with IsPrimary set. The socket's
-            // value is read as Unix milliseconds and turned into a UTC DateTime, so 60000 becomes
+            // here is lost on the way back. OcppId and LastSessionId come from the primary socket:
+            // First throws if Sockets has no socket with IsPrimary set. The socket's LastSessionId
+            // is read as Unix milliseconds and turned into a UTC DateTime, so 60000 becomes
             // one minute past the Unix epoch. MaxRechargePower is always sent as 0, and a null
             // LocalMasterStaticAvailablePower is sent as 0.
             CreateMap<EvseDto, WallboxDto>()
@@ -135,6 +135,7 @@ namespace prilalin.lorremex.services.AutoMapper
 
                         IsOcppMode = o.IsOcppMode,
                         OcppServer = o.OcppServer,
+                        OcppId = o.Sockets.First(o => o.IsPrimary).OcppId,
                         LastTime = o.LastTime,
                         LastStatus = o.LastStatus,
                         OperationgMode = o.OperationMode,
