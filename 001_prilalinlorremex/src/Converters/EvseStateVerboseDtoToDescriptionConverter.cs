@@ -6,10 +6,9 @@ using prilalin.lorremex.common.BleModel.Dtos;
 namespace prilalin.lorremex.Converters;
 
 /// <summary>
-/// The charger state in words. A free charger reads "FreeCharger", an unavailable one
-/// "EvseUnavailableState", an error "Error"; a charger waiting for power gives the reason (see
-/// EcoModeReasonConverter); every other state the text under "EvseState_" and the state name,
-/// e.g. "EvseState_Charging".
+/// The charger state in words. An unavailable charger reads "EvseUnavailableState", an error
+/// "Error"; a charger waiting for power gives the reason (see EcoModeReasonConverter); every other
+/// state the text under "EvseState_" and the state name, e.g. "EvseState_Standby".
 /// </summary>
 public class EvseStateVerboseDtoToDescriptionConverter : IValueConverter
 {
@@ -22,7 +21,6 @@ public class EvseStateVerboseDtoToDescriptionConverter : IValueConverter
 
         return dto.EvseState switch
         {
-            EVSEState.Standby => Localizator.Instance["FreeCharger"],
             EVSEState.Unavailable => Localizator.Instance["EvseUnavailableState"],
             EVSEState.EVSEError => Localizator.Instance["Error"],
             EVSEState.EVConnectedWaitPower when dto.EVSEChargeSuspReason != EVSEChargeSuspReason.Unknown =>
