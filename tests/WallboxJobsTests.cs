@@ -3,12 +3,14 @@ using Xunit;
 namespace prilalin.lorremex.Tests;
 
 /// <summary>Jobs D1–D10 and E1–E11: a wallbox's page, its dashboard, history and configuration, run
-/// on the phone stand-in against the backend stand-in (network "Home" with the wallbox "Garage") and
-/// the simulated wallbox "Garage" in Bluetooth range.</summary>
+/// on the phone stand-in against the backend stand-in (network "Home" with the wallbox "Garage"; the
+/// Swiss network "Chalet", on smart tariff, with "Lakeside"; "Office", where the user is a base member
+/// of the faulted "Reception") and the simulated wallbox "Garage", or "Lakeside", in Bluetooth range.</summary>
 public class WallboxJobsTests
 {
     private static readonly string[] OpenGarage = ["tab Networks", "tap Home", "tap Garage"];
     private static readonly string[] OpenConfiguration = [.. OpenGarage, "tab Configuration"];
+    private static readonly string[] OpenLakeside = ["tab Networks", "tap Chalet", "tap Lakeside"];
 
     /// <summary>The OCPP provider of the seed needs newer firmware than the wallbox runs.</summary>
     private static readonly string[] ChooseOcppProvider =
@@ -22,6 +24,13 @@ public class WallboxJobsTests
     private static string Run(params string[] steps)
     {
         using var phone = new PhoneScript();
+        return phone.Run(PhoneScript.FirstLogin.Concat(steps).ToArray());
+    }
+
+    /// <summary>With the wallbox "Lakeside" in Bluetooth range instead of "Garage".</summary>
+    private static string RunAtLakeside(params string[] steps)
+    {
+        using var phone = new PhoneScript { Serial = "23DB070003" };
         return phone.Run(PhoneScript.FirstLogin.Concat(steps).ToArray());
     }
 
@@ -69,6 +78,29 @@ public class WallboxJobsTests
         Assert.DoesNotContain("[selected] Standard", reopened);
     }
 
+    /// <summary>The network's smart tariff is switched on outside the app; the user gives the
+    /// battery level the session starts from.</summary>
+    [Fact]
+    public void ASmartTariffSessionStartsFromTheBatteryLevelGiven()
+    {
+        var output = RunAtLakeside([.. OpenLakeside, "tap Update", "pick = 40%", "tap Save"]);
+
+        Assert.Contains("Desired state of charge\n--\n[button] Update", PhoneScript.After(output, "tap Lakeside"));
+        var dashboard = PhoneScript.After(output, "tap Save");
+        Assert.Contains("Desired state of charge\n40%\n[button] 40%", dashboard);
+        Assert.DoesNotContain(">>> alert", dashboard);
+    }
+
+    [Fact]
+    public void AFaultedWallboxShowsItsErrorAndWhy()
+    {
+        var output = Run("tab Networks", "tap Office", "tap Reception", "tap question_icon_filled_damage");
+
+        Assert.Contains("Error\n[icon] question_icon_filled_damage", PhoneScript.After(output, "tap Reception"));
+        Assert.Contains(">>> alert: Warning | The wallbox is too hot and has stopped charging.",
+            PhoneScript.After(output, "tap question_icon_filled_damage"));
+    }
+
     [Fact]
     public void TheMaximumChargingPowerIsWrittenToTheWallbox()
     {
@@ -79,18 +111,24 @@ public class WallboxJobsTests
         Assert.DoesNotContain(">>> alert", dashboard);
     }
 
+    /// <summary>A page holds 8 sessions; "Reception" has 10.</summary>
     [Fact]
-    public void TheRechargeHistoryListsTheSessionsAndOneOpensOnItsChart()
+    public void TheRechargeHistoryListsTheSessionsLoadsMoreAndOneOpensOnItsChart()
     {
-        var output = Run([.. OpenGarage, "tab Recharges", "tap 11.2 kWh"]);
+        var output = Run("tab Networks", "tap Office", "tap Reception", "tab Recharges", "tap Load more", "tap 3.3 kWh");
 
         var history = PhoneScript.After(output, "tab Recharges");
-        Assert.Contains("| 4.38 € | 17.5 kWh | 02:30 | My session", history);
+        Assert.Contains("| 3.58 € | 14.3 kWh | 02:00 | Other user", history);
         Assert.Contains("No authentication", history);
-        var chart = PhoneScript.After(output, "tap 11.2 kWh");
+        Assert.Contains("[button] Load more", history);
+        Assert.DoesNotContain("3.3 kWh", history);
+        var more = PhoneScript.After(output, "tap Load more");
+        Assert.Contains("| 0.83 € | 3.3 kWh | 00:30 | No authentication", more);
+        Assert.DoesNotContain("[button] Load more", more);
+        var chart = PhoneScript.After(output, "tap 3.3 kWh");
         Assert.Contains("=== TelemetryChartPage", chart);
-        Assert.Contains("Wallbox\nGarage (23DB070001)", chart);
-        Assert.Contains("Energy delivered\n11.2 kWh", chart);
+        Assert.Contains("Wallbox\nReception (23DB070004)", chart);
+        Assert.Contains("Energy delivered\n3.3 kWh", chart);
         Assert.Contains("Power trend", chart);
     }
 
@@ -167,10 +205,11 @@ public class WallboxJobsTests
         Assert.Contains("The firmware was updated.", update);
     }
 
+    /// <summary>The dry contact is offered on a Swiss network's wallbox whose firmware manages SleepMode.</summary>
     [Fact]
     public void TheDryContactIsSetToReducePower()
     {
-        var output = Run([.. OpenConfiguration, "tap Advanced configurations", "tap Dry contact", "toggle External management",
+        var output = RunAtLakeside([.. OpenLakeside, "tab Configuration", "tap Advanced configurations", "tap Dry contact", "toggle External management",
             "tap Power reduction", "tap Save", "answer OK", "tab Configuration", "tap Advanced configurations", "tap Dry contact"]);
 
         Assert.Contains("The configuration was saved.", PhoneScript.After(output, "tap Save"));
