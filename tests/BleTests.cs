@@ -223,6 +223,24 @@ public class BleTests : IClassFixture<BleTests.Ble>, IAsyncLifetime
         Assert.Equal(EVSEState.EVConnectedAuthorized, stopped.Result.EvseState);
     }
 
+    /// <summary>
+    /// The power management page polls with a timeout it never disposes: the first read's timeout
+    /// runs out while the second read waits for its reply.
+    /// </summary>
+    [Fact]
+    public async Task CtInfoReadTwiceWithThePagesTimeoutGivesTwoReadings()
+    {
+        var firstTimeout = new CancellationTokenSource(BleServiceWrapperConsts.DefaultCancellationTokenTimeout);
+        _timeouts.Add(firstTimeout);
+        var first = await _wrapper.ReadCtBoxInfoAsync(firstTimeout);
+        var pending = _wrapper.ReadCtBoxInfoAsync(Cts());
+        firstTimeout.Cancel();
+        var second = await pending;
+
+        Assert.Equal((ChargerServiceState.CtBoxInfoRead, 1800), (first.State, first.Result.SupplyGridInstantCurrentL1));
+        Assert.Equal((ChargerServiceState.CtBoxInfoRead, 1800), (second.State, second.Result.SupplyGridInstantCurrentL1));
+    }
+
     [Fact]
     public async Task AnOtaTransferDeliversBothImages()
     {

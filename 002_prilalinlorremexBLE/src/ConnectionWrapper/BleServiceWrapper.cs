@@ -444,11 +444,11 @@ public class BleServiceWrapper : IBleServiceWrapper
 
     public async Task<BleServiceResult<CtInfoBoxDto>> ReadCtBoxInfoAsync(CancellationTokenSource cancellation)
     {
-        _tcsReadCtBoxInfo = new TaskCompletionSource<BleServiceResult<CtInfoBoxDto>>();
+        var tcs = _tcsReadCtBoxInfo = new TaskCompletionSource<BleServiceResult<CtInfoBoxDto>>();
         cancellation.Token.Register(() =>
         {
-            if (_tcsReadCtBoxInfo.Task.Status == TaskStatus.WaitingForActivation)
-                _tcsReadCtBoxInfo.SetException(
+            if (tcs.Task.Status == TaskStatus.WaitingForActivation)
+                tcs.SetException(
                     new TimeoutException("ReadCtBoxInfo Async TimeOut"));
         }, true);
         await _bleService.ReadCtBoxInfoAsync();
