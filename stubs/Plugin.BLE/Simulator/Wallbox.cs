@@ -528,7 +528,9 @@ public sealed partial class Wallbox
         if (sessionId != 0 && sessionId != _sessionId) throw new Fail(SESSIONIDNOACK);
     }
 
-    /// <summary>DeviceId, Type, Function, State, Ip, Gateway, Mask, Dns1, Dns2, Additional, Error.</summary>
+    /// <summary>DeviceId, Type, Function, State, Ip, Gateway, Mask, Dns1, Dns2, Additional, Error. The site's
+    /// router is wired to the internet port (lan3), which takes its address by DHCP unless a network
+    /// scenario sets it static, and a 4G stick is plugged in (usb0).</summary>
     private byte[] NetworkDevice(string id)
     {
         var wifi = Flag(3) && Text(4) != "";
@@ -537,9 +539,10 @@ public sealed partial class Wallbox
         {
             "wlan0" when wifi => [id, "wifi", "wan", "up", WifiIp, "192.168.1.1", "255.255.255.0", "192.168.1.1", "8.8.8.8", Text(4), ""],
             "lan3" when lanIp != "" => [id, "ethernet", "lan", "up", lanIp, "", "255.255.255.0", "", "", "static", ""],
+            "lan3" => [id, "ethernet", "wan", "up", WiredIp, "192.168.1.1", "255.255.255.0", "192.168.1.1", "8.8.8.8", "dhcp", ""],
             "wlan0" => [id, "wifi", "wan", "down", "", "", "", "", "", "", ""],
-            "lan1" or "lan2" or "lan3" => [id, "ethernet", "lan", "down", "", "", "", "", "", "", ""],
-            "usb0" => [id, "usb", "wan", "down", "", "", "", "", "", "", "no modem"],
+            "lan1" or "lan2" => [id, "ethernet", "lan", "down", "", "", "", "", "", "", ""],
+            "usb0" => [id, "usb", "wan", "up", MobileIp, "10.64.0.1", "255.255.255.0", "10.64.0.1", "8.8.8.8", "4g", ""],
             "br0" => [id, "bridge", "lan", "down", "", "", "", "", "", "lan1+lan2", ""],
             _ => throw new Fail(INVALIDPARAM)
         };
@@ -562,6 +565,10 @@ public sealed partial class Wallbox
     private int Phases => Flag(6) ? 3 : 1;
 
     private string WifiIp => $"192.168.1.{20 + Device.Id.ToByteArray()[0] % 200}";
+
+    private string WiredIp => $"192.168.1.{220 + Device.Id.ToByteArray()[1] % 30}";
+
+    private string MobileIp => $"10.64.0.{2 + Device.Id.ToByteArray()[2] % 250}";
 
     private bool Flag(ushort code) => _parameters.TryGetValue(code, out var p) && p.Type == Bool && p.Value[0] != 0;
 

@@ -12,7 +12,7 @@ public enum NetworkDeviceId
     Wlan0,
     Br0,
     // The device that carries each internet connection.
-    WanEthernet,
-    WanWifi,
-    WanMobile
+    WanEthernet = Lan3,
+    WanWifi = Wlan0,
+    WanMobile = Usb0
 }
