@@ -83,6 +83,8 @@ public partial class InstallationPageViewModel : BaseViewModel
         }
 
         WallboxDto.WallboxAttribute.SCCLimit = sccLimit;
+        // The power this limit allows at 230 V a phase, in watts, is what an Urban configuration shows.
+        WallboxDto.WallboxAttribute.LocalMasterStaticAvailablePower = sccLimit * 230 / 1000 * (WallboxDto.WallboxAttribute.EVSEIsThreePhase ? 3u : 1u);
 
         if (IsPairing)
         {
