@@ -69,6 +69,23 @@ public class PairingJobsTests
         Assert.Contains("Enable Wi-Fi\n[switch] on", PhoneScript.After(output, "tap Next").ReplaceLineEndings("\n"));
     }
 
+    /// <summary>An Urban wallbox (two sockets, 25US010077) chooses its internet connection in the wizard;
+    /// back on its page from a configuration step, it shows the power of the current typed, and its
+    /// diagnostics find the wired connection up.</summary>
+    [Fact]
+    public void AnUrbanWallboxShowsThePowerChosenAndPassesItsDiagnostics()
+    {
+        using var phone = new PhoneScript { Serial = "25US010077" };
+
+        var output = phone.Run(PhoneScript.FirstLogin.Concat(AddToHome).Concat([
+            "scan SN=25US010077;PUK=2148548599", .. ToLayout, "tap Next", "type xx A = 40", "tap Next",
+            "tap Next", "wait Next", "tap Next", "tap End", "answer OK",
+            "tap 25US010077", "tab Configuration", "tap Lock / unlock", "back", "tap Internet", "tap Diagnostics", "wait OK 192.168"]).ToArray());
+
+        Assert.Contains("Maximum charger power\n9.2 kW", PhoneScript.After(output, "back").ReplaceLineEndings("\n"));
+        Assert.Contains("Ethernet\nOK 192.168.1.", PhoneScript.After(output, "wait OK 192.168").ReplaceLineEndings("\n"));
+    }
+
     /// <summary>A new network (single- or three-phase) offers every layout; each goes through its
     /// own pages and the wallbox joins the network in the operating mode of the layout.</summary>
     [Theory]

@@ -167,7 +167,7 @@ namespace prilalin.lorremex.services.AutoMapper
                     })
                 )
                 .ForMember(d => d.Id, opt => opt.MapFrom(o => o.Sockets.First(o => o.IsPrimary).Id))
-                .ForMember(d => d.SerialNumber, opt => opt.MapFrom(o => o.Sockets.First(o => o.IsPrimary).SerialNumber))
+                .ForMember(d => d.SerialNumber, opt => opt.MapFrom(o => o.SerialNumber))
                 .ForMember(d => d.ThingsBoardTokens, opt => opt.MapFrom(o => new List<SocketTokenDto> { new SocketTokenDto(o.Sockets.First(o => o.IsPrimary).DeviceToken, o.SerialNumber) }));
 
                // IncludeBase reuses the EvseDto to WallboxDto rules, including the rule that needs
