@@ -72,11 +72,11 @@ public class WallboxJobsTests
     [Fact]
     public void TheMaximumChargingPowerIsWrittenToTheWallbox()
     {
-        var output = Run([.. OpenGarage, "tap Maximum charging power", "pick = 3.7", "tap Save"]);
+        var output = Run([.. OpenGarage, "tap Start charging", "tap Maximum charging power", "pick = 2.3", "tap Save", "back", "tap Garage"]);
 
-        var dashboard = PhoneScript.After(output, "tap Save");
-        Assert.Contains("=== WallboxPage", dashboard);
-        Assert.DoesNotContain(">>> alert", dashboard);
+        Assert.Contains("Meter power\n3.7 kW", PhoneScript.After(output, "tap Start charging"));
+        Assert.DoesNotContain(">>> alert", PhoneScript.After(output, "tap Save"));
+        Assert.Contains("Meter power\n2.3 kW", PhoneScript.After(output, "tap Garage"));
     }
 
     [Fact]

@@ -255,9 +255,9 @@ public sealed class Store
         return list;
     }
 
-    /// <summary>What a wallbox reports of its primary socket: its EVSE state and the session it runs
-    /// (the user's identity id and the session id the wallbox gave it).</summary>
-    public void Report(string serialNumber, long status, string userId, long sessionId)
+    /// <summary>What a wallbox reports of its primary socket: its EVSE state, the session it runs
+    /// (the user's identity id and the session id the wallbox gave it) and the power it charges at (W).</summary>
+    public void Report(string serialNumber, long status, string userId, long sessionId, long watts)
     {
         lock (this)
         {
@@ -272,7 +272,7 @@ public sealed class Store
             }
             else if (!charging && socket["_session"] != null) EndSession(evse, socket);
             socket["lastStatus"] = status;
-            socket["lastPower"] = status == 3 ? Power(evse) : 0;
+            socket["lastPower"] = watts;
             evse["lastStatus"] = status;
         }
     }
@@ -307,7 +307,7 @@ public sealed class Store
         if (session != null)
         {
             var start = FromMs(session.L("start"));
-            var power = status == 3 ? Power(evse) : 0;
+            var power = status == 3 ? socket.L("lastPower") : 0;
             var amps = power / 230 / (three ? 3 : 1);
             var u = Users.GetValueOrDefault(session.S("email") ?? "");
             charge = new JsonObject

@@ -33,7 +33,7 @@ public static class Program
         Environment.SetEnvironmentVariable("PRILALIN_WebApiBaseAddress", backend.BaseAddress);
         Environment.SetEnvironmentVariable("PRILALIN_IdentityAuthorityUrl", backend.Authority);
         if (serial != null) Plugin.BLE.Simulator.Wallbox.SerialNumber = serial;
-        Plugin.BLE.Simulator.Wallbox.StateReported += w => backend.Store.Report(w.Serial, w.EvseState, w.SessionUser, w.SessionId);
+        Plugin.BLE.Simulator.Wallbox.StateReported += w => backend.Store.Report(w.Serial, w.EvseState, w.SessionUser, w.SessionId, w.ChargingWatts);
         DatabaseSettings.DatabasePath = Path.Combine(data, "prilalinlorremex.db3");
 
         var ui = new UiThread();

@@ -32,7 +32,7 @@ public sealed partial class Wallbox
     public const byte Standby = 1, EVConnectedWaitAuth = 2, Charging = 3, EVConnectedAuthorized = 5;
     private const byte SuspendedByUser = 3;
 
-    private const int ChargingCurrentMilliAmps = 16000, Volts = 230, ConnectionIntervalMs = 30;
+    private const int CarCurrentMilliAmps = 16000, Volts = 230, ConnectionIntervalMs = 30;
     private static readonly int[] HouseLoadMilliAmps = [1800, 1200, 900];
     private static readonly (string Ssid, sbyte Rssi, byte Channel)[] Neighbours = [("HomeWiFi", -52, 6), ("Office-Guest", -67, 11), ("Neighbour-5G", -81, 36)];
 
@@ -173,7 +173,10 @@ public sealed partial class Wallbox
 
     public long SessionId => _sessionId;
 
-    /// <summary>Raised when a command changes the EVSE state or the session, as the wallbox reports it
+    /// <summary>The power the wallbox charges at, in W; 0 when not charging.</summary>
+    public int ChargingWatts => EvseState == Charging ? Phases * Volts * ChargingMilliAmps / 1000 : 0;
+
+    /// <summary>Raised when a command changes the EVSE state, the session or the charging power, as the wallbox reports it
     /// over its internet link.</summary>
     public static event Action<Wallbox> StateReported;
 
@@ -310,7 +313,7 @@ public sealed partial class Wallbox
         _afterReply.Clear();
         ushort status = 0;
         byte[] data;
-        var before = (EvseState, _sessionId);
+        var before = (EvseState, _sessionId, ChargingWatts);
         try
         {
             if (Crc8(frame.AsSpan(0, frame.Length - 1)) != frame[^1]) throw new Fail(WRONGCRC);
@@ -328,7 +331,7 @@ public sealed partial class Wallbox
 
         Send(_replies, Frame((ushort)(command + 1), [..W16(status), ..data]));
         foreach (var notification in _afterReply) Send(_replies, notification);
-        if ((EvseState, _sessionId) != before) StateReported?.Invoke(this);
+        if ((EvseState, _sessionId, ChargingWatts) != before) StateReported?.Invoke(this);
     }
 
     private static byte[] Frame(ushort command, byte[] body)
@@ -437,8 +440,8 @@ public sealed partial class Wallbox
     private byte[] SessionData()
     {
         var seconds = _chargedSeconds + (_chargingSince is { } since ? (DateTime.UtcNow - since).TotalSeconds : 0);
-        var watts = Phases * Volts * ChargingCurrentMilliAmps / 1000;
-        return [..W16(EvseState == Charging ? watts : 0), ..W32((uint)seconds), ..W32((uint)(watts * seconds / 3600))];
+        var watts = Phases * Volts * ChargingMilliAmps / 1000;
+        return [..W16(ChargingWatts), ..W32((uint)seconds), ..W32((uint)(watts * seconds / 3600))];
     }
 
     private byte[] Unlock(Reader r)
@@ -484,7 +487,7 @@ public sealed partial class Wallbox
 
     private byte[] SupplyGridCurrent()
     {
-        var charging = Enumerable.Range(0, 3).Select(i => EvseState == Charging && i < Phases ? ChargingCurrentMilliAmps : 0).ToArray();
+        var charging = Enumerable.Range(0, 3).Select(i => EvseState == Charging && i < Phases ? ChargingMilliAmps : 0).ToArray();
         return [..Enumerable.Range(0, 3).SelectMany(i => W32(HouseLoadMilliAmps[i] + charging[i])), ..charging.SelectMany(c => W32(c))];
     }
 
@@ -560,6 +563,9 @@ public sealed partial class Wallbox
     private uint UnixNow => (uint)(_clock + (DateTime.UtcNow - _clockSetAt)).ToUnixTimeSeconds();
 
     private int Phases => Flag(6) ? 3 : 1;
+
+    /// <summary>The car draws 16 A a phase, capped at the maximum charging current written (parameter 29, in A).</summary>
+    private int ChargingMilliAmps => Math.Min(CarCurrentMilliAmps, (int)(uint)GetParameter(29) * 1000);
 
     private string WifiIp => $"192.168.1.{20 + Device.Id.ToByteArray()[0] % 200}";
 
