@@ -159,12 +159,14 @@ public class WallboxJobsTests
     [Fact]
     public void AFirmwareUpdateRunsToTheEnd()
     {
-        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated"]);
+        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated", "tap End", "wait Retry", "tap Retry",
+            "wait alert: Info", "answer OK", "tap Details"]);
 
         var update = PhoneScript.After(output, "wait was updated");
         Assert.Contains("=== WallboxUpdatePage", update);
         Assert.Contains("ESP32 1.3.0 - STM32 1.3.0", update);
         Assert.Contains("The firmware was updated.", update);
+        Assert.Contains("ESP32 version\n1.3.0\nSTM32 version\n1.3.0", PhoneScript.After(output, "tap Details"));
     }
 
     [Fact]

@@ -255,9 +255,9 @@ public sealed class Store
         return list;
     }
 
-    /// <summary>What a wallbox reports of its primary socket: its EVSE state, the session it runs
-    /// (the user's identity id and the session id the wallbox gave it) and the power it charges at (W).</summary>
-    public void Report(string serialNumber, long status, string userId, long sessionId, long watts)
+    /// <summary>What a wallbox reports: its primary socket's EVSE state, the session it runs (the user's
+    /// identity id and the session id the wallbox gave it) and the power it charges at (W), and the firmware it runs.</summary>
+    public void Report(string serialNumber, long status, string userId, long sessionId, long watts, string espVersion, string stmVersion)
     {
         lock (this)
         {
@@ -274,6 +274,8 @@ public sealed class Store
             socket["lastStatus"] = status;
             socket["lastPower"] = watts;
             evse["lastStatus"] = status;
+            evse["softwareVersion"] = espVersion;
+            evse["firmwareVersion"] = stmVersion;
         }
     }
 

@@ -162,6 +162,9 @@ public sealed partial class Wallbox
 
     public (ushort Major, ushort Minor, ushort Patch) Stm32 { get; set; } = (1, 2, 0);
 
+    /// <summary>The ESP32 and STM32 versions it runs, as "major.minor.patch".</summary>
+    public (string Esp32, string Stm32) Versions => ($"{Esp32.Major}.{Esp32.Minor}.{Esp32.Patch}", $"{Stm32.Major}.{Stm32.Minor}.{Stm32.Patch}");
+
     /// <summary>EVSE state byte (1 standby, 2 EV connected waiting for authorisation, 3 charging, 5 EV
     /// connected and authorised). A car is plugged in at start.</summary>
     public byte EvseState { get; set; } = EVConnectedWaitAuth;
@@ -176,8 +179,8 @@ public sealed partial class Wallbox
     /// <summary>The power the wallbox charges at, in W; 0 when not charging.</summary>
     public int ChargingWatts => EvseState == Charging ? Phases * Volts * ChargingMilliAmps / 1000 : 0;
 
-    /// <summary>Raised when a command changes the EVSE state, the session or the charging power, as the wallbox reports it
-    /// over its internet link.</summary>
+    /// <summary>Raised when a command changes the EVSE state, the session or the charging power, and when it
+    /// restarts after a firmware update, as the wallbox reports it over its internet link.</summary>
     public static event Action<Wallbox> StateReported;
 
     public string SecondaryThingsboardToken { get; private set; } = "";
