@@ -40,7 +40,7 @@ namespace prilalin.lorremex.common.Dtos
 
         public uint SCCLimit { get; set; }
 
-        public bool EVSEIsThreePhase { get; }
+        public bool EVSEIsThreePhase { get; set; }
 
         public DateTime? Updated { get; set; }
         public IList<ScheduleDto> Schedules { get; set; }
