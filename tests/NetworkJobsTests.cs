@@ -129,6 +129,18 @@ public class NetworkJobsTests
         Assert.Contains("[row] Monday | 8:00-10:00", programming);
     }
 
+    /// <summary>The network "Workshop" holds one three-phase wallbox, "Bay", here in Bluetooth range.</summary>
+    [Fact]
+    public void TheSinglePhaseThreePhaseSwitchOfANetworkOfOneThreePhaseWallboxIsEnabled()
+    {
+        using var phone = new PhoneScript { Serial = "23DM040001" };
+        var output = phone.Run([.. PhoneScript.FirstLogin, "tab Networks", "tap Workshop", "tab Settings", "tap Minimum charging power",
+            "tap Enable", "tap Save", "answer OK", "wait alert: Info", "answer OK", "tap Minimum charging power"]);
+
+        Assert.Contains("The configuration was saved.", PhoneScript.After(output, "wait alert: Info"));
+        Assert.Contains("Enable\n[radio] (•)", PhoneScript.After(output, "tap Minimum charging power"));
+    }
+
     [Fact]
     public void TheOnlyAdministratorMayNotLeaveButAnotherMemberMay()
     {

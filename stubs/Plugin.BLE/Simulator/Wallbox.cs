@@ -51,6 +51,10 @@ public sealed partial class Wallbox
         }
     }
 
+    /// <summary>Whether the wallbox of a serial is three-phase (the host asks the backend's device
+    /// profiles); unset, it is single-phase.</summary>
+    public static Func<string, bool> IsThreePhase { get; set; }
+
     public static Wallbox Current => LazyInitializer.EnsureInitialized(ref _current, () => new Wallbox(_serialNumber));
 
     private readonly object _gate = new();
@@ -81,14 +85,14 @@ public sealed partial class Wallbox
     {
         Serial = serial;
         Device = new Device(this, new Guid(MD5.HashData(Encoding.UTF8.GetBytes(NamePrefix + serial))), NamePrefix + serial);
-        // Parameters by code: 1 autostart (0-2), 2 Arera, 3 Wi-Fi on, 4 SSID, 5 password, 6 three-phase (read-only),
+        // Parameters by code: 1 autostart (0-2), 2 Arera, 3 Wi-Fi on, 4 SSID, 5 password, 6 three-phase (read-only, IsThreePhase),
         // 7 last parameter write time (read-only), 8 ThingsBoard token, 9 auto upgrade, 10 OCPP on, 11 OCPP link,
         // 13 OCPP id, 14 operating mode (0-5), 22 max installation current, 23 IEC 61851 mode 2, 24 externally
         // managed mode (0-2), 25 network scenario, 26 three-phase auto switch, 27 extended range CT sensor,
         // 28 dry contact, 29 max external charging current. Other codes are kept as first written.
         foreach (var (code, type, value) in new (ushort, byte, byte[])[]
                  {
-                     (1, U8, [1]), (2, Bool, [0]), (3, Bool, [0]), (4, String8, []), (5, String8, []), (6, Bool, [0]),
+                     (1, U8, [1]), (2, Bool, [0]), (3, Bool, [0]), (4, String8, []), (5, String8, []), (6, Bool, [(byte)(IsThreePhase?.Invoke(serial) == true ? 1 : 0)]),
                      (7, U32, W32(UnixNow)), (8, String8, []), (9, Bool, [1]), (10, Bool, [0]), (11, String8, []),
                      (13, String8, []), (14, U8, [0]), (22, U32, W32(32)), (23, Bool, [0]), (24, U8, [0]), (25, String8, []),
                      (26, Bool, [0]), (27, Bool, [0]), (28, U8, [0]), (29, U32, W32(32))
