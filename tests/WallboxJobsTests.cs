@@ -156,11 +156,13 @@ public class WallboxJobsTests
         Assert.Contains("OCPP ID\nGARAGE-01", reopened);
     }
 
+    /// <summary>The wallbox restarts on the new firmware: the OCPP save that follows is either done (OK) or
+    /// finds it away (Cancel); either way Details show the version it reported.</summary>
     [Fact]
     public void AFirmwareUpdateRunsToTheEnd()
     {
-        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated", "tap End", "wait Retry", "tap Retry",
-            "wait alert: Info", "answer OK", "tap Details"]);
+        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated", "tap End", "wait Retry", "tap Cancel",
+            "answer OK", "tap Details"]);
 
         var update = PhoneScript.After(output, "wait was updated");
         Assert.Contains("=== WallboxUpdatePage", update);
