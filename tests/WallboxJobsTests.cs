@@ -104,11 +104,11 @@ public class WallboxJobsTests
     [Fact]
     public void TheMaximumChargingPowerIsWrittenToTheWallbox()
     {
-        var output = Run([.. OpenGarage, "tap Maximum charging power", "pick = 3.7", "tap Save"]);
+        var output = Run([.. OpenGarage, "tap Start charging", "tap Maximum charging power", "pick = 2.3", "tap Save", "back", "tap Garage"]);
 
-        var dashboard = PhoneScript.After(output, "tap Save");
-        Assert.Contains("=== WallboxPage", dashboard);
-        Assert.DoesNotContain(">>> alert", dashboard);
+        Assert.Contains("Meter power\n3.7 kW", PhoneScript.After(output, "tap Start charging"));
+        Assert.DoesNotContain(">>> alert", PhoneScript.After(output, "tap Save"));
+        Assert.Contains("Meter power\n2.3 kW", PhoneScript.After(output, "tap Garage"));
     }
 
     /// <summary>A page holds 8 sessions; "Reception" has 10.</summary>
@@ -196,15 +196,19 @@ public class WallboxJobsTests
         Assert.Contains("OCPP ID\nGARAGE-01", reopened);
     }
 
+    /// <summary>The wallbox restarts on the new firmware: the OCPP save that follows is either done (OK) or
+    /// finds it away (Cancel); either way Details show the version it reported.</summary>
     [Fact]
     public void AFirmwareUpdateRunsToTheEnd()
     {
-        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated"]);
+        var output = Run([.. ChooseOcppProvider, "answer Yes", "wait was updated", "tap End", "wait Retry", "tap Cancel",
+            "answer OK", "tap Details"]);
 
         var update = PhoneScript.After(output, "wait was updated");
         Assert.Contains("=== WallboxUpdatePage", update);
         Assert.Contains("ESP32 1.3.0 - STM32 1.3.0", update);
         Assert.Contains("The firmware was updated.", update);
+        Assert.Contains("ESP32 version\n1.3.0\nSTM32 version\n1.3.0", PhoneScript.After(output, "tap Details"));
     }
 
     /// <summary>The dry contact is offered on a Swiss network's wallbox whose firmware manages SleepMode.</summary>

@@ -32,7 +32,7 @@ public sealed partial class Wallbox
     public const byte Standby = 1, EVConnectedWaitAuth = 2, Charging = 3, EVConnectedAuthorized = 5;
     private const byte SuspendedByUser = 3;
 
-    private const int ChargingCurrentMilliAmps = 16000, Volts = 230, ConnectionIntervalMs = 30;
+    private const int CarCurrentMilliAmps = 16000, Volts = 230, ConnectionIntervalMs = 30;
     private static readonly int[] HouseLoadMilliAmps = [1800, 1200, 900];
     private static readonly (string Ssid, sbyte Rssi, byte Channel)[] Neighbours = [("HomeWiFi", -52, 6), ("Office-Guest", -67, 11), ("Neighbour-5G", -81, 36)];
 
@@ -50,6 +50,10 @@ public sealed partial class Wallbox
             Interlocked.Exchange(ref _current, null)?.Disconnect();
         }
     }
+
+    /// <summary>Whether the wallbox of a serial is three-phase (the host asks the backend's device
+    /// profiles); unset, it is single-phase.</summary>
+    public static Func<string, bool> IsThreePhase { get; set; }
 
     public static Wallbox Current => LazyInitializer.EnsureInitialized(ref _current, () => new Wallbox(_serialNumber));
 
@@ -81,14 +85,14 @@ public sealed partial class Wallbox
     {
         Serial = serial;
         Device = new Device(this, new Guid(MD5.HashData(Encoding.UTF8.GetBytes(NamePrefix + serial))), NamePrefix + serial);
-        // Parameters by code: 1 autostart (0-2), 2 Arera, 3 Wi-Fi on, 4 SSID, 5 password, 6 three-phase (read-only),
+        // Parameters by code: 1 autostart (0-2), 2 Arera, 3 Wi-Fi on, 4 SSID, 5 password, 6 three-phase (read-only, IsThreePhase),
         // 7 last parameter write time (read-only), 8 ThingsBoard token, 9 auto upgrade, 10 OCPP on, 11 OCPP link,
         // 13 OCPP id, 14 operating mode (0-5), 22 max installation current, 23 IEC 61851 mode 2, 24 externally
         // managed mode (0-2), 25 network scenario, 26 three-phase auto switch, 27 extended range CT sensor,
         // 28 dry contact, 29 max external charging current. Other codes are kept as first written.
         foreach (var (code, type, value) in new (ushort, byte, byte[])[]
                  {
-                     (1, U8, [1]), (2, Bool, [0]), (3, Bool, [0]), (4, String8, []), (5, String8, []), (6, Bool, [0]),
+                     (1, U8, [1]), (2, Bool, [0]), (3, Bool, [0]), (4, String8, []), (5, String8, []), (6, Bool, [(byte)(IsThreePhase?.Invoke(serial) == true ? 1 : 0)]),
                      (7, U32, W32(UnixNow)), (8, String8, []), (9, Bool, [1]), (10, Bool, [0]), (11, String8, []),
                      (13, String8, []), (14, U8, [0]), (22, U32, W32(32)), (23, Bool, [0]), (24, U8, [0]), (25, String8, []),
                      (26, Bool, [0]), (27, Bool, [0]), (28, U8, [0]), (29, U32, W32(32))
@@ -162,6 +166,9 @@ public sealed partial class Wallbox
 
     public (ushort Major, ushort Minor, ushort Patch) Stm32 { get; set; } = (1, 2, 0);
 
+    /// <summary>The ESP32 and STM32 versions it runs, as "major.minor.patch".</summary>
+    public (string Esp32, string Stm32) Versions => ($"{Esp32.Major}.{Esp32.Minor}.{Esp32.Patch}", $"{Stm32.Major}.{Stm32.Minor}.{Stm32.Patch}");
+
     /// <summary>EVSE state byte (1 standby, 2 EV connected waiting for authorisation, 3 charging, 5 EV
     /// connected and authorised). A car is plugged in at start.</summary>
     public byte EvseState { get; set; } = EVConnectedWaitAuth;
@@ -173,8 +180,11 @@ public sealed partial class Wallbox
 
     public long SessionId => _sessionId;
 
-    /// <summary>Raised when a command changes the EVSE state or the session, as the wallbox reports it
-    /// over its internet link.</summary>
+    /// <summary>The power the wallbox charges at, in W; 0 when not charging.</summary>
+    public int ChargingWatts => EvseState == Charging ? Phases * Volts * ChargingMilliAmps / 1000 : 0;
+
+    /// <summary>Raised when a command changes the EVSE state, the session or the charging power, and when it
+    /// restarts after a firmware update, as the wallbox reports it over its internet link.</summary>
     public static event Action<Wallbox> StateReported;
 
     public string SecondaryThingsboardToken { get; private set; } = "";
@@ -310,7 +320,7 @@ public sealed partial class Wallbox
         _afterReply.Clear();
         ushort status = 0;
         byte[] data;
-        var before = (EvseState, _sessionId);
+        var before = (EvseState, _sessionId, ChargingWatts);
         try
         {
             if (Crc8(frame.AsSpan(0, frame.Length - 1)) != frame[^1]) throw new Fail(WRONGCRC);
@@ -328,7 +338,7 @@ public sealed partial class Wallbox
 
         Send(_replies, Frame((ushort)(command + 1), [..W16(status), ..data]));
         foreach (var notification in _afterReply) Send(_replies, notification);
-        if ((EvseState, _sessionId) != before) StateReported?.Invoke(this);
+        if ((EvseState, _sessionId, ChargingWatts) != before) StateReported?.Invoke(this);
     }
 
     private static byte[] Frame(ushort command, byte[] body)
@@ -437,8 +447,8 @@ public sealed partial class Wallbox
     private byte[] SessionData()
     {
         var seconds = _chargedSeconds + (_chargingSince is { } since ? (DateTime.UtcNow - since).TotalSeconds : 0);
-        var watts = Phases * Volts * ChargingCurrentMilliAmps / 1000;
-        return [..W16(EvseState == Charging ? watts : 0), ..W32((uint)seconds), ..W32((uint)(watts * seconds / 3600))];
+        var watts = Phases * Volts * ChargingMilliAmps / 1000;
+        return [..W16(ChargingWatts), ..W32((uint)seconds), ..W32((uint)(watts * seconds / 3600))];
     }
 
     private byte[] Unlock(Reader r)
@@ -484,7 +494,7 @@ public sealed partial class Wallbox
 
     private byte[] SupplyGridCurrent()
     {
-        var charging = Enumerable.Range(0, 3).Select(i => EvseState == Charging && i < Phases ? ChargingCurrentMilliAmps : 0).ToArray();
+        var charging = Enumerable.Range(0, 3).Select(i => EvseState == Charging && i < Phases ? ChargingMilliAmps : 0).ToArray();
         return [..Enumerable.Range(0, 3).SelectMany(i => W32(HouseLoadMilliAmps[i] + charging[i])), ..charging.SelectMany(c => W32(c))];
     }
 
@@ -563,6 +573,9 @@ public sealed partial class Wallbox
     private uint UnixNow => (uint)(_clock + (DateTime.UtcNow - _clockSetAt)).ToUnixTimeSeconds();
 
     private int Phases => Flag(6) ? 3 : 1;
+
+    /// <summary>The car draws 16 A a phase, capped at the maximum charging current written (parameter 29, in A).</summary>
+    private int ChargingMilliAmps => Math.Min(CarCurrentMilliAmps, (int)(uint)GetParameter(29) * 1000);
 
     private string WifiIp => $"192.168.1.{20 + Device.Id.ToByteArray()[0] % 200}";
 
