@@ -54,6 +54,8 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(d => d.FirmwareVersion, opt => opt.MapFrom(o => o.WallboxAttribute.StmVersion))
                 .ForMember(d => d.AssignedFirmwarePackage, opt => opt.Ignore())
                 .ForMember(d => d.AssignedSoftwarePackage, opt => opt.Ignore())
+                // The backend knows the phases from the device profile; the app only reads them.
+                .ForMember(d => d.EVSEIsThreePhase, opt => opt.Ignore())
                 .ForMember(d => d.SCCLimit, opt => opt.MapFrom(o => o.WallboxAttribute.SCCLimit))
                 .ForMember(d => d.Updated, opt => opt.MapFrom(o => o.WallboxAttribute.Updated))
                 .ForMember(d => d.Schedules, opt => opt.MapFrom(o => o.WallboxAttribute.Schedules))
