@@ -143,6 +143,19 @@ public class NetworkJobsTests
         Assert.Contains("Enable\n[radio] (•)", PhoneScript.After(output, "tap Minimum charging power"));
     }
 
+    /// <summary>"Bay" runs on dynamic power: a three-phase wallbox whose firmware manages PM02T100 offers a
+    /// meter up to 100 kW.</summary>
+    [Fact]
+    public void TheDynamicPowerMeterOfAThreePhaseWallboxIsSetUpTo100Kilowatts()
+    {
+        using var phone = new PhoneScript { Serial = "23DM040001" };
+        var output = phone.Run([.. PhoneScript.FirstLogin, "tab Networks", "tap Workshop", "tab Settings", "tap Power manager",
+            "tap Meter up to 100 kW", "tap Save", "answer OK", "tap Power manager"]);
+
+        Assert.Contains("The configuration was saved.", PhoneScript.After(output, "tap Save"));
+        Assert.Contains("Meter up to 100 kW\n[radio] (•)", PhoneScript.After(output, "tap Power manager"));
+    }
+
     [Fact]
     public void TheOnlyAdministratorMayNotLeaveButAnotherMemberMay()
     {
