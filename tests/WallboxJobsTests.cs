@@ -21,16 +21,12 @@ public class WallboxJobsTests
         "tap Update @ OCPP ID", "type OCPP ID = GARAGE-01", "tap Save", "tap End",
     ];
 
-    private static string Run(params string[] steps)
-    {
-        using var phone = new PhoneScript();
-        return phone.Run(PhoneScript.FirstLogin.Concat(steps).ToArray());
-    }
+    private static string Run(params string[] steps) => RunNear(null, steps);
 
-    /// <summary>With the wallbox "Lakeside" in Bluetooth range instead of "Garage".</summary>
-    private static string RunAtLakeside(params string[] steps)
+    /// <summary>With the wallbox of that serial in Bluetooth range instead of "Garage" (null).</summary>
+    private static string RunNear(string serial, params string[] steps)
     {
-        using var phone = new PhoneScript { Serial = "23DB070003" };
+        using var phone = new PhoneScript { Serial = serial };
         return phone.Run(PhoneScript.FirstLogin.Concat(steps).ToArray());
     }
 
@@ -83,7 +79,7 @@ public class WallboxJobsTests
     [Fact]
     public void ASmartTariffSessionStartsFromTheBatteryLevelGiven()
     {
-        var output = RunAtLakeside([.. OpenLakeside, "tap Update", "pick = 40%", "tap Save"]);
+        var output = RunNear("23DB070003", [.. OpenLakeside, "tap Update", "pick = 40%", "tap Save"]);
 
         Assert.Contains("Desired state of charge\n--\n[button] Update", PhoneScript.After(output, "tap Lakeside"));
         var dashboard = PhoneScript.After(output, "tap Save");
@@ -215,7 +211,7 @@ public class WallboxJobsTests
     [Fact]
     public void TheDryContactIsSetToReducePower()
     {
-        var output = RunAtLakeside([.. OpenLakeside, "tab Configuration", "tap Advanced configurations", "tap Dry contact", "toggle External management",
+        var output = RunNear("23DB070003", [.. OpenLakeside, "tab Configuration", "tap Advanced configurations", "tap Dry contact", "toggle External management",
             "tap Power reduction", "tap Save", "answer OK", "tab Configuration", "tap Advanced configurations", "tap Dry contact"]);
 
         Assert.Contains("The configuration was saved.", PhoneScript.After(output, "tap Save"));

@@ -118,7 +118,7 @@ public sealed class Store
     /// <summary>A registered charger: its profile is read from the serial (chars 2-5); multi-socket profiles get one socket per "_sockets".</summary>
     public JsonObject AddEvse(string sn)
     {
-        var profile = Profile(sn.Length >= 6 ? sn.Substring(2, 4) : null);
+        var profile = ProfileOf(sn);
         var count = Math.Max(1, (int)profile.L("_sockets"));
         bool three = profile.B("_threePhase");
         var now = Now;
@@ -153,6 +153,7 @@ public sealed class Store
     }
 
     public JsonObject Profile(string name) => DeviceProfiles.OfType<JsonObject>().FirstOrDefault(p => Eq(p.S("name"), name));
+    public JsonObject ProfileOf(string sn) => Profile(sn.Length >= 6 ? sn.Substring(2, 4) : null);
     public JsonObject Cpo(string name) => Cpos.OfType<JsonObject>().FirstOrDefault(c => Eq(c.S("name"), name));
     public JsonObject NetworkOf(JsonObject evse) => evse?.S("_network") is { } uid && Networks.TryGetValue(uid, out var n) ? n : null;
     public JsonObject Member(string uid, string email) => Members.FirstOrDefault(m => Eq(m.S("networkUid"), uid) && Eq(m.S("email"), email));

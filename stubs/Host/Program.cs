@@ -34,7 +34,7 @@ public static class Program
         Environment.SetEnvironmentVariable("PRILALIN_IdentityAuthorityUrl", backend.Authority);
         if (serial != null) Plugin.BLE.Simulator.Wallbox.SerialNumber = serial;
         Plugin.BLE.Simulator.Wallbox.StateReported += w => backend.Store.Report(w.Serial, w.EvseState, w.SessionUser, w.SessionId, w.ChargingWatts, w.Versions.Esp32, w.Versions.Stm32);
-        Plugin.BLE.Simulator.Wallbox.IsThreePhase = sn => sn.Length >= 6 && backend.Store.Profile(sn.Substring(2, 4)).B("_threePhase");
+        Plugin.BLE.Simulator.Wallbox.IsThreePhase = sn => backend.Store.ProfileOf(sn).B("_threePhase");
         Plugin.BLE.Simulator.Wallbox.ImageVersion = image => backend.Store.Firmware.FirstOrDefault(f => backend.Store.FirmwareBytes[f.S("id")].AsSpan().SequenceEqual(image))?.S("version");
         DatabaseSettings.DatabasePath = Path.Combine(data, "prilalinlorremex.db3");
 

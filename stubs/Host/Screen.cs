@@ -142,11 +142,10 @@ public class Screen
                 Add(items, button, button.Text, "button");
                 return;
             case ImageButton image:
-                // An icon a user taps, named by its image file.
-                Add(items, image, Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File), "icon");
+                Add(items, image, IconName(image), "icon");
                 return;
             case Image picture when picture.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
-                Add(items, picture, Path.GetFileNameWithoutExtension((picture.Source as FileImageSource)?.File), "icon");
+                Add(items, picture, IconName(picture), "icon");
                 return;
             case WebView web:
                 // No browser draws the page: the address it shows.
@@ -191,6 +190,9 @@ public class Screen
             Add(items, element, string.Join(" ", inner.Where(i => i.Kind == "label").Select(i => i.Text)), "selected");
         items.AddRange(inner);
     }
+
+    /// <summary>An icon a user taps, named by its image file.</summary>
+    private static string IconName(IImageSourcePart image) => Path.GetFileNameWithoutExtension((image.Source as IFileImageSource)?.File);
 
     private static void Add(List<Item> items, Element element, string text, string kind)
     {
@@ -271,7 +273,7 @@ public class Screen
         if (item is null || item.Element is VisualElement { IsEnabled: false }) return false;
         switch (item.Element)
         {
-            case Button button when button.IsEnabled:
+            case Button button:
                 ((IButton)button).Pressed();
                 ((IButton)button).Released();
                 ((IButton)button).Clicked();
@@ -279,7 +281,7 @@ public class Screen
             case RadioButton radio:
                 radio.IsChecked = true;
                 return true;
-            case ImageButton image when image.IsEnabled:
+            case ImageButton image:
                 ((IButton)image).Pressed();
                 ((IButton)image).Released();
                 ((IButton)image).Clicked();

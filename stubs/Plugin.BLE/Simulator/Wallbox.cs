@@ -181,7 +181,7 @@ public sealed partial class Wallbox
     public long SessionId => _sessionId;
 
     /// <summary>The power the wallbox charges at, in W; 0 when not charging.</summary>
-    public int ChargingWatts => EvseState == Charging ? Phases * Volts * ChargingMilliAmps / 1000 : 0;
+    public int ChargingWatts => EvseState == Charging ? Watts : 0;
 
     /// <summary>Raised when a command changes the EVSE state, the session or the charging power, and when it
     /// restarts after a firmware update, as the wallbox reports it over its internet link.</summary>
@@ -447,8 +447,7 @@ public sealed partial class Wallbox
     private byte[] SessionData()
     {
         var seconds = _chargedSeconds + (_chargingSince is { } since ? (DateTime.UtcNow - since).TotalSeconds : 0);
-        var watts = Phases * Volts * ChargingMilliAmps / 1000;
-        return [..W16(ChargingWatts), ..W32((uint)seconds), ..W32((uint)(watts * seconds / 3600))];
+        return [..W16(ChargingWatts), ..W32((uint)seconds), ..W32((uint)(Watts * seconds / 3600))];
     }
 
     private byte[] Unlock(Reader r)
@@ -576,6 +575,9 @@ public sealed partial class Wallbox
 
     /// <summary>The car draws 16 A a phase, capped at the maximum charging current written (parameter 29, in A).</summary>
     private int ChargingMilliAmps => Math.Min(CarCurrentMilliAmps, (int)(uint)GetParameter(29) * 1000);
+
+    /// <summary>The power of the car's charge, in W, whether it charges now or not.</summary>
+    private int Watts => Phases * Volts * ChargingMilliAmps / 1000;
 
     private string WifiIp => $"192.168.1.{20 + Device.Id.ToByteArray()[0] % 200}";
 
