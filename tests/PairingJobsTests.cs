@@ -86,6 +86,25 @@ public class PairingJobsTests
         Assert.Contains("Ethernet\nOK 192.168.1.", PhoneScript.After(output, "wait OK 192.168").ReplaceLineEndings("\n"));
     }
 
+    /// <summary>Creates the network "Cabin" on a single- or three-phase grid and opens it.</summary>
+    private static string[] CreateCabin(bool threePhase) => [
+        "tab Networks", "tap Create network", "type Network name = Cabin", "type Street = Via Monte 3", "type City = Aosta",
+        "type ZIP code = 11100", "tap Next", .. threePhase ? new[] { "tap Three-phase", "type xxx kW = 11" } : ["type xxx kW = 6"],
+        "tap Next", "tap Create", "tap Cabin"];
+
+    /// <summary>A three-phase wallbox (26DM040123) is read as such while it is paired: on a three-phase
+    /// grid its wiring page asks for the line of each of its phases.</summary>
+    [Fact]
+    public void AThreePhaseWallboxIsWiredOnEachLineOfAThreePhaseGrid()
+    {
+        using var phone = new PhoneScript { Serial = "26DM040123" };
+
+        var output = phone.Run(PhoneScript.FirstLogin.Concat(CreateCabin(true)).Concat([
+            "tap Add wallbox", "tap Next", "scan SN=26DM040123;PUK=2371158031", .. ToLayout, "tap External master", "tap Next"]).ToArray());
+
+        Assert.Contains("L2\n[picker] : L2\nL3\n[picker] : L3", PhoneScript.After(output, "tap Next").ReplaceLineEndings("\n"));
+    }
+
     /// <summary>A new network (single- or three-phase) offers every layout; each goes through its
     /// own pages and the wallbox joins the network in the operating mode of the layout.</summary>
     [Theory]
@@ -99,12 +118,9 @@ public class PairingJobsTests
     public void EachLayoutOfANewNetworkAddsTheWallbox(bool threePhase, string layout, string[] layoutPages, string shownPage, string mode)
     {
         using var phone = new PhoneScript { Serial = Serial };
-        string[] grid = threePhase ? ["tap Three-phase", "type xxx kW = 11"] : ["type xxx kW = 6"];
 
-        var output = phone.Run(PhoneScript.FirstLogin.Concat([
-            "tab Networks", "tap Create network", "type Network name = Cabin", "type Street = Via Monte 3", "type City = Aosta",
-            "type ZIP code = 11100", "tap Next", .. grid, "tap Next", "tap Create",
-            "tap Cabin", "tap Add wallbox", "tap Next", $"scan {Code}", .. ToLayout,
+        var output = phone.Run(PhoneScript.FirstLogin.Concat(CreateCabin(threePhase)).Concat([
+            "tap Add wallbox", "tap Next", $"scan {Code}", .. ToLayout,
             $"tap {layout}", "tap Next", .. layoutPages, "tap Next", "tap End", "answer OK"]).ToArray());
 
         Assert.DoesNotContain("This network already has a layout.", output);

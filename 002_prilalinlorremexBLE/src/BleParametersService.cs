@@ -154,7 +154,15 @@ namespace prilalin.lorremex.BLE
                 ParameterName.OtaPsEnable34,
                 ParameterName.EnergyManagement,
                 ParameterName.AutoUpdate,
-                ParameterName.OperationMode
+                ParameterName.OperationMode,
+                ParameterName.AreraEnabled,
+                ParameterName.EVSEIsThreePhase,
+                ParameterName.Timestamp,
+                ParameterName.OcppMode,
+                ParameterName.OcppServer,
+                ParameterName.OcppId,
+                ParameterName.InstallationMaxCurr,
+                ParameterName.OnMode2
             };
 
             // Non-urban units also read the ThingsBoard token.
