@@ -144,6 +144,8 @@ public class Phone : IPlatformApplication
 
     private async Task<bool> BackAsync()
     {
+        if (_screen.ClosePicker())
+            return true;
         if (_screen.CurrentPopup is { } popup)
             return await popup.DismissByTappingOutsideAsync();
         _screen.CurrentPage?.SendBackButtonPressed();

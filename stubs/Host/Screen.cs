@@ -24,9 +24,29 @@ public class Screen
         if (!HarmonyLib.Harmony.HasAnyPatches("host.alerts"))
             new HarmonyLib.Harmony("host.alerts").Patch(alerts.GetType().GetMethod("Unsubscribe"),
                 postfix: new HarmonyLib.HarmonyMethod(typeof(Screen).GetMethod(nameof(Reconnect), BindingFlags.Static | BindingFlags.NonPublic)));
+        // A hidden picker's dialog opens when the app focuses the picker.
+        if (!HarmonyLib.Harmony.HasAnyPatches("host.pickers"))
+            new HarmonyLib.Harmony("host.pickers").Patch(typeof(VisualElement).GetMethod(nameof(VisualElement.Focus)),
+                postfix: new HarmonyLib.HarmonyMethod(typeof(Screen).GetMethod(nameof(Focused), BindingFlags.Static | BindingFlags.NonPublic)));
     }
 
     private static void Reconnect(object __instance) => __instance.GetType().GetMethod("Subscribe")!.Invoke(__instance, null);
+
+    /// <summary>The hidden picker whose dialog is open, until an item is picked or the dialog is left.</summary>
+    private static Picker _openPicker;
+
+    private static void Focused(VisualElement __instance)
+    {
+        if (__instance is Picker picker) _openPicker = picker;
+    }
+
+    /// <summary>Leaves the open picker's dialog, if it is on the screen.</summary>
+    public bool ClosePicker()
+    {
+        if (_openPicker is null || Items().All(i => i.Element != _openPicker)) return false;
+        _openPicker = null;
+        return true;
+    }
 
     /// <summary>One thing on the screen a user can see and act on.</summary>
     public record Item(Element Element, string Text, string Kind);
@@ -128,8 +148,8 @@ public class Screen
 
     private static void Walk(Element element, List<Item> items)
     {
-        // A picker may hide behind a field that opens the phone's dialog: it is that dialog.
-        if (element is VisualElement { IsVisible: false } and not TimePicker and not DatePicker and not Picker) return;
+        // A picker may hide behind a field that opens the phone's dialog: once opened, it is that dialog.
+        if (element is VisualElement { IsVisible: false } and not TimePicker and not DatePicker && element != _openPicker) return;
         switch (element)
         {
             case TimePicker time:
@@ -269,8 +289,10 @@ public class Screen
         string[] kinds = ["button", "radio", "row", "label", "icon"];
         var item = kinds.Select(k => items.FirstOrDefault(i => i.Kind == k && Same(i.Text, text))).FirstOrDefault(i => i != null)
             ?? kinds.Select(k => Find(items, text, k)).FirstOrDefault(i => i != null);
-        // A disabled control, or one within a disabled layout, takes no tap.
-        if (item is null || item.Element is VisualElement { IsEnabled: false }) return false;
+        // A disabled control, or one within a disabled layout, takes no tap; nor does one within an
+        // input-transparent view (the app dims what cannot be edited so).
+        if (item is null || item.Element is VisualElement { IsEnabled: false } || Chain(item.Element).Any(e => e is VisualElement { InputTransparent: true }))
+            return false;
         switch (item.Element)
         {
             case Button button:
@@ -382,6 +404,7 @@ public class Screen
         if (index < 0) index = items.FindIndex(i => Contains(PickerText(picker, i), value));
         if (index < 0) return false;
         picker.SelectedIndex = index;
+        if (picker == _openPicker) _openPicker = null;
         return true;
     }
 
