@@ -512,6 +512,7 @@ static class Api
             if (!e.B("active")) return Err(422, DeviceNotReachable, "The wallbox is offline");
             var session = s["_session"] as JsonObject;
             var now = Now;
+            Store.Meter(s);
             switch (r["command"].ToLowerInvariant())
             {
                 case "startcharge":

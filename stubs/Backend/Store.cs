@@ -264,6 +264,7 @@ public sealed class Store
         {
             if (!Evses.TryGetValue(serialNumber, out var evse)) return;
             var socket = Primary(evse);
+            Meter(socket);
             var charging = status is 3 or 5;
             if (charging && socket["_session"] == null && userId != null)
             {
@@ -285,7 +286,7 @@ public sealed class Store
     {
         var session = (JsonObject)socket["_session"];
         var now = Now;
-        var energy = (long)(Power(evse) * (now - FromMs(session.L("start"))).TotalHours);
+        var energy = (long)Delivered(socket, now);
         Sessions.Add(new JsonObject
         {
             ["serialNumber"] = evse.S("serialNumber"), ["socketSerialNumber"] = socket.S("serialNumber"), ["sessionId"] = socket.L("lastSessionId"),
@@ -296,6 +297,24 @@ public sealed class Store
         socket["lastStatus"] = 1;
         socket["lastPower"] = 0;
         socket["lastEnergy"] = energy;
+    }
+
+    /// <summary>The energy (Wh) the socket's running session has delivered by now: what was metered up to
+    /// its last change of power or state, and the power charged at since (none while paused).</summary>
+    public static double Delivered(JsonObject socket, DateTime now)
+    {
+        var session = (JsonObject)socket["_session"];
+        var since = FromMs(session.Has("_meteredAt") ? session.L("_meteredAt") : session.L("start"));
+        return session.D("_meteredWh") + (socket.L("lastStatus") == 3 ? socket.L("lastPower") : 0) * (now - since).TotalHours;
+    }
+
+    /// <summary>Meters the socket's running session up to now; called before its power or state changes.</summary>
+    public static void Meter(JsonObject socket)
+    {
+        if (socket["_session"] is not JsonObject session) return;
+        var now = Now;
+        session["_meteredWh"] = Delivered(socket, now);
+        session["_meteredAt"] = Ms(now);
     }
 
     // ---- live socket state
@@ -315,7 +334,7 @@ public sealed class Store
             var u = Users.GetValueOrDefault(session.S("email") ?? "");
             charge = new JsonObject
             {
-                ["deliveredEnergyAsWattHour"] = (long)(Power(evse) * (now - start).TotalHours), ["instantPowerAsWatt"] = power, ["startTime"] = Iso(start),
+                ["deliveredEnergyAsWattHour"] = (long)Delivered(socket, now), ["instantPowerAsWatt"] = power, ["startTime"] = Iso(start),
                 ["chargeTime"] = Span(now - start),
                 ["user"] = new JsonObject { ["userId"] = u?.S("identityId"), ["userEmail"] = session.S("email"), ["userName"] = u?.S("name"), ["userSurname"] = u?.S("surname"), ["rfidName"] = null, ["rfidSerialNumber"] = null },
                 ["currentlyChargingInThreePhase"] = three && power > 0, ["sessionId"] = socket.L("lastSessionId"),
