@@ -305,8 +305,11 @@ public sealed class Store
     {
         var session = (JsonObject)socket["_session"];
         var since = FromMs(session.Has("_meteredAt") ? session.L("_meteredAt") : session.L("start"));
-        return session.D("_meteredWh") + (socket.L("lastStatus") == 3 ? socket.L("lastPower") : 0) * (now - since).TotalHours;
+        return session.D("_meteredWh") + ChargingPower(socket) * (now - since).TotalHours;
     }
+
+    /// <summary>The power (W) the socket charges at now: the reported one while charging, else none.</summary>
+    static long ChargingPower(JsonObject socket) => socket.L("lastStatus") == 3 ? socket.L("lastPower") : 0;
 
     /// <summary>Meters the socket's running session up to now; called before its power or state changes.</summary>
     public static void Meter(JsonObject socket)
@@ -329,7 +332,7 @@ public sealed class Store
         if (session != null)
         {
             var start = FromMs(session.L("start"));
-            var power = status == 3 ? socket.L("lastPower") : 0;
+            var power = ChargingPower(socket);
             var amps = power / 230 / (three ? 3 : 1);
             var u = Users.GetValueOrDefault(session.S("email") ?? "");
             charge = new JsonObject
