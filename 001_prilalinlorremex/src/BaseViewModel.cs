@@ -460,7 +460,7 @@ public partial class BaseViewModel : ObservableObject, IPrilalinViewModel, INavi
                 try
                 {
                     var currentPage = Shell.Current.Navigation.NavigationStack?.LastOrDefault() ?? Shell.Current?.CurrentPage;
-                    if (Shell.Current != currentPage || !CanDisplayDownloadAvailabilityAlert(Shell.Current))
+                    if (currentPage is null || currentPage.BindingContext != this || !CanDisplayDownloadAvailabilityAlert(currentPage))
                     {
                         return;
                     }
