@@ -115,11 +115,14 @@ namespace prilalin.lorremex.Features.Auth
             {
                 // Re-resolve the selection against the freshly built items so that Remove and
                 // Insert below act on the same instance held in Countries. If no loaded country
-                // matches the name, this becomes null, and the Insert below then puts a null entry
-                // at the top.
-                SelectedCountry = Countries.FirstOrDefault(x => x.CountryDto.Name.Equals(SelectedCountry.CountryDto.Name))!;
+                // matches the name, the current selection is kept and inserted at the top.
+                var matchedCountry = Countries.FirstOrDefault(x => x.CountryDto.Name.Equals(SelectedCountry.CountryDto.Name));
 
-                Countries.Remove(SelectedCountry);
+                if (matchedCountry != null)
+                {
+                    SelectedCountry = matchedCountry;
+                    Countries.Remove(SelectedCountry);
+                }
 
                 Countries.Insert(0, SelectedCountry);
             }
