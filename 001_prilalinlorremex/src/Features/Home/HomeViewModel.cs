@@ -98,7 +98,7 @@ public partial class HomeViewModel : BaseViewModel
             SetBusy();
             await InnerRefreshNetworkList();
         }
-        catch (ConnectivityException e)
+        catch (Exception e)
         {
             await ManageExceptionAsync(e, true, true);
         }
@@ -180,12 +180,26 @@ public partial class HomeViewModel : BaseViewModel
 
     private async void CheckForWallboxesUpdates(object sender, StringEventArgs e)
     {
-        await InnerCheckForWallboxesUpdates();
+        try
+        {
+            await InnerCheckForWallboxesUpdates();
+        }
+        catch (Exception exception)
+        {
+            await ManageExceptionAsync(exception, true, true);
+        }
     }
 
     private async void OtaAssignedEventHandler(object sender, EventArgs e)
     {
-        await InnerCheckForWallboxesUpdates();
+        try
+        {
+            await InnerCheckForWallboxesUpdates();
+        }
+        catch (Exception exception)
+        {
+            await ManageExceptionAsync(exception, true, true);
+        }
     }
 
     private async Task InnerCheckForWallboxesUpdates()
@@ -260,9 +274,9 @@ public partial class HomeViewModel : BaseViewModel
         }
         catch
         {
-            // Any failure, including a network or maintenance lookup error, yields a null list
-            // instead of an exception. The caller then sets MyNetworks to null.
-            return null;
+            // Any failure, including a network or maintenance lookup error, is passed on to the
+            // caller, which reports it. MyNetworks then keeps its previous value.
+            throw;
         }
     }
 
@@ -280,7 +294,7 @@ public partial class HomeViewModel : BaseViewModel
             return;
 
         // SingleOrDefault throws if two networks share the Uid. Called from GetMyNetworks, that
-        // exception is swallowed and the list becomes null.
+        // exception is passed on to its caller.
         var networkWithPendingMaintenance = networkWithManagementDtos.SingleOrDefault(x => x.Uid == localPending.Uid);
         if (networkWithPendingMaintenance == null)
             return;
