@@ -225,6 +225,15 @@ public partial class NetworkPowerManagementViewModel : BaseViewModel
         await PushHelper.PushWifiPage(this, WifiPageDto.Create(new NetworkWallboxDto(Network.CreateDeepCopy(), Wallbox.CreateDeepCopy())));
     }
 
+    protected override Task Appearing()
+    {
+        // Coming back from a following page starts again the polling that Disappearing stopped.
+        _timer.Tick -= CtBoxInfoPoll;
+        _timer.Tick += CtBoxInfoPoll;
+        _timer.Start();
+        return base.Appearing();
+    }
+
     protected override Task Disappearing()
     {
         _timer.Stop();
