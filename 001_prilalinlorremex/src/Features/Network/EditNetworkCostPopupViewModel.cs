@@ -81,10 +81,22 @@ namespace prilalin.lorremex.Features.Network
 
                 IsBusy = true;
 
+                var previousEnergyCostMulByThousand =
+                    _networkDto.NetworkAttributeDto.EnergyCostMulByThousand;
+
                 _networkDto.NetworkAttributeDto.EnergyCostMulByThousand =
                     newEnergyCostMulByThousand;
 
-                await _networkService.UpdateNetworkAsync(_networkDto);
+                try
+                {
+                    await _networkService.UpdateNetworkAsync(_networkDto);
+                }
+                catch
+                {
+                    _networkDto.NetworkAttributeDto.EnergyCostMulByThousand =
+                        previousEnergyCostMulByThousand;
+                    throw;
+                }
                 await this.NavigateBack();
             }
             catch (Exception ex)
