@@ -325,7 +325,14 @@ namespace prilalin.lorremex.Features.Network
 
             // Only the DTO and uid are replaced; the formatted power and layout text keep the
             // values computed when the page opened.
-            SetNetworkDtoAndUid(await _networkService.GetNetworkByUid(e.Value));
+            try
+            {
+                SetNetworkDtoAndUid(await _networkService.GetNetworkByUid(e.Value));
+            }
+            catch (Exception ex)
+            {
+                await ManageExceptionAsync(ex);
+            }
         }
 
         private async void WallboxUpdatedEventHandler(object? sender, StringEventArgs e)
@@ -335,7 +342,14 @@ namespace prilalin.lorremex.Features.Network
             if (NotRelevantUpdate(e.Value))
                 return;
 
-            await InnerRefreshWallboxList();
+            try
+            {
+                await InnerRefreshWallboxList();
+            }
+            catch (Exception ex)
+            {
+                await ManageExceptionAsync(ex);
+            }
         }
 
         private async Task InnerRefreshWallboxList()
