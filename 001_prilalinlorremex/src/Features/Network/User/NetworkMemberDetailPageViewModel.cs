@@ -437,22 +437,31 @@ public partial class NetworkMemberDetailPageViewModel : BaseViewModel
 
     private async Task InnerChangeMemberType()
     {
-        SetBusy();
-        var userEmail = await _secureStorageHelper.GetCurrentUserEmailAsync();
-        var maintenanceRemoteRes = await _maintenanceService.GetRemoteAsync(NetworkUid);
-        SetNotBusy();
-
-        if (maintenanceRemoteRes != null)
+        try
         {
-            if (maintenanceRemoteRes.UserEmail != userEmail)
-            {
-                //Api call error: You are not authorized to get the maintenance.
-                await DisplayAlert(Localizator.Instance["Warning"],
-                    Localizator.Instance["Api_Error_27"],
-                    Localizator.Instance["Ok"]);
+            SetBusy();
+            var userEmail = await _secureStorageHelper.GetCurrentUserEmailAsync();
+            var maintenanceRemoteRes = await _maintenanceService.GetRemoteAsync(NetworkUid);
+            SetNotBusy();
 
-                return;
+            if (maintenanceRemoteRes != null)
+            {
+                if (maintenanceRemoteRes.UserEmail != userEmail)
+                {
+                    //Api call error: You are not authorized to get the maintenance.
+                    await DisplayAlert(Localizator.Instance["Warning"],
+                        Localizator.Instance["Api_Error_27"],
+                        Localizator.Instance["Ok"]);
+
+                    return;
+                }
             }
+        }
+        catch (Exception e)
+        {
+            SetNotBusy();
+            await ManageExceptionAsync(e, true, true);
+            return;
         }
 
         var identityId = await _secureStorageHelper.GetCurrentUserIdentityIdAsync();
