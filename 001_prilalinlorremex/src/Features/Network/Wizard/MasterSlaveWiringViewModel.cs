@@ -191,20 +191,32 @@ public partial class MasterSlaveWiringViewModel : BaseViewModel
             return;
         }
 
-        // A cleared slot leaves its previously stored line unchanged on the charger.
+        // A cleared slot stores no line on the charger.
         if (SelectedLineL1 is not null)
         {
             NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId1 = SelectedLineL1.Value;
+        }
+        else
+        {
+            NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId1 = AcPhaseLineId.None;
         }
 
         if (SelectedLineL2 is not null)
         {
             NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId2 = SelectedLineL2.Value;
         }
+        else
+        {
+            NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId2 = AcPhaseLineId.None;
+        }
 
         if (SelectedLineL3 is not null)
         {
             NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId3 = SelectedLineL3.Value;
+        }
+        else
+        {
+            NetworkWallbox.Wallbox.WallboxAttribute.AcPhaseLineId3 = AcPhaseLineId.None;
         }
 
         await PushHelper.PushNextPageAfterWiring(this, NetworkWallbox, IsPairing);
