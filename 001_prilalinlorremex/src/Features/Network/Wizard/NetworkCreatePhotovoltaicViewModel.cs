@@ -370,6 +370,11 @@ public partial class NetworkCreatePhotovoltaicViewModel : BaseViewModel
 
     async  Task UpdateWallboxes(IList<IWallboxDto> wallboxes)
     {
+        if (!wallboxes.SafeAny())
+        {
+            return;
+        }
+
         foreach (var wallboxDto in wallboxes)
         {
             // Each wallbox gets the network values just before its update call, so every saved
