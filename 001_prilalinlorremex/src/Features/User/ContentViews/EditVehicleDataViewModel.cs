@@ -87,22 +87,23 @@ public partial class EditVehicleDataViewModel : BasePopupViewModel
 
          IsBusy = true;
          var isUpdate = false;
+         var vehicle = Vehicle;
          // A null Vehicle means add mode. Its presence decides create versus update.
-         if (Vehicle == null)
+         if (vehicle == null)
          {
-            Vehicle = new VehicleDto() { Attributes = new VehicleAttributesDto() };
+            vehicle = new VehicleDto() { Attributes = new VehicleAttributesDto() };
          }
          else
          {
             isUpdate = true;
          }
-         Vehicle.Attributes.Name = Name;
-         Vehicle.Attributes.Kwh = Kwh;
+         vehicle.Attributes.Name = Name;
+         vehicle.Attributes.Kwh = Kwh;
 
          if (!isUpdate)
          {
             // The service result replaces Vehicle, so the popup returns what the service produced.
-            Vehicle = await _vehicleService.CreateVehicleAsync(Vehicle.Attributes);
+            Vehicle = await _vehicleService.CreateVehicleAsync(vehicle.Attributes);
          }
          else
          {
