@@ -100,10 +100,11 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
     private void CancelNewRangeHourTime() => InnerCancelNewRangeHourTime();
 
     /// <summary>
-    /// int.Parse throws if the command parameter is not a number.
+    /// The rows pass their number, 1 to 3. int.Parse throws if the command parameter is not a
+    /// number.
     /// </summary>
     [RelayCommand]
-    private void DeleteTime(string index) => InnerDeleteTime(int.Parse(index));
+    private void DeleteTime(string index) => InnerDeleteTime(int.Parse(index) - 1);
 
     [RelayCommand]
     private void ResetRanges() => InnerResetRangesAsync();
@@ -142,7 +143,8 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
                 Day = SelectedDay,
             };
 
-        ShowRange1 = ShowRange2 = ShowRange3 = HasRanges = ShowAddRangeHour = false;
+        ShowRange1 = ShowRange2 = ShowRange3 = ShowAddRangeHour = false;
+        HasRanges = NewWeekSchedules.GetActiveSchedules().Count > 0;
         // NewStart and NewEnd are cleared here and then set to zero below; the zero values are
         // what the editor starts from.
         Start1 = Start2 = Start3 = End1 = End2 = End3 = NewStart = NewEnd = default;
@@ -239,6 +241,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
         NewEnd = TimeSpan.Zero;
         // Replaces the day's entry with the result of Ordered() after any add.
         NewWeekSchedules[SelectedDay] = NewWeekSchedules[SelectedDay].Ordered();
+        RechargeValues();
     }
 
     /// <summary>
@@ -260,8 +263,8 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
     {
         ShowAddButton = NewWeekSchedules[SelectedDay].Start3 is null;
         ShowAddRangeHour = false;
-        NewStart = default;
-        NewEnd = default;
+        NewStart = TimeSpan.Zero;
+        NewEnd = TimeSpan.Zero;
     }
 
     private void InnerAddNewRangeHour()
