@@ -366,6 +366,8 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration
                 IsOcppMode = WallboxDto.WallboxAttribute.IsOcppMode;
                 OcppServer = WallboxDto.WallboxAttribute.OcppServer;
                 OcppId = WallboxDto.WallboxAttribute.OcppId;
+                if (WallboxDto.IsUrban())
+                    SecondaryOcppId = ((IUrban)WallboxDto).SecondarySocket.OcppId;
                 Network = dto.NetworkWallbox.Network;
 
                 var dtosCopy = dto.Cpos;
