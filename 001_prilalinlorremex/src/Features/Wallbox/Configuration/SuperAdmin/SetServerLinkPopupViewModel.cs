@@ -126,8 +126,6 @@ namespace prilalin.lorremex.Features.Wallbox.Configuration.SuperAdmin
                 case ChargerServiceState.Error:
                     await ManageExceptionAsync(new Exception(response.ErrorMessage));
 
-                    await NavigateBack();
-
                     break;
                 case ChargerServiceState.Disconnected:
                     break;
