@@ -55,9 +55,12 @@ public partial class UrbanConfigurationViewModel : BaseConfigurationViewModel<Ur
             if (isCharging == null)
             {
                 var dto = await _evseService.GetEvseBySerialNumberAsync(WallboxDto.SerialNumber, true);
-                WallboxDto = dto;
-                // A null result leaves IsCharging false. WallboxDto is still replaced with that
-                // result.
+                if (dto != null)
+                {
+                    WallboxDto = dto;
+                }
+                // A null result leaves IsCharging false. WallboxDto then keeps its previous
+                // value.
                 IsCharging = dto != null && EvseStateExtensions.IsCharging(WallboxDto.WallboxAttribute.LastStatus);
             }
             else
