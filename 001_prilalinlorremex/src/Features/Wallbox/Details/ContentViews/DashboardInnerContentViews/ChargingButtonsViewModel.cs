@@ -557,10 +557,7 @@ public partial class ChargingButtonsViewModel : ObservableObject
         }
         else if (bleState is EvseStateVerboseDto verbose)
         {
-            // SetChargingButtonsAvailabilityByVerbose is async void, so this call is not awaited.
-            // Its compatibility checks can finish after this method returns, and any exception
-            // they raise does not reach this caller.
-            SetChargingButtonsAvailabilityByVerbose(verbose);
+            await SetChargingButtonsAvailabilityByVerbose(verbose);
 
             return;
         }
@@ -615,10 +612,10 @@ public partial class ChargingButtonsViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Runs as async void: the visibility flags change at once, while the Can* flags are set only
-    /// after the compatibility check completes.
+    /// The visibility flags change at once, while the Can* flags are set only after the
+    /// compatibility check completes.
     /// </summary>
-    private async void SetChargingButtonsAvailabilityByVerbose(EvseStateVerboseDto verbose)
+    private async Task SetChargingButtonsAvailabilityByVerbose(EvseStateVerboseDto verbose)
     {
         switch (verbose.EvseState)
         {
