@@ -28,7 +28,7 @@ public partial class WallboxPage : BasePage
 							Icon = newItem.Icon,
 							Title = newItem.Title
 						};
-						tabItem.SetBinding(TabItem.IsVisibleProperty, new Microsoft.Maui.Controls.Binding(nameof(newItem.IsTabVisible), source: viewModel));
+						tabItem.SetBinding(TabItem.IsVisibleProperty, new Microsoft.Maui.Controls.Binding(nameof(newItem.IsTabVisible), source: newItem));
 
 						WBTab.Children.Add(tabItem);
 					}
