@@ -66,11 +66,20 @@ public partial class DownloadOtaPageViewModel : BaseViewModel
 
     private async Task InnerRefreshDevicesUpdates()
     {
-        var devicesUpdatesDtos = await _otaService.GetDevicesUpdates(null);
-        DevicesUpdateable = new ObservableCollection<DevicesUpdatesDto>(devicesUpdatesDtos);
-        // Clears the pull-to-refresh indicator only after the new list is assigned; if
-        // GetDevicesUpdates throws, this line is skipped and IsRefreshing stays as it was.
-        IsRefreshing = false;
+        try
+        {
+            var devicesUpdatesDtos = await _otaService.GetDevicesUpdates(null);
+            DevicesUpdateable = new ObservableCollection<DevicesUpdatesDto>(devicesUpdatesDtos);
+        }
+        catch (Exception e)
+        {
+            await ManageExceptionAsync(e, true, true);
+        }
+        finally
+        {
+            // Clears the pull-to-refresh indicator whether or not GetDevicesUpdates succeeds.
+            IsRefreshing = false;
+        }
     }
 
     private async Task InnerDownload(DevicesUpdatesDto dto)
