@@ -285,6 +285,7 @@ public partial class AutoUpdateConfigurationPageViewModel : BaseViewModel
 
 		if (!await PutWallboxInMaintenance(network, wallbox))
 		{
+			await _maintenanceService.DeleteMaintenanceAsync(network.Uid);
 			return true;
 		}
 
