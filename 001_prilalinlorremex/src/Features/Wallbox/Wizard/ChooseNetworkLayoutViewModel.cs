@@ -25,6 +25,7 @@ public partial class ChooseNetworkLayoutViewModel : BaseViewModel
     private readonly INetworkConfigurationService _networkConfigurationService;
     private readonly IWallboxService _wallboxService;
     private readonly IMaintenanceService _maintenanceService;
+    private bool _slaveNumberIncreased;
 
     [ObservableProperty] private bool _blockAllNetworkLayoutChoice;
     [ObservableProperty] private NetworkType[] _networkTypesToBlock;
@@ -128,7 +129,7 @@ public partial class ChooseNetworkLayoutViewModel : BaseViewModel
             IsPowerManagementBlocked = (NetworkTypesToBlock.SafeAny(x => x == NetworkType.PowerManagementOn) ||
                                         BlockAllNetworkLayoutChoice) &&
                                        Network.NetworkAttributeDto.NetworkType != NetworkType.PowerManagementOn;
-            IsExternalMasterBlocked = (NetworkTypesToBlock.SafeAny(x => x == NetworkType.BackupMasterSlave) ||
+            IsExternalMasterBlocked = (NetworkTypesToBlock.SafeAny(x => x == NetworkType.ExternalMaster) ||
                                        BlockAllNetworkLayoutChoice) &&
                                       Network.NetworkAttributeDto.NetworkType != NetworkType.ExternalMaster;
             // Urban block all network layout choice
@@ -398,10 +399,14 @@ public partial class ChooseNetworkLayoutViewModel : BaseViewModel
         if (!IsEditMode)
         {
             // With an external master, the paired wallbox is always a slave. It takes the next
-            // free slave id, and the network's slave count goes up before the wiring page opens.
+            // free slave id, and the network's slave count goes up once before the wiring page opens.
             PairingWallbox.Wallbox.WallboxAttribute.OperationgMode = EVSEOperationgMode.Slave;
             PairingWallbox.Wallbox.WallboxAttribute.SlaveId = Wallboxes.GetNextAvailableSlaveId();
-            PairingWallbox.Network.NetworkAttributeDto.SlaveNumber++;
+            if (!_slaveNumberIncreased)
+            {
+                PairingWallbox.Network.NetworkAttributeDto.SlaveNumber++;
+                _slaveNumberIncreased = true;
+            }
             if (WiringConfigurationNeeded(PairingWallbox.Network))
             {
                 await PushHelper.PushMasterSlaveWiring(this, MasterSlaveWiringDto.Create(PairingWallbox));
