@@ -179,6 +179,7 @@ internal class ReadParameters : BaseAction
                     case ParametersSettings.MaxRechargePower:
                         // A missing MaxRechargePower parameter is reported as 0.
                         var maxRechargePower = (uint?)parametersResponse.Payload.SingleOrDefault(s => s.Parameter == ParameterName.MaxRechargePower)?.Data ?? (uint)0;
+                        await StopServiceAsync();
                         // The cast to int is unchecked by default, so any value above int.MaxValue
                         // arrives as a negative number.
                         SendMessage(BleMessages.MaxRechargePowerParameterRead, new IntResultDto((int)maxRechargePower), null);
