@@ -2047,7 +2047,14 @@ public class BleService : IBleService
             _logger.LogDebug("Writing YModem");
             // Only this fixed opening sequence is written here. The prepared packets are handed to
             // the OtaYModem action and sent from there.
-            await action.WriteAsync([0x72, 0x62, 0x0D]);
+            if (!await action.WriteAsync([0x72, 0x62, 0x0D]))
+            {
+                await action.StopServiceAsync();
+
+                SendErrorMessage(BleDescriptions.BleErrorWriteCharacteristic.ToString());
+
+                _logger.LogError("{@Method}", nameof(OtaYModemAsync));
+            }
         }
         catch (Exception e)
         {
