@@ -33,6 +33,7 @@ public class BleServiceWrapper : IBleServiceWrapper
     private TaskCompletionSource<BleServiceResult<string>> _tcsUnlock;
     private TaskCompletionSource<BleServiceResult<ChargeSessionDto>> _tcsReadLastSession;
     private TaskCompletionSource<BleServiceResult<string>> _tcsWriteDayAccessTimeSlotsDone;
+    private bool _writeDayAccessTimeSlotsErrorReceived;
     private readonly TaskCompletionSource<BleServiceResult<List<ScheduleDto>>> _tcsReadDayAccessTimeSlotsDone;
     private TaskCompletionSource<BleServiceResult<EvseStateDto>> _tcsReadEvseStateDone;
     private TaskCompletionSource<BleServiceResult<NetworkDeviceStateDto>> _tcsReadNetworkDeviceDone;
@@ -301,6 +302,7 @@ public class BleServiceWrapper : IBleServiceWrapper
         {
             // A new completion is needed for each day, because the previous day's task is already
             // finished and could not signal this day's acknowledgement.
+            _writeDayAccessTimeSlotsErrorReceived = false;
             _tcsWriteDayAccessTimeSlotsDone = new TaskCompletionSource<BleServiceResult<string>>();
             var accessTimes = wallboxDto.WallboxAttribute.Schedules;
 
@@ -323,10 +325,11 @@ public class BleServiceWrapper : IBleServiceWrapper
             }, true);
             await _bleService.WriteDayAccessTimeSlotsAsync(config);
 
-            // An Error result from a GenericErrorEvent completes this task without throwing. The
-            // loop then goes on with the next day, and the method still returns the written state
-            // at the end.
-            await _tcsWriteDayAccessTimeSlotsDone.Task;
+            // An Error result from a GenericErrorEvent completes this task without throwing. That
+            // result is returned at once, and the remaining days are not sent.
+            var dayResult = await _tcsWriteDayAccessTimeSlotsDone.Task;
+            if (_writeDayAccessTimeSlotsErrorReceived)
+                return dayResult;
         }
 
         // The success result is built locally, because no single device reply covers all seven
@@ -893,8 +896,11 @@ public class BleServiceWrapper : IBleServiceWrapper
                         m.ErrorMessageDescription));
 
                 if (_tcsWriteDayAccessTimeSlotsDone?.Task.Status == TaskStatus.WaitingForActivation)
+                {
+                    _writeDayAccessTimeSlotsErrorReceived = true;
                     _tcsWriteDayAccessTimeSlotsDone?.SetResult(
                         BleServiceResultUtility.GetResult(ChargerServiceState.Error, m.ErrorMessageDescription));
+                }
 
                 if (_tcsReadDayAccessTimeSlotsDone?.Task.Status == TaskStatus.WaitingForActivation)
                     _tcsReadDayAccessTimeSlotsDone?.SetResult(
