@@ -107,15 +107,17 @@ public class SyncronizedBleServiceWrapper:IBleServiceWrapper
     }
 
     /// <summary>
-    /// Not queued: the inner call is returned directly, so this write can run at the same time as a
-    /// command that is already in the queue.
+    /// Queued like the other commands, so this write waits for any command already in the queue.
     /// </summary>
-    public Task<BleServiceResult<string>> WriteDoubleThingsboardTokens(
+    public async Task<BleServiceResult<string>> WriteDoubleThingsboardTokens(
         string primaryToken,
         string secondaryToken,
         CancellationTokenSource cancellation)
     {
-       return _bleServiceWrapper.WriteDoubleThingsboardTokens(primaryToken, secondaryToken, cancellation);
+        return await _taskSynchronizer.EnqueueCommand(async () =>
+        {
+            return await _bleServiceWrapper.WriteDoubleThingsboardTokens(primaryToken, secondaryToken, cancellation);
+        });
     }
 
     /// <summary>
