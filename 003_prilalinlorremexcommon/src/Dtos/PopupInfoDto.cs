@@ -29,9 +29,9 @@ public class PopupInfoTiming
     {
         get
         {
-            // The epoch is built as Local time, then shifted to UTC after adding the seconds. For
-            // example, 86400 gives one day past the local midnight epoch.
-            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Local);
+            // The epoch is built as UTC time, then the seconds are added. For
+            // example, 86400 gives one day past the UTC midnight epoch.
+            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
             dtDateTime = dtDateTime.AddSeconds(ValidFromTimestamp);
             return dtDateTime.ToUniversalTime();
         }
@@ -42,7 +42,7 @@ public class PopupInfoTiming
         get
         {
             // Same conversion as ValidFrom, applied to ValidToTimestamp.
-            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Local);
+            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
             dtDateTime = dtDateTime.AddSeconds(ValidToTimestamp);
             return dtDateTime.ToUniversalTime();
         }
