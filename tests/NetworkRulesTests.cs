@@ -83,9 +83,9 @@ public class NetworkRulesTests
         }.Ordered();
 
         Assert.Equal((Eight, Ten), (day.Start1, day.End1));
-        Assert.Equal((TimeSpan.FromHours(18), TimeSpan.FromHours(20)), (day.Start2, day.End2));
-        Assert.Equal((TimeSpan.FromHours(12), TimeSpan.FromHours(13)), (day.Start3, day.End3));
-        Assert.Equal("8:00-10:00,18:00-20:00,12:00-13:00", day.IntervalsLabel);
+        Assert.Equal((TimeSpan.FromHours(12), TimeSpan.FromHours(13)), (day.Start2, day.End2));
+        Assert.Equal((TimeSpan.FromHours(18), TimeSpan.FromHours(20)), (day.Start3, day.End3));
+        Assert.Equal("8:00-10:00,12:00-13:00,18:00-20:00", day.IntervalsLabel);
     }
 
     [Fact]

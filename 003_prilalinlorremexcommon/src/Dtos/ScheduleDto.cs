@@ -92,6 +92,11 @@ namespace prilalin.lorremex.common.Dtos
                 (Start1, End1, Start2, End2) = (Start2, End2, Start1, End1);
             }
         
+            if (Start3 < Start2)
+            {
+                (Start2, End2, Start3, End3) = (Start3, End3, Start2, End2);
+            }
+        
             return this;
         }
 
