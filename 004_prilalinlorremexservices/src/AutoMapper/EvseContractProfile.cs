@@ -122,6 +122,8 @@ namespace prilalin.lorremex.services.AutoMapper
                     .MapFrom(o => new WallboxAttributeDto
                     {
                         WallboxName = o.EvseName,
+                        Arera = o.Arera,
+                        Dpm = o.Dpm,
                         Autostart = o.Autostart,
                         Photovoltaic = o.Photovoltaic,
                         SupplyGrid3F = o.SupplyGrid3F,
