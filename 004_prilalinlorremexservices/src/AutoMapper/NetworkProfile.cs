@@ -18,9 +18,9 @@ namespace prilalin.lorremex.services.AutoMapper
         public NetworkProfile()
         {
             // Updated is stored as Unix milliseconds, built with new DateTimeOffset(DateTime).
-            // That constructor reads the DateTime's Kind: Utc gives offset zero, while Local or
-            // Unspecified takes the device's local offset. For example, 12:00 Unspecified on a
-            // UTC+2 phone is stored as 10:00 UTC. ReverseMap can only invert plain member paths
+            // That constructor reads the DateTime's Kind: Utc gives offset zero and Local takes
+            // the device's local offset; Unspecified is marked as Utc first. For example, 12:00
+            // Unspecified is stored as 12:00 UTC on any phone. ReverseMap can only invert plain member paths
             // such as NetworkAttributeDto.City, so Updated is not converted back when mapping
             // Network to NetworkDto. Id and Location are left to the database side.
             // ChargersMaxPower and the eco fields have no column here, so they do not survive a
@@ -42,7 +42,7 @@ namespace prilalin.lorremex.services.AutoMapper
                 .ForMember(d => d.IsAccumulation, opt => opt.MapFrom(o => o.NetworkAttributeDto.IsAccumulation))
                 .ForMember(d => d.AccumulationMaxPower, opt => opt.MapFrom(o => o.NetworkAttributeDto.AccumulationMaxPower))
                 .ForMember(d => d.Arera, opt => opt.MapFrom(o => o.NetworkAttributeDto.Arera))
-                .ForMember(d => d.Updated, opt => opt.MapFrom(o => new DateTimeOffset(o.NetworkAttributeDto.Updated).ToUnixTimeMilliseconds()))
+                .ForMember(d => d.Updated, opt => opt.MapFrom(o => new DateTimeOffset(o.NetworkAttributeDto.Updated.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(o.NetworkAttributeDto.Updated, DateTimeKind.Utc) : o.NetworkAttributeDto.Updated).ToUnixTimeMilliseconds()))
                 .ForMember(d => d.IsDeleted, opt => opt.MapFrom(o => o.NetworkAttributeDto.IsDeleted))
                 .ForMember(d => d.SelfConsumptionEnabledOutOfTimeSlot, opt => opt.MapFrom(o => o.NetworkAttributeDto.SelfConsumptionEnabledOutOfTimeSlot))
                 .ForMember(d => d.SlaveNumber, opt => opt.MapFrom(o => o.NetworkAttributeDto.SlaveNumber))
