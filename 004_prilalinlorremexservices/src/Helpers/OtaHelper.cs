@@ -10,7 +10,7 @@ namespace prilalin.lorremex.services.Helpers
                 .OrderByDescending(s => s.Version.Major)
                 .ThenByDescending(s => s.Version.Minor)
                 .ThenByDescending(s => s.Version.Build)
-                .First().Ota;
+                .FirstOrDefault()?.Ota;
 
         /// <summary>
         /// Null or empty input on either side gives false, never equality; malformed strings throw.
