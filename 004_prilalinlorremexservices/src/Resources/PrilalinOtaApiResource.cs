@@ -25,8 +25,9 @@ public class PrilalinOtaApiResource : BaseApiResource, IPrilalinOtaApiResource
     public async Task<byte[]> DownloadOTAById(string updateId)
     {
         var response = await GetAsync($"v3/prilalinOtas/downloadota/{updateId}");
-        // The status code is never checked here, so an error response body comes back as the
+        // An error status throws here, so an error response body never comes back as the
         // firmware bytes.
+        response.EnsureSuccessStatusCode();
         return await response.Content.ReadAsByteArrayAsync();
     }
 
