@@ -175,14 +175,6 @@ namespace prilalin.lorremex.services.Services
                 var countriesListMapped = _mapper.Map<IEnumerable<CountryDto>>(contractDtos);
                 var orderedCountries = countriesListMapped.OrderBy(x => x.TranslatedName).ToList();
 
-                if (useCache)
-                {
-                    // The filtered result is stored under the full-list keys, so later calls to
-                    // GetAllCountries for this culture return only this subset.
-                    _cacheRepository.Add<IEnumerable<CountryDto>>(CacheKeyHelper.GetCountryCacheKey(culture), orderedCountries);
-                    _cacheRepository.Add<IEnumerable<CountryDto>>("CountriesCache", orderedCountries);
-                }
-
                 return orderedCountries;
             }
             catch (common.Exceptions.NotFoundException)
