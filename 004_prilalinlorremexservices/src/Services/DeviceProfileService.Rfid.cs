@@ -100,21 +100,27 @@ namespace prilalin.lorremex.services.Services
             }
 
             var result = Array.Empty<string>();
+            var fetched = false;
             try
             {
                 result = await GetRfidSupportedDeviceProfilesNamesAsync();
+                fetched = true;
                 return result.SafeAny() ? result : Array.Empty<string>();
             }
             catch (NotFoundException)
             {
                 result = Array.Empty<string>();
+                fetched = true;
                 return result;
             }
             finally
             {
-                // The finally block stores the cache entry on every exit, so an offline call with
-                // useCache returns the list from the last online call.
-                _cacheRepository.Add("DeviceProfileSupporterByRfidCache", result);
+                // The finally block stores the cache entry when the list was fetched or not found, so
+                // an offline call with useCache returns the list from the last online call.
+                if (fetched)
+                {
+                    _cacheRepository.Add("DeviceProfileSupporterByRfidCache", result);
+                }
             }
         }
 
