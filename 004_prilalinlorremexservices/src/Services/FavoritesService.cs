@@ -51,6 +51,7 @@ public class FavoritesService : IFavoritesService
         }
 
         var myWbs = new List<FavoritesDto>();
+        var completed = false;
         try
         {
             string[] serials = await _wallboxService.GetFavouritesSerialNumbers();
@@ -59,6 +60,7 @@ public class FavoritesService : IFavoritesService
             // block still caches the empty list.
             if (!serials.Any())
             {
+                completed = true;
                 return myWbs;
             }
         
@@ -77,14 +79,16 @@ public class FavoritesService : IFavoritesService
                 wallbox.Wallbox.PendingUpdate = await _otaService.ThereIsWallboxUpdate(wallbox.Wallbox.SerialNumber);
             }
 
+            completed = true;
             return myWbs;
         }
         finally
         {
-            // Always runs, even when an exception is thrown. On failure it overwrites the cache
-            // with whatever myWbs held at that point, often an empty list, while the exception
+            // Always runs, even when an exception is thrown. The cache is only updated when the
+            // list was fully built; on failure the last cached list is kept and the exception
             // still propagates.
-            _cacheRepository.Add<IList<FavoritesDto>>("FavoritesList", myWbs);
+            if (completed)
+                _cacheRepository.Add<IList<FavoritesDto>>("FavoritesList", myWbs);
         }
     }
 
