@@ -31,6 +31,10 @@ public class LanguageService : ILanguageService
   public async Task ChangeLanguage(LanguageDto selectedLanguage)
   {
     var user = await _userService.FindUserByEmailAsync();
+    if (user == null)
+    {
+      return;
+    }
     _logger.LogDebug("changing language from {PreviousLanguage} to {UserLanguage}", user.UserAttribute.Language, selectedLanguage.LanguageIso);
     user.UserAttribute.Language = selectedLanguage.LanguageIso;
 
@@ -148,10 +152,10 @@ public class LanguageService : ILanguageService
       return "https://vendor.example/privacy-policy-app/";
     }
 
-     // Slicing needs a name of at least three characters; a non-blank name shorter than that
-     // throws. This keys on the current formatting culture, not the stored user language, so
+     // A hyphen is appended before slicing so that two-letter neutral names match their prefix.
+     // This keys on the current formatting culture, not the stored user language, so
      // "it-CH" still gets the Italian page.
-     currentCulture = currentCulture[..3] switch
+     currentCulture = (currentCulture + "-")[..3] switch
       {
         "it-" => "https://vendor.example/it/privacy-policy-app/",
         "es-" => "https://vendor.example/es/privacy-policy-app/",
@@ -175,9 +179,9 @@ public class LanguageService : ILanguageService
   {
     var user = await _userService.FindUserByEmailAsync();
 
-    // Throws if the user lookup returns null; a null language here is treated as unset by
+    // Returns null if the user lookup returns null; a null language here is treated as unset by
     // SetDefaultLanguage.
-    return user.UserAttribute.Language;
+    return user?.UserAttribute.Language;
   }
 
   private string GetCurrentSystemLanguage()
