@@ -456,9 +456,8 @@ namespace prilalin.lorremex.services.Services
         }
 
         /// <summary>
-        /// Processes networks in order, and a return statement ends the whole loop, not just the
-        /// current network. Records left unprocessed are still deleted by the caller's finally
-        /// block.
+        /// Processes networks in order, and a skipped network does not end the loop. Records left
+        /// unprocessed are still deleted by the caller's finally block.
         /// </summary>
         private async Task UpdateRemoteAllLocaleMaintenancesAsync(IEnumerable<NetworkMaintenance> networkMaintenances)
         {
@@ -478,7 +477,7 @@ namespace prilalin.lorremex.services.Services
             {
                 if (!network.IsSynchronizationNeeded())
                 {
-                    return;
+                    continue;
                 }
 
                 // When the server lock is gone or belongs to another user, the local edits are
@@ -486,7 +485,7 @@ namespace prilalin.lorremex.services.Services
                 if (!await IsRemoteMaintenanceStillMine(network))
                 {
                     await RemoveLocalMaintenanceInfos(network);
-                    return;
+                    continue;
                 }
 
                 // Only Finalized maintenances push their settings. InProgress and Junk ones are
