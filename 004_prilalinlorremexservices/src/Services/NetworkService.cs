@@ -84,6 +84,7 @@ public partial class NetworkService : INetworkService
 
         // The list is declared outside the try so the finally block can cache it.
         List<NetworkWithManagementDto> networks = [];
+        var fetched = false;
 
         try
         {
@@ -91,13 +92,14 @@ public partial class NetworkService : INetworkService
             var apiNetworks = await _networkApiResource.GetNetworkListAsync(email, true);
 
             networks.AddRange(apiNetworks.Select(item => _mapper.Map<NetworkWithManagementDto>(item)));
+            fetched = true;
             return networks;
         }
         finally
         {
-            // This runs whether the fetch succeeds or throws, so the cached list is whatever was
-            // collected by then.
-            if (cache)
+            // The list is cached only when the fetch completed, so a failed fetch keeps the
+            // previously cached list.
+            if (cache && fetched)
                 _cacheRepository.Add<IList<NetworkWithManagementDto>>("NetworkList", networks);
         }
     }
@@ -310,6 +312,7 @@ public partial class NetworkService : INetworkService
         }
 
         var evses = new List<IEvse>();
+        var fetched = false;
         try
         {
             var apiEvses = await _networkApiResource.GetEvses(uid);
@@ -336,13 +339,15 @@ public partial class NetworkService : INetworkService
                     .ThenBy(wb => wb.EvseName));
 
             evses = wbs;
+            fetched = true;
             return evses;
         }
         finally
         {
-            // This runs on success and on failure, so the cache always ends up holding the list as
-            // it stood when the method left.
-            _cacheRepository.Add(cacheKey, evses);
+            // The list is cached only when it was fully built, so a failed fetch keeps the
+            // previously cached list.
+            if (fetched)
+                _cacheRepository.Add(cacheKey, evses);
         }
     }
 
@@ -363,6 +368,7 @@ public partial class NetworkService : INetworkService
         }
 
         var evses = new List<IEvse>();
+        var fetched = false;
         try
         {
             var apiEvses = await _networkApiResource.GetEvses(uid);
@@ -383,13 +389,15 @@ public partial class NetworkService : INetworkService
                     .ThenBy(wb => wb.EvseName));
 
             evses = wbs;
+            fetched = true;
             return _mapper.Map<IEnumerable<IWallboxDto>>(evses);
         }
         finally
         {
             // The cache keeps IEvse entries, not the mapped wallbox DTOs, so both listing methods
             // can read it.
-            _cacheRepository.Add(cacheKey, evses);
+            if (fetched)
+                _cacheRepository.Add(cacheKey, evses);
         }
     }
 
@@ -400,12 +408,16 @@ public partial class NetworkService : INetworkService
         var cacheKey = CacheKeyHelper.GetEvsesInNetworkCacheKey(favouritesNetworkEvses.Network.Uid);
 
         List<IEvse> evses = new();
+        var completed = false;
         try
         {
             // An empty or null list returns early, and the finally block then caches an empty list
             // for this network.
             if (!favouritesNetworkEvses.Evses.SafeAny())
+            {
+                completed = true;
                 return;
+            }
 
             foreach (var evse in favouritesNetworkEvses.Evses)
             {
@@ -422,10 +434,12 @@ public partial class NetworkService : INetworkService
                     .ThenBy(wb => wb.EvseName));
 
             evses = mwbs;
+            completed = true;
         }
         finally
         {
-            _cacheRepository.Add(cacheKey, evses);
+            if (completed)
+                _cacheRepository.Add(cacheKey, evses);
         }
     }
 
