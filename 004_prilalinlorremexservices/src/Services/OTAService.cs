@@ -169,9 +169,8 @@ namespace prilalin.lorremex.services.Services
         public async Task  DownloadOTAAsync(Firmware fw)
         {
             
-            // Sends "True" on the Connection channel before the download. "False" is sent only
-            // after a stored, verified package. On a failed call, empty body or checksum mismatch,
-            // no "False" message follows.
+            // Sends "True" on the Connection channel before the download. "False" is sent after a
+            // stored, verified package, and also on a failed call, empty body or checksum mismatch.
             _sender.SendMessage(this,
                 NetworkMessage<string>.Create(GetType(), true.ToString(),
                     NetworkMessages.Connection, null));
@@ -185,11 +184,17 @@ namespace prilalin.lorremex.services.Services
             catch (Exception e)
             {
                 _logger.LogError("{@Method} {@Exception}", nameof(DownloadOTAAsync), e);
+                _sender.SendMessage(this,
+                    NetworkMessage<string>.Create(GetType(), false.ToString(),
+                        NetworkMessages.Connection, null));
                 return;
             }
 
             if (littleFirmware.Length == 0)
             {
+                _sender.SendMessage(this,
+                    NetworkMessage<string>.Create(GetType(), false.ToString(),
+                        NetworkMessages.Connection, null));
                 return;
             }
 
@@ -206,6 +211,12 @@ namespace prilalin.lorremex.services.Services
                         NetworkMessages.Connection, null));
 
                 _weakEventManager.RaiseEvent(this, nameof(OnDownloadCompleted));
+            }
+            else
+            {
+                _sender.SendMessage(this,
+                    NetworkMessage<string>.Create(GetType(), false.ToString(),
+                        NetworkMessages.Connection, null));
             }
         }
 
