@@ -56,7 +56,7 @@ namespace prilalin.lorremex.services.Services
         }
 
         /// <summary>
-        /// Online calls always refresh the cache, even after a not-found, so a later offline call
+        /// Online calls refresh the cache on success and after a not-found, so a later offline call
         /// with useCache returns an empty list instead of throwing MissingCacheException.
         /// </summary>
         public async Task<IEnumerable<RfidDto>> GetNetworkRfids(string networkUid,
@@ -76,22 +76,26 @@ namespace prilalin.lorremex.services.Services
             // Only way to build this list is to use the ApiContracts interface because in this way we have the EVSEs associated
             // In case the endpoint returns null for rfids
             var result = new List<RfidDto>();
+            var completed = false;
             try
             {
                 var networkRfids = (await _rfidResource.GetNetworkRfids(networkUid)).ToList();
                 result.AddRange(_mapper.Map<IEnumerable<RfidDto>>(networkRfids));
+                completed = true;
                 return result;
             }
             catch (NotFoundException e)
             {
                 result = new List<RfidDto>();
+                completed = true;
                 return result;
             }
             finally
             {
                 // Runs on success and after a not-found; result is reassigned in the catch, so the
                 // cache stores the empty list in that case.
-                _cacheRepository.Add(cacheKey, result);
+                if (completed)
+                    _cacheRepository.Add(cacheKey, result);
             }
         }
 
