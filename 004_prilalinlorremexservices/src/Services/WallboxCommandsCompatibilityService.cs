@@ -95,7 +95,7 @@ namespace prilalin.lorremex.services.Services
                                 // disconnected phone denies them even though the command would
                                 // travel over Bluetooth. Both also require an active session id
                                 // greater than zero.
-                                res[i] = account.AvailableChargeCommand.Equals(command.Equals(DeviceCommand.ChargeStop) ? RemoteCommandAuthorization.RemoteStop : RemoteCommandAuthorization.RemoteStart)
+                                res[i] = account != null && account.AvailableChargeCommand.Equals(command.Equals(DeviceCommand.ChargeStop) ? RemoteCommandAuthorization.RemoteStop : RemoteCommandAuthorization.RemoteStart)
                                     && currentSessionId > 0;
                                 continue;
                             }
@@ -212,17 +212,17 @@ namespace prilalin.lorremex.services.Services
                 return false;
             }
 
-            // Version parsing throws on a null or malformed firmware string, such as a single
-            // component like "3"; it runs before the unconstrained-parameter shortcut, so it can
-            // throw even when no bound exists.
-            var espVers = new Version(dto.VersionEsp);
-            var stmVers = new Version(dto.VersionStm);
-
             // A parameter listed without any bounds is supported on every firmware.
             if (parameterComp.AvailableFrom is null && parameterComp.AvailableUpTo is null)
             {
                 return true;
             }
+
+            // Version parsing throws on a null or malformed firmware string, such as a single
+            // component like "3"; it runs after the unconstrained-parameter shortcut, so it only
+            // runs when a bound exists.
+            var espVers = new Version(dto.VersionEsp);
+            var stmVers = new Version(dto.VersionStm);
 
             var esp32BesideMin = true;
             var espBesideMin = true;
