@@ -88,9 +88,13 @@ public static class ApiUtils
             throw new ApiNotImplementedException(message, errors);
         if (httpStatusCode == HttpStatusCode.Forbidden)
             throw new ForbiddenException(message, errors);
-        // Status codes not listed here return without throwing.
+        // Payment required returns without throwing; other unlisted error codes throw.
         if (httpStatusCode == HttpStatusCode.PaymentRequired)
             return;
+        if ((int)httpStatusCode >= 500)
+            throw new InternalServerErrorException(message, errors);
+        if ((int)httpStatusCode >= 400)
+            throw new BadRequestException(message, errors);
     }
     
     /// <summary>
