@@ -91,9 +91,8 @@ namespace vellevo
             response.ESP32 = SemVersion.Parse(string.Join(".", versions.Skip(1).Take(2)), SemVersionStyles.OptionalPatch);
             response.STM32 = SemVersion.Parse(string.Join(".", versions.Skip(3).Take(2)), SemVersionStyles.OptionalPatch);
 
-            // Only rewinds the stream; the length is kept, so the next Enqueue overwrites from
-            // offset 0.
-            _buffer.Position = 0;
+            // Drops all content so the next Enqueue starts a new message.
+            ClearBuffer();
 
             return response;
         }
@@ -295,6 +294,8 @@ namespace vellevo
             {
                 OCPPState =(OCPPStates) DUint8(temp, 8),
             };
+
+            ClearBuffer();
 
             return response;
         }
@@ -1204,7 +1205,7 @@ namespace vellevo
         }
         private static ushort DUint16BigEndian(byte[] temp, int from)
         {
-            return BitConverter.ToUInt16(temp.Skip(from).Reverse().ToArray(), 0);
+            return BitConverter.ToUInt16(temp.Skip(from).Take(2).Reverse().ToArray(), 0);
         }
 
         /// <summary>
