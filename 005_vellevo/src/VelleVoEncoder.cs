@@ -102,8 +102,9 @@ public class VelleVoEncoder
             var paramCodeBytes = BitConverter.GetBytes((UInt16)parameters[i].Parameter);
             var valueTypeByte = (byte)parameters[i].Type;
             var valueAsBytes = new List<byte>();
-            // U8 and Boolean take 1 byte and U32 takes 4 bytes. String8 takes a length byte plus
-            // the UTF-8 bytes. Any other type adds no value bytes, so only code and type are sent.
+            // U8 and Boolean take 1 byte, U16 takes 2 bytes, and U32, I32 and F32 take 4 bytes.
+            // String8 takes a length byte plus the UTF-8 bytes. Any other type adds no value bytes,
+            // so only code and type are sent.
             switch (valueTypeByte)
             {
                 case (byte)VariantTypes.U8:
@@ -124,6 +125,15 @@ public class VelleVoEncoder
                     break;
                 case (byte)VariantTypes.U32:
                     valueAsBytes.AddRange(EU32((UInt32)parameters[i].Data));
+                    break;
+                case (byte)VariantTypes.U16:
+                    valueAsBytes.AddRange(BitConverter.GetBytes((UInt16)parameters[i].Data));
+                    break;
+                case (byte)VariantTypes.I32:
+                    valueAsBytes.AddRange(BitConverter.GetBytes((Int32)parameters[i].Data));
+                    break;
+                case (byte)VariantTypes.F32:
+                    valueAsBytes.AddRange(BitConverter.GetBytes((float)parameters[i].Data));
                     break;
                 default:
                     break;
@@ -151,7 +161,7 @@ public class VelleVoEncoder
         var v0 = (int)((DateTimeOffset)DateTime.SpecifyKind(timestamp, DateTimeKind.Utc)).ToUnixTimeSeconds();
         // The offset in minutes is cast to UInt16, so a negative offset wraps, e.g. -60 becomes
         // 65476. A zone 60 minutes ahead sends 60.
-        var v1 = (UInt16)TimeZoneInfo.Local.GetUtcOffset(timestamp).TotalMinutes;
+        var v1 = unchecked((UInt16)(int)TimeZoneInfo.Local.GetUtcOffset(timestamp).TotalMinutes);
         // The payload is 6 bytes: 4 bytes of seconds followed by 2 bytes of offset minutes.
         var payloadBytes = BitConverter.GetBytes(v0).Concat(BitConverter.GetBytes(v1)).ToArray();
 
