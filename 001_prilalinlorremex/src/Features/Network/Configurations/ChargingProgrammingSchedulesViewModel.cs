@@ -242,8 +242,8 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
         // The add button stays hidden while the third slot is taken.
         ShowAddButton = !start3.HasValue;
         ShowAddRangeHour = false;
-        NewStart = null;
-        NewEnd = null;
+        NewStart = TimeSpan.Zero;
+        NewEnd = TimeSpan.Zero;
     }
 
     private async Task InnerSaveNewRangeHour()
@@ -319,6 +319,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
 
         // The day's slots are stored through Ordered() after the overlap checks pass.
         NewWeekSchedules[SelectedDay] = NewWeekSchedules[SelectedDay].Ordered();
+        RechargeValues();
     }
 
     /// <summary>
