@@ -86,6 +86,15 @@ public partial class AdvancedConfigurationPageViewModel : BaseViewModel
         }
     }
     
+    protected override Task Appearing()
+    {
+        _bleService.DeviceConnectionLost -= BleService_DeviceConnectionLost;
+        _bleService.DeviceConnectionLost += BleService_DeviceConnectionLost;
+        _bleService.BluetoothStateChanged -= BleService_BluetoothStateChanged;
+        _bleService.BluetoothStateChanged += BleService_BluetoothStateChanged;
+        return base.Appearing();
+    }
+
     protected override Task Disappearing()
     {
         _bleService.DeviceConnectionLost -= BleService_DeviceConnectionLost;
