@@ -252,13 +252,12 @@ namespace prilalin.lorremex.Features.Wallbox.Details.ContentViews.ConfigurationV
                     return;
                 }
 
-                // The station is assigned even when the lookup gives null, clearing what the
-                // screen shows.
+                // A lookup that gives null keeps the station the screen shows.
                 var wallbox = await _evseService.GetEvseBySerialNumberAsync(serialNumber, true);
-                WallboxDto = wallbox;
 
                 if (wallbox is not null)
                 {
+                    WallboxDto = wallbox;
                     // Assumes a fetched station always carries WallboxAttribute and a last status;
                     // the charging flag is handed on so the variant can load to match it.
                     IsCharging = WallboxDto.WallboxAttribute.LastStatus.IsCharging();
