@@ -453,8 +453,13 @@ public partial class RechargesViewModel : ObservableObject
             BaseVm.SetBusy();
             await InnerRefreshTransactionsListAsync();
         }
+        catch (Exception e)
+        {
+            await BaseVm.ManageExceptionAsync(e, true, true);
+        }
         finally
         {
+            IsRefreshing = false;
             BaseVm.SetNotBusy();
         }
 
@@ -468,7 +473,6 @@ public partial class RechargesViewModel : ObservableObject
         {
             await LoadTransactionTab(true);
         }
-        IsRefreshing = false;
     }
 
 
