@@ -58,6 +58,22 @@ public class ServicesTests
         }
     }
 
+    /// <summary>The charger a page shows is stored back as a wallbox; its Arera and Dpm settings go with it.</summary>
+    [Fact]
+    public void AnEvseKeepsItsAreraAndDpmWhenMappedBackToAWallbox()
+    {
+        var evse = new EvseDto
+        {
+            SerialNumber = "23DB070001", Arera = true, Dpm = true,
+            Sockets = [new SocketDto { Id = "s0", SerialNumber = "23DB070001", IsPrimary = true }]
+        };
+
+        var wallbox = AutoMapperConfig.BuildMapper().Map<WallboxDto>(evse);
+
+        Assert.True(wallbox.WallboxAttribute.Arera);
+        Assert.True(wallbox.WallboxAttribute.Dpm);
+    }
+
     /// <summary>
     /// PUK = CRC32 of the upper-case serial as 10 decimal digits (expected values from zlib.crc32).
     /// </summary>
@@ -131,6 +147,8 @@ public class ServicesTests
     [InlineData(HttpStatusCode.BadRequest, typeof(BadRequestException), ServiceResponseErrorStatus.NoWallBoxFound)]
     [InlineData(HttpStatusCode.NotFound, typeof(NotFoundException), ServiceResponseErrorStatus.NoUserFound)]
     [InlineData(HttpStatusCode.UnprocessableEntity, typeof(UnprocessableEntityException), ServiceResponseErrorStatus.NoNetworkFound)]
+    [InlineData(HttpStatusCode.Conflict, typeof(BadRequestException), ServiceResponseErrorStatus.NoWallBoxFound)]
+    [InlineData(HttpStatusCode.ServiceUnavailable, typeof(InternalServerErrorException), ServiceResponseErrorStatus.NoWallBoxFound)]
     public async Task ErrorResponsesBecomeTheirExceptionsWithTheErrorCodes(HttpStatusCode status, Type expected, ServiceResponseErrorStatus code)
     {
         var response = Json(status, $$"""{"data":null,"message":"failed","errors":[{"code":{{(int)code}},"message":"first"},{"code":6,"message":"second"}]}""");

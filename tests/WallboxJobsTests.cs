@@ -165,6 +165,17 @@ public class WallboxJobsTests
     }
 
     [Fact]
+    public void AnEarlierTimeSlotIsShownFirstAndTheRowDeletedIsTheOneShown()
+    {
+        var output = Run([.. OpenConfiguration, "tap Lock / unlock", "tap Scheduled access", "tap Confirm", "answer OK",
+            "tap Update network details", "toggle Wed", "tap ico_add_blue", "type 00:00 = 14:00", "type 00:00 = 16:00",
+            "tap ico_check", "tap ico_add_blue", "type 00:00 = 08:00", "type 00:00 = 10:00", "tap ico_check",
+            "tap ico_trash @ 14:00", "tap Save", "tap Confirm", "back", "tap Garage", "tab Configuration", "tap Lock / unlock"]);
+
+        Assert.Contains("[row] Wednesday | 8:00-10:00", PhoneScript.After(output, "tap Lock / unlock"));
+    }
+
+    [Fact]
     public void TheWallboxJoinsAnotherWiFiNetwork()
     {
         var output = Run([.. OpenConfiguration, "tap Internet", "tap ico_refresh", "tap Office-Guest", "tap Next",
