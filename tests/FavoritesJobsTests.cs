@@ -97,6 +97,21 @@ public class FavoritesJobsTests
         }
 
         [Fact]
+        public void TheFirmwareReminderShowsWhenTheInternetReturns()
+        {
+            using var seed = new OtherSeed(s =>
+            {
+                s["evses"]![0]!["_assignedStm"] = "db07-stm-1.3.0";
+                s["evses"]![0]!["_assignedEsp"] = "db07-esp-1.3.0";
+            });
+            using var phone = new PhoneScript();
+
+            var output = phone.Run(PhoneScript.FirstLogin.Concat(["offline", "online"]).ToArray());
+
+            Assert.Contains(">>> alert: Warning | Updates are available for your wallboxes.", PhoneScript.After(output, "online"));
+        }
+
+        [Fact]
         public void DownloadingTheAssignedFirmwareStoresIt()
         {
             using var seed = new OtherSeed(s =>

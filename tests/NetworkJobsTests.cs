@@ -25,6 +25,14 @@ public class NetworkJobsTests
     }
 
     [Fact]
+    public void TheNetworksTabOfflineWithNothingStoredSaysSo()
+    {
+        var output = Run("offline", "tab Networks");
+
+        Assert.Contains("Some data is not available offline. Go online and try again.", PhoneScript.After(output, "tab Networks"));
+    }
+
+    [Fact]
     public void TheNetworksTabListsTheUsersNetworks()
     {
         var output = Run("tab Networks");
