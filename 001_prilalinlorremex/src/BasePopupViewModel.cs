@@ -18,7 +18,7 @@ public partial class BasePopupViewModel : ObservableObject, IPrilalinViewModel, 
 {
     protected readonly ILogger _logger;
 
-    public RenvoTor Popup { get; set; }
+    public BasePopup Popup { get; set; }
 
     private CancellationTokenSource ConnectionCancellationTokenSource { get; set; }
 

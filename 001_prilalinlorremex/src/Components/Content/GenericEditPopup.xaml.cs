@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.Input;
 
 namespace prilalin.lorremex.Components.Content;
 
-public partial class GenericEditPopup : RenvoTor
+public partial class GenericEditPopup : BasePopup
 {
 	public GenericEditPopup(GenericEditPopupViewModel vm)
 	{

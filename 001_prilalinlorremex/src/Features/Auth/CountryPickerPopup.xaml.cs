@@ -2,7 +2,7 @@ using prilalin.lorremex.Components;
 
 namespace prilalin.lorremex.Features.Auth;
 
-public partial class CountryPickerPopup : RenvoTor
+public partial class CountryPickerPopup : BasePopup
 {
     public CountryPickerPopup(CountryPickerViewModel vm)
     {

@@ -3,7 +3,7 @@ using Microsoft.Maui.ApplicationModel;
 
 namespace prilalin.lorremex.Features.Home;
 
-public partial class PopupInfoPage : RenvoTor
+public partial class PopupInfoPage : BasePopup
 {
     public PopupInfoPage(PopupInfoViewModel vm)
     {

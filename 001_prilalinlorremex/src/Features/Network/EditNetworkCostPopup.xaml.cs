@@ -11,7 +11,7 @@ using prilalin.lorremex.services.Services;
 
 namespace prilalin.lorremex.Features.Network;
 
-public partial class EditNetworkCostPopup : RenvoTor
+public partial class EditNetworkCostPopup : BasePopup
 {
     public EditNetworkCostPopup(EditNetworkCostPopupViewModel vm)
     {

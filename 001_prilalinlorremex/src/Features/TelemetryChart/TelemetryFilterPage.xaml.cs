@@ -7,7 +7,7 @@ using Microsoft.Maui.Handlers;
 
 namespace prilalin.lorremex.Features.TelemetryChart;
 
-public partial class TelemetryFilterPage : Components.RenvoTor
+public partial class TelemetryFilterPage : Components.BasePopup
 	{
 		public TelemetryFilterPage(TelemetryFilterViewModel vm)
 		{

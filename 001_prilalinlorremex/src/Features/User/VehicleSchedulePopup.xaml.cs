@@ -3,7 +3,7 @@ using prilalin.lorremex.common.Dtos;
 
 namespace prilalin.lorremex.Features.User;
 
-public partial class VehicleSchedulePopup : RenvoTor
+public partial class VehicleSchedulePopup : BasePopup
 {
     public VehicleSchedulePopup(VehicleSchedulePopupViewModel vm)
     {

@@ -2,7 +2,7 @@ using prilalin.lorremex.Components;
 
 namespace prilalin.lorremex.Features.Network.User;
 
-public partial class ChangeRfidNamePopup : RenvoTor
+public partial class ChangeRfidNamePopup : BasePopup
 {
     public ChangeRfidNamePopup(ChangeRfidNameViewModel vm)
     {

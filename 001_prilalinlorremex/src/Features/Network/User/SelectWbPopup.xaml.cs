@@ -2,7 +2,7 @@ using prilalin.lorremex.Components;
 
 namespace prilalin.lorremex.Features.Network.User;
 
-public partial class SelectWbPopup : RenvoTor
+public partial class SelectWbPopup : BasePopup
 {
     public SelectWbPopup(NewNetworkMemberPageSelectWbViewModel vm)
     {

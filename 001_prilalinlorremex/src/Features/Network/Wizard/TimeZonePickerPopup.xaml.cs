@@ -3,7 +3,7 @@ using CommunityToolkit.Maui.Core;
 
 namespace prilalin.lorremex.Features.Network.Wizard;
 
-public partial class TimeZonePickerPopup : RenvoTor
+public partial class TimeZonePickerPopup : BasePopup
 {
 	public TimeZonePickerPopup(TimeZonePickerViewModel vm)
 	{

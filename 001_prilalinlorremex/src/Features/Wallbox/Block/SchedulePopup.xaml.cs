@@ -2,7 +2,7 @@ using prilalin.lorremex.Components;
 
 namespace prilalin.lorremex.Features.Wallbox.Block;
 
-public partial class SchedulePopup : RenvoTor
+public partial class SchedulePopup : BasePopup
 {
     /// <summary>
     /// Popup is set on the view model before binding, so commands can close this popup.

@@ -5,7 +5,7 @@ using prilalin.lorremex.Components;
 
 namespace prilalin.lorremex.Features.Wallbox.Details;
 
-public partial class MaxPowerInfoPopup : RenvoTor
+public partial class MaxPowerInfoPopup : BasePopup
 {
     public MaxPowerInfoPopup(MaxPowerInfoPopupViewModel vm)
     {

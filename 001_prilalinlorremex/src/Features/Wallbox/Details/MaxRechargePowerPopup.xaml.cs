@@ -5,7 +5,7 @@ using prilalin.lorremex.Components;
 
 namespace prilalin.lorremex.Features.Wallbox.Details;
 
-public partial class MaxRechargePowerPopup : RenvoTor
+public partial class MaxRechargePowerPopup : BasePopup
 {
     public MaxRechargePowerPopup(MaxRechargePowerPopupViewModel vm)
     {

@@ -4,13 +4,13 @@ using CommunityToolkit.Maui.Views;
 
 namespace prilalin.lorremex.Components
 {
-  public partial class RenvoTor : Popup
+  public partial class BasePopup : Popup
   {
     /// <summary>
     /// Base pop-up whose BindingContext must implement IPrilalinViewModel for tap-outside closes and
     /// derive from BasePopupViewModel for other closes, or the casts throw.
     /// </summary>
-    public RenvoTor()
+    public BasePopup()
     {
       InitializeComponent();
       this.Opened += BasePopup_OnOpened;
