@@ -22,13 +22,13 @@ public class ReportDto
 /// <summary>
 /// This map gives every ReportDto property a localized CSV header taken from locInfo.
 /// </summary>
-public class FooMap : ClassMap<ReportDto>
+public class ReportCsvMap : ClassMap<ReportDto>
 {
     /// <summary>
     /// locInfo pairs a property name with its header text. Each of the nine names must occur
     /// exactly once, or Single throws.
     /// </summary>
-    public FooMap(List<(string,string)> locInfo)
+    public ReportCsvMap(List<(string,string)> locInfo)
     {
         // Keys are compared as exact, case-sensitive strings, so locInfo must use these spellings.
         string startDate = locInfo.Single(s => s.Item1 == "StartDate").Item2;

@@ -22,13 +22,13 @@ public class ReportWallboxDto
     public string TotEnergyInKwh { get; set; }
 }
 
-public class FooWallboxMap : ClassMap<ReportWallboxDto>
+public class ReportWallboxCsvMap : ClassMap<ReportWallboxDto>
 {
     /// <summary>
-    /// This needs the same keys as FooMap minus NetworkName. An extra NetworkName pair is ignored,
+    /// This needs the same keys as ReportCsvMap minus NetworkName. An extra NetworkName pair is ignored,
     /// but a missing or duplicated key throws.
     /// </summary>
-    public FooWallboxMap(List<(string, string)> locInfo)
+    public ReportWallboxCsvMap(List<(string, string)> locInfo)
     {
         string startDate = locInfo.Single(s => s.Item1 == "StartDate").Item2;
         string endDate = locInfo.Single(s => s.Item1 == "EndDate").Item2;

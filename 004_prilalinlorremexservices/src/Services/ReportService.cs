@@ -24,7 +24,7 @@ namespace prilalin.lorremex.services.Services
             await using var ms = new MemoryStream();
             await using var streamWriter = new StreamWriter(ms);
             await using var csvWriter = new CsvWriter(streamWriter, CultureInfo.InvariantCulture, false);
-            csvWriter.Context.RegisterClassMap(new FooWallboxMap(locInfo));
+            csvWriter.Context.RegisterClassMap(new ReportWallboxCsvMap(locInfo));
             // Empty or whitespace EvseName and SerialNumber values on a session are replaced with
             // the wallbox name and serial number passed in.
             await csvWriter.WriteRecordsAsync(transactions.Select(s => new ReportWallboxDto()
@@ -55,7 +55,7 @@ namespace prilalin.lorremex.services.Services
             await using var ms = new MemoryStream();
             await using var streamWriter = new StreamWriter(ms);
             await using var csvWriter = new CsvWriter(streamWriter, PrilalinSettings.CurrentCulture, false);
-            csvWriter.Context.RegisterClassMap(new FooMap(locInfo));
+            csvWriter.Context.RegisterClassMap(new ReportCsvMap(locInfo));
             await csvWriter.WriteRecordsAsync(transactions.Select(s => new ReportDto()
             {
                 StartDate = s.StartDate.ToString(PrilalinSettings.CurrentCulture),
