@@ -3,7 +3,7 @@ using Xunit;
 
 namespace prilalin.lorremex.Tests;
 
-/// <summary>Jobs B1–B3, B5, I1 and J1: the favourites tab, the info popup, the forced update, the
+/// <summary>The favourites tab, the info popup, the forced update, the
 /// firmware download centre, an offline edit and the support links, run on the phone stand-in.</summary>
 public class FavoritesJobsTests
 {

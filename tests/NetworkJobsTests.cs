@@ -2,7 +2,7 @@ using Xunit;
 
 namespace prilalin.lorremex.Tests;
 
-/// <summary>Jobs B4 and F1–F9: the networks list, a network's page, its creation, details, energy
+/// <summary>The networks list, a network's page, its creation, details, energy
 /// cost, members, RFID cards, charging programming, leaving and deleting it, run on the phone
 /// stand-in against the backend stand-in (network "Home" with the wallbox "Garage").</summary>
 public class NetworkJobsTests

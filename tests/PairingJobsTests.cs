@@ -2,7 +2,7 @@ using Xunit;
 
 namespace prilalin.lorremex.Tests;
 
-/// <summary>Jobs C1–C13: adding a wallbox to a network with the pairing wizard, run on the phone
+/// <summary>Adding a wallbox to a network with the pairing wizard, run on the phone
 /// stand-in with a simulated wallbox that is in no network yet (24DB070002, whose PUK is the CRC32
 /// of its serial) and the backend stand-in.</summary>
 public class PairingJobsTests

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace prilalin.lorremex.Tests;
 
-/// <summary>Jobs A1–A6: the app's start, login, registration, privacy and logout, run on the
+/// <summary>The app's start, login, registration, privacy and logout, run on the
 /// phone stand-in against the backend and identity stand-ins.</summary>
 public class StartAndAccountJobsTests
 {

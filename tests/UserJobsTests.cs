@@ -3,7 +3,7 @@ using Xunit;
 
 namespace prilalin.lorremex.Tests;
 
-/// <summary>Jobs G0–G4, H1–H2: the user tab (profile, language, vehicle and charge plan, my
+/// <summary>The user tab (profile, language, vehicle and charge plan, my
 /// recharges with filter, export and chart, delete my data), run on the phone stand-in against the
 /// backend stand-in and its seed user.</summary>
 public class UserJobsTests

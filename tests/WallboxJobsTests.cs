@@ -2,7 +2,7 @@ using Xunit;
 
 namespace prilalin.lorremex.Tests;
 
-/// <summary>Jobs D1–D10 and E1–E11: a wallbox's page, its dashboard, history and configuration, run
+/// <summary>A wallbox's page, its dashboard, history and configuration, run
 /// on the phone stand-in against the backend stand-in (network "Home" with the wallbox "Garage"; the
 /// Swiss network "Chalet", on smart tariff, with "Lakeside"; "Office", where the user is a base member
 /// of the faulted "Reception") and the simulated wallbox "Garage", or "Lakeside", in Bluetooth range.</summary>
