@@ -413,7 +413,7 @@ public partial class FavoritesViewModel : BaseViewModel
             var email = await _secureStorageHelper.GetCurrentUserEmailAsync();
 
             _favoritesWallboxes = await _favoritesService.GetFavourites(email);
-            IList<FavoriteEvseDto> wars = new List<FavoriteEvseDto>();
+            IList<FavoriteEvseDto> favoriteEvses = new List<FavoriteEvseDto>();
             
             // A null or empty favourites result gives an empty list, not null. GetMyWallboxes
             // returns null only after an exception, which the ObservableCollection constructor
@@ -422,13 +422,13 @@ public partial class FavoritesViewModel : BaseViewModel
             {
                 foreach (var item in _favoritesWallboxes)
                 {
-                    var favWall = _mapper.Map<FavoriteEvseDto>(item.Wallbox);
-                    favWall.IsFavorite = true;
+                    var favoriteEvse = _mapper.Map<FavoriteEvseDto>(item.Wallbox);
+                    favoriteEvse.IsFavorite = true;
                     
-                    wars.Add(favWall);
+                    favoriteEvses.Add(favoriteEvse);
                 }
 
-                foreach (var item in wars)
+                foreach (var item in favoriteEvses)
                 {
                     // First() assumes every mapped item came from _favoritesWallboxes with a
                     // unique serial number. With duplicate serial numbers, both items take the
@@ -436,15 +436,15 @@ public partial class FavoritesViewModel : BaseViewModel
                     item.IsMasterSlaveManaged = _favoritesWallboxes.First(o=>o.Wallbox.SerialNumber == item.SerialNumber).Network.NetworkAttributeDto.NetworkType.IsMasterSlaveManaged();
                 }
                 
-                var list2 = new List<FavoriteEvseDto>();
+                var sortedFavorites = new List<FavoriteEvseDto>();
                 // Sorting by serial number keeps the order stable between refreshes, whatever
                 // order the service returns.
-                list2.AddRange(wars.OrderBy(x => x.SerialNumber));
+                sortedFavorites.AddRange(favoriteEvses.OrderBy(x => x.SerialNumber));
 
-                return list2;
+                return sortedFavorites;
             }
   
-            return wars;
+            return favoriteEvses;
         }
         catch (Exception e)
         {
