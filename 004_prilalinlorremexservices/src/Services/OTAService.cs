@@ -106,7 +106,7 @@ namespace prilalin.lorremex.services.Services
                 }
             }
 
-            var res = new List<DevicesUpdatesDto>();
+            var updates = new List<DevicesUpdatesDto>();
 
             var currentStoredVersions = (await CurrentStoredUpdateAsync())
                 .Select(x => $"{x.DeviceProfileId}_{x.VersionName}_{x.VersionNumber}")
@@ -133,7 +133,7 @@ namespace prilalin.lorremex.services.Services
                 var downloaded = currentStoredVersions.Contains($"{deviceProfileId}_{deviceProfileName}_STM_{stmVersionNumber}")
                                  && currentStoredVersions.Contains($"{deviceProfileId}_{deviceProfileName}_ESP_{espVersionNumber}");
 
-                var upd = new DevicesUpdatesDto
+                var update = new DevicesUpdatesDto
                 {
                     DeviceProfileId = deviceProfileId,
                     DeviceProfileName = deviceProfileName,
@@ -150,20 +150,20 @@ namespace prilalin.lorremex.services.Services
                     })
                 };
 
-                res.Add(upd);
+                updates.Add(update);
             }
 
             // A blank or whitespace serial returns every group. Otherwise only groups containing
             // that charger are returned, compared case-insensitively. The result is a deferred
-            // query over res, evaluated when the caller enumerates it.
-            var enmerator = !string.IsNullOrWhiteSpace(serialNumber)
-                ? res.Where(x => x.WallboxesToUpdate.Any(y => string.Equals(
+            // query over updates, evaluated when the caller enumerates it.
+            var matchingUpdates = !string.IsNullOrWhiteSpace(serialNumber)
+                ? updates.Where(x => x.WallboxesToUpdate.Any(y => string.Equals(
                                 y.SerialNumber,
                                 serialNumber,
                                 StringComparison.InvariantCultureIgnoreCase)))
-                : res;
+                : updates;
 
-            return enmerator;
+            return matchingUpdates;
         }
 
         public async Task  DownloadOTAAsync(Firmware fw)
@@ -288,8 +288,8 @@ namespace prilalin.lorremex.services.Services
 
         public async Task<Responses.Ota> GetDefaultOtaAsync(string serialNumber, bool isAutoupdateMode)
         {
-            var dn = DeviceProfileHelper.GetNameBySerialNumber(serialNumber);
-            var defaultOta = await _prilalinOtaApiResource.GetDefaultOtaDetail(dn, isAutoupdateMode);
+            var deviceProfileName = DeviceProfileHelper.GetNameBySerialNumber(serialNumber);
+            var defaultOta = await _prilalinOtaApiResource.GetDefaultOtaDetail(deviceProfileName, isAutoupdateMode);
             var otaResponse = new Responses.Ota
             {
                 DeviceProfileId = defaultOta.DeviceProfileId,
