@@ -37,8 +37,8 @@ namespace prilalin.lorremex.services.Services
         {
             try
             {
-                var dp = await _deviceProfileApiResource.GetByName(name);
-                return _mapper.Map<DeviceProfileDto>(dp);
+                var deviceProfile = await _deviceProfileApiResource.GetByName(name);
+                return _mapper.Map<DeviceProfileDto>(deviceProfile);
             }
             catch (NotFoundException)
             {
@@ -55,11 +55,11 @@ namespace prilalin.lorremex.services.Services
             // Online, it is looked up by the name derived from that serial number.
             if (_connectionService.IsDisconnected())
             {
-                var dp = await _deviceProfileRepository.GetBySerialNumberAsync(serialNumber);
+                var deviceProfile = await _deviceProfileRepository.GetBySerialNumberAsync(serialNumber);
 
-                if (dp != null)
+                if (deviceProfile != null)
                 {
-                    deviceProfileDto = _mapper.Map<DeviceProfileDto>(dp);
+                    deviceProfileDto = _mapper.Map<DeviceProfileDto>(deviceProfile);
                 }
             }
             else
@@ -126,11 +126,11 @@ namespace prilalin.lorremex.services.Services
 
         public async Task<bool> WallboxSupportRfid(string wallboxSerialNumber)
         {
-            var wp = await GetRfidSupportedDeviceProfilesAsync();
+            var rfidProfileNames = await GetRfidSupportedDeviceProfilesAsync();
             // A station counts as supporting RFID when its serial number contains any profile name
             // as a substring. This call passes no cache flag, so it throws ConnectivityException
             // when offline.
-            return wp.SafeAny(wallboxSerialNumber.Contains);
+            return rfidProfileNames.SafeAny(wallboxSerialNumber.Contains);
         }
     }
 }
