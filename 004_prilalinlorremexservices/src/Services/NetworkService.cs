@@ -428,12 +428,12 @@ public partial class NetworkService : INetworkService
                     await _evseService.LocalInsertEvseAndRelationAsync(evse);
             }
 
-            List<IEvse> mwbs = new();
-            mwbs.AddRange(
+            List<IEvse> sortedEvses = new();
+            sortedEvses.AddRange(
                 evses.OrderBy(wb => wb.OperationMode)
                     .ThenBy(wb => wb.EvseName));
 
-            evses = mwbs;
+            evses = sortedEvses;
             completed = true;
         }
         finally
