@@ -33,9 +33,9 @@ public partial class RfidDto : ObservableObject
     {
         
     }
-    public RfidDto(string serialNumberNumber)
+    public RfidDto(string serialNumber)
     {
-        SerialNumber = serialNumberNumber;
+        SerialNumber = serialNumber;
     }
     public RfidDto(string serialNumber, string name, string createUser, string associatedUser = "")
     {
