@@ -80,7 +80,7 @@ public partial class LoginViewModel : BaseViewModel
     #region Commands
 
     [RelayCommand(AllowConcurrentExecutions = false)]
-    private async Task Registration(string foo)
+    private async Task Registration(string parameter)
     {
         await PushHelper.PushModalRegistrationPage(this);
     }
