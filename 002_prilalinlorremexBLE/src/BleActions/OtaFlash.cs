@@ -31,8 +31,8 @@ internal class OtaFlash : BaseOtaAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
 
             // A non-empty error message means the reply could not be decoded, so the update stops
             // here and the packet-size step is never started.

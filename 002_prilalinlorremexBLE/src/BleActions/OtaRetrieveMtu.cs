@@ -31,8 +31,8 @@ internal class OtaRetrieveMtu : BaseOtaAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             var mtu = Decoder.ReadOTAPDU(out var errorMessage);
             if (!string.IsNullOrEmpty(errorMessage))
             {

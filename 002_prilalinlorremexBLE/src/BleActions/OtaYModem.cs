@@ -43,21 +43,21 @@ internal class OtaYModem : BaseTransferOtaAction
         try
         {
             var len = _bytesList.Count;
-            var rce = args.Characteristic.Value;
-            _logger.LogDebug("OTA - Received TRANSFER - {Received}", BitConverter.ToString(rce));
+            var received = args.Characteristic.Value;
+            _logger.LogDebug("OTA - Received TRANSFER - {Received}", BitConverter.ToString(received));
 
             // Any reply longer than two bytes is outside this exchange and ends the transfer with
             // the bytes shown as hex.
-            if (rce.Length <= 2)
+            if (received.Length <= 2)
             {
                 _logger.LogDebug("OTA - Callback");
 
-                var rce0 = rce[0];
+                var firstByte = received[0];
                 var ack = new byte[] { 0x06 };
                 var nak = new byte[] { 0x15 };
                 var cByte = new byte[] { 0x43 };
 
-                if (rce0 == ack[0] || rce0 == nak[0] || rce0 == cByte[0])
+                if (firstByte == ack[0] || firstByte == nak[0] || firstByte == cByte[0])
                 {
                     // The share of packets already acknowledged, rounded to three places; for
                     // example 37 out of 200 gives 0.185.
@@ -66,7 +66,7 @@ internal class OtaYModem : BaseTransferOtaAction
 
                     // An ACK before C has been received is ignored, and so is a C once the
                     // transfer has started.
-                    if (_packetCount != -1 && rce0 == ack[0])
+                    if (_packetCount != -1 && firstByte == ack[0])
                     {
                         _logger.LogDebug("OTA - ACK received");
 
@@ -98,7 +98,7 @@ internal class OtaYModem : BaseTransferOtaAction
                             }
                         }
                     }
-                    else if (rce0 == nak[0])
+                    else if (firstByte == nak[0])
                     {
                         _logger.LogDebug("OTA - NAK received");
 
@@ -108,7 +108,7 @@ internal class OtaYModem : BaseTransferOtaAction
                         _logger.LogDebug($"OTA - Sent packets: {percentage:P}");
                         await WriteTransferAsync(_bytesList[_packetCount]);
                     }
-                    else if (_packetCount == -1 && rce0 == cByte[0])
+                    else if (_packetCount == -1 && firstByte == cByte[0])
                     {
                         _logger.LogDebug("OTA - C received");
 
@@ -131,7 +131,7 @@ internal class OtaYModem : BaseTransferOtaAction
             {
                 _logger.LogDebug("OTA - bytes > 2");
                 StopEvents();
-                var bytesToHexText = rce.Select(x => x.ToString("X2")).Aggregate((current, next) => current + "," + next);
+                var bytesToHexText = received.Select(x => x.ToString("X2")).Aggregate((current, next) => current + "," + next);
                 SendErrorMessage("OTA - bytes > 2 - " + bytesToHexText);
             }
         }
@@ -152,8 +152,8 @@ internal class OtaYModem : BaseTransferOtaAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             Decoder.DecodeOTAError(out var errorMessage);
             if (!string.IsNullOrEmpty(errorMessage))
             {

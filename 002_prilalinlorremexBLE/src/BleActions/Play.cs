@@ -25,8 +25,8 @@ public class Play : BaseAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             // A reply can come in several indications. The decoder keeps the bytes it has queued
             // until the message is complete.
             if (!Decoder.IsMessageComplete())

@@ -26,8 +26,8 @@ public class ReadCtBoxInfo : BaseAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             // Indications are collected until the decoder holds a complete reply, and only then is
             // it parsed.
             if (!Decoder.IsMessageComplete())

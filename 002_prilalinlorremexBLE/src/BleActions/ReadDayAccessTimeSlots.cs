@@ -31,8 +31,8 @@ internal class ReadDayAccessTimeSlots : BaseAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             // Indications are collected until the decoder holds a complete reply, so a reply that
             // comes in parts is parsed only once.
             if (!Decoder.IsMessageComplete())

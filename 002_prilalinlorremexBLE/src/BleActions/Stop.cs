@@ -21,8 +21,8 @@ public class Stop : BaseAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             if (!Decoder.IsMessageComplete())
             {
                 _logger.LogDebug("Continue stopping");

@@ -22,8 +22,8 @@ public class UnlockWithUser : BaseAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             if (!Decoder.IsMessageComplete())
             {
                 _logger.LogDebug("Continue unlocking");

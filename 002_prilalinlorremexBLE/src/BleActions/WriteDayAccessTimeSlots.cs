@@ -20,8 +20,8 @@ internal class WriteDayAccessTimeSlots : BaseAction
     {
         try
         {
-            var rce = args.Characteristic.Value;
-            Decoder.Enqueue(rce);
+            var received = args.Characteristic.Value;
+            Decoder.Enqueue(received);
             if (!Decoder.IsMessageComplete())
             {
                 _logger.LogDebug("Continue writing SetDayAccessTimeSlotsReply");
