@@ -502,12 +502,12 @@ public class VelleVoEncoder
     /// </summary>
     private List<byte[]> createYModemArray(Dictionary<int, byte[]> dataMap, string fileName, bool lastFile = false)
     {
-        var PAYLOADLENGHT = dataMap[0].Length;             //Lenght of rapresentative fields of packet
+        var payloadLength = dataMap[0].Length;             //Lenght of rapresentative fields of packet
         // The 5 extra bytes are STX, the block number, its complement and the 2 CRC bytes.
         // Example: a 128-byte chunk gives a 133-byte packet.
-        var wholePaketLen = PAYLOADLENGHT + 5;
+        var packetLength = payloadLength + 5;
 
-        var total_num_of_packet = dataMap.Count;
+        var packetCount = dataMap.Count;
         var allPacketArray = new List<byte[]>();
 
         var totalDataLength = dataMap.Sum(value =>
@@ -519,11 +519,11 @@ public class VelleVoEncoder
         // "70000".
         string dataLenString = totalDataLength.ToString();
 
-        if (PAYLOADLENGHT <= 0)
+        if (payloadLength <= 0)
         {
             throw new Exception("The payload lenght must be a positive integer");
         }
-        if (fileName.Length >= PAYLOADLENGHT)
+        if (fileName.Length >= payloadLength)
         {
             throw new Exception("The filename is too long, max PAYLOADLENGHT characters");
         }
@@ -531,7 +531,7 @@ public class VelleVoEncoder
         byte[] datapacket;
         //HEADER (first packet)
 
-        datapacket = new byte[wholePaketLen];
+        datapacket = new byte[packetLength];
         // Unused bytes are left at 0x1A, the padding value, including after the header fields and
         // in a short last data packet.
         Array.Fill<byte>(datapacket, (byte)xModemHeaders._1A);
@@ -571,8 +571,8 @@ public class VelleVoEncoder
 
         // With little-endian BitConverter order, index 1 is the high CRC byte, so the CRC goes out
         // high byte first as YModem expects.
-        datapacket[wholePaketLen - 2] = crcArray[1]; //Filling last 2 bytes of the packet with CRC information
-        datapacket[wholePaketLen - 1] = crcArray[0];
+        datapacket[packetLength - 2] = crcArray[1]; //Filling last 2 bytes of the packet with CRC information
+        datapacket[packetLength - 1] = crcArray[0];
 
         allPacketArray.Add(datapacket);
 
@@ -581,12 +581,12 @@ public class VelleVoEncoder
         foreach (var kv in dataMap)
         {
             // Only the last chunk may be shorter than the first.
-            if (PAYLOADLENGHT != kv.Value.Length && kv.Key != total_num_of_packet - 1)
+            if (payloadLength != kv.Value.Length && kv.Key != packetCount - 1)
             {
                 throw new Exception("The data in the map is inconsisntent, the arrays have different lenghts!");
             }
 
-            datapacket = new byte[wholePaketLen];
+            datapacket = new byte[packetLength];
             Array.Fill<byte>(datapacket, (byte)xModemHeaders._1A);
 
             datapacket[0] = 0x02;
@@ -605,8 +605,8 @@ public class VelleVoEncoder
 
             crcArray = CRC16.CRC(cutData, cutData.Length);
 
-            datapacket[wholePaketLen - 2] = crcArray[1]; //Filling last 2 bytes of the packet with CRC information
-            datapacket[wholePaketLen - 1] = crcArray[0];
+            datapacket[packetLength - 2] = crcArray[1]; //Filling last 2 bytes of the packet with CRC information
+            datapacket[packetLength - 1] = crcArray[0];
 
             allPacketArray.Add(datapacket);
         }
@@ -618,7 +618,7 @@ public class VelleVoEncoder
 
         if (lastFile)
         {
-            datapacket = new byte[wholePaketLen];
+            datapacket = new byte[packetLength];
             Array.Fill<byte>(datapacket, (byte)xModemHeaders._1A);
             datapacket[0] = (byte)xModemHeaders.STX;
             datapacket[1] = (byte)0x00;
@@ -631,8 +631,8 @@ public class VelleVoEncoder
 
             crcArray = CRC16.CRC(dataArrayCRCEmpty, dataArrayCRCEmpty.Length);
 
-            datapacket[wholePaketLen - 2] = crcArray[1]; //Filling last 2 bytes of the packet with CRC information
-            datapacket[wholePaketLen - 1] = crcArray[0];
+            datapacket[packetLength - 2] = crcArray[1]; //Filling last 2 bytes of the packet with CRC information
+            datapacket[packetLength - 1] = crcArray[0];
 
             allPacketArray.Add(datapacket);
 
