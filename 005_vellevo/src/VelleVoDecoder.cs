@@ -101,29 +101,29 @@ namespace vellevo
         /// Checks only the minimum length and the first three header bytes. It reports the first
         /// mismatch through error and returns false.
         /// </summary>
-        private static bool CheckHeader(ref string error, byte[] temp, int minlen, int ot, int rpid, int pid)
+        private static bool CheckHeader(ref string error, byte[] temp, int minLength, int operationType, int requestedPayloadId, int payloadId)
         {
-            if (temp.Length < minlen)
+            if (temp.Length < minLength)
             {
                 error = "Wrong lenght";
                 return false;
             }
 
-            if (temp[0] != ot)
+            if (temp[0] != operationType)
             {
-                error = $"Wrong operation type, expected 0x{ot:X2} but found 0x{temp[0]:X2}";
+                error = $"Wrong operation type, expected 0x{operationType:X2} but found 0x{temp[0]:X2}";
                 return false;
             }
 
-            if (temp[1] != rpid)
+            if (temp[1] != requestedPayloadId)
             {
-                error = $"Wrong Requested Payload ID, expected 0x{rpid:X2} but found 0x{temp[1]:X2}";
+                error = $"Wrong Requested Payload ID, expected 0x{requestedPayloadId:X2} but found 0x{temp[1]:X2}";
                 return false;
             }
 
-            if (temp[2] != pid)
+            if (temp[2] != payloadId)
             {
-                error = $"Wrong oPayload ID, expected 0x{pid:X2} but found 0x{temp[2]:X2}";
+                error = $"Wrong oPayload ID, expected 0x{payloadId:X2} but found 0x{temp[2]:X2}";
                 return false;
             }
 
