@@ -224,25 +224,25 @@ namespace prilalin.lorremex.services.Services
             var espVers = new Version(dto.VersionEsp);
             var stmVers = new Version(dto.VersionStm);
 
-            var esp32BesideMin = true;
-            var espBesideMin = true;
-            var esp32BesideMax = true;
-            var espBesideMax = true;
+            var espAtLeastMin = true;
+            var stmAtLeastMin = true;
+            var espAtMostMax = true;
+            var stmAtMostMax = true;
 
 
             if (parameterComp.AvailableFrom != null)
             {
-                esp32BesideMin = parameterComp.AvailableFrom.Esp32Version == null || espVers.CompareTo(new Version(parameterComp.AvailableFrom.Esp32Version)) >= 0;
-                espBesideMin = parameterComp.AvailableFrom.StmVersion == null || stmVers.CompareTo(new Version(parameterComp.AvailableFrom.StmVersion)) >= 0;
+                espAtLeastMin = parameterComp.AvailableFrom.Esp32Version == null || espVers.CompareTo(new Version(parameterComp.AvailableFrom.Esp32Version)) >= 0;
+                stmAtLeastMin = parameterComp.AvailableFrom.StmVersion == null || stmVers.CompareTo(new Version(parameterComp.AvailableFrom.StmVersion)) >= 0;
             }
 
             if (parameterComp.AvailableUpTo != null)
             {
-                esp32BesideMax = parameterComp.AvailableUpTo.Esp32Version == null || espVers.CompareTo(new Version(parameterComp.AvailableUpTo.Esp32Version)) <= 0;
-                espBesideMax = parameterComp.AvailableUpTo.StmVersion == null || stmVers.CompareTo(new Version(parameterComp.AvailableUpTo.StmVersion)) <= 0;
+                espAtMostMax = parameterComp.AvailableUpTo.Esp32Version == null || espVers.CompareTo(new Version(parameterComp.AvailableUpTo.Esp32Version)) <= 0;
+                stmAtMostMax = parameterComp.AvailableUpTo.StmVersion == null || stmVers.CompareTo(new Version(parameterComp.AvailableUpTo.StmVersion)) <= 0;
             }
 
-            return esp32BesideMin && espBesideMin && esp32BesideMax && espBesideMax;
+            return espAtLeastMin && stmAtLeastMin && espAtMostMax && stmAtMostMax;
         }
 
         /// <summary>
