@@ -18,10 +18,10 @@ namespace vellevo
         /// The checks run in this order: header and command, CRC, station status, payload length.
         /// The first failure decides the result. An empty StatusReponse means every check passed.
         /// </summary>
-        public StatusReponse ValidatorsAndPayloadStatusReader(byte[] temp, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
+        public StatusReponse ValidatorsAndPayloadStatusReader(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
             var inizialErrorMessage = string.Empty;
             //retrieving insizial values
-            if (!MessageHasStatusValidator(temp, commandFirstByte, commandSecondByte,
+            if (!MessageHasStatusValidator(message, commandFirstByte, commandSecondByte,
                     methodName, ref inizialErrorMessage)) {
                 // The validator sets the "0xfff1" text when a reply carries command bytes F1 FF
                 // instead of the expected command. Such a reply is reported as GENERIC_FAILURE
@@ -32,17 +32,17 @@ namespace vellevo
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
             }
 
-            if (!MessageCRCValidator(temp, methodName, ref inizialErrorMessage)) 
+            if (!MessageCRCValidator(message, methodName, ref inizialErrorMessage)) 
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage};
 
             // Bytes 6 and 7 hold the station's status word. It is read before the length check, so
             // an error reply whose payload length differs from a normal reply still reports the
             // station's status.
-            var statusCode = PayloadStatusReader(DUint16(temp, 6), ref inizialErrorMessage);
+            var statusCode = PayloadStatusReader(DUint16(message, 6), ref inizialErrorMessage);
             if (!statusCode.Succeeded()) 
                 return new StatusReponse { Status = statusCode, ErrorMessage = inizialErrorMessage};
 
-            if (!MessagePayloadLenValidator(temp, messageLength, methodName, ref inizialErrorMessage))
+            if (!MessagePayloadLenValidator(message, messageLength, methodName, ref inizialErrorMessage))
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage};
 
             return new StatusReponse { };
@@ -52,19 +52,19 @@ namespace vellevo
         /// This is for replies that carry no status word. The length is checked before the CRC, so
         /// a length mismatch is reported first, and all failures are PROTOCOLERR.
         /// </summary>
-        public StatusReponse ValidatorsWithoutStatus(byte[] temp, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
+        public StatusReponse ValidatorsWithoutStatus(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
 
             var inizialErrorMessage = string.Empty;
             //retrieving insizial values
-            if (!MessageHasStatusValidator(temp, commandFirstByte, commandSecondByte,
+            if (!MessageHasStatusValidator(message, commandFirstByte, commandSecondByte,
                     methodName, ref inizialErrorMessage))
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
 
 
-            if (!MessagePayloadLenValidator(temp, messageLength, methodName, ref inizialErrorMessage))
+            if (!MessagePayloadLenValidator(message, messageLength, methodName, ref inizialErrorMessage))
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
 
-            if (!MessageCRCValidator(temp, methodName, ref inizialErrorMessage))
+            if (!MessageCRCValidator(message, methodName, ref inizialErrorMessage))
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
 
             return new StatusReponse { };
@@ -75,34 +75,34 @@ namespace vellevo
         /// reaches the byte reads below. The 8 bytes cover the header fields up to and including
         /// the status word.
         /// </summary>
-        static bool MessageHasStatusValidator(byte[] temp, int commandFirstByte, int commandSecondByte,
+        static bool MessageHasStatusValidator(byte[] message, int commandFirstByte, int commandSecondByte,
             string messageName, ref string error)
         {
-            if (temp.Length < 2) {
-                error = $"Start bytes are not present, bytes found are: {BitConverter.ToString(temp)}";
+            if (message.Length < 2) {
+                error = $"Start bytes are not present, bytes found are: {BitConverter.ToString(message)}";
                 return false;
             }
-            if (temp.Length < 8) {
-                error = $"Message lenght has less than 8 bytes. Bytes found are: {BitConverter.ToString(temp)}";
+            if (message.Length < 8) {
+                error = $"Message lenght has less than 8 bytes. Bytes found are: {BitConverter.ToString(message)}";
                 return false;
             }
 
-            if (temp[0] != 0xda || temp[1] != 0x2e)
+            if (message[0] != 0xda || message[1] != 0x2e)
             {
-                error = $"Start bytes are not 0xda 0x2e, bytes found are {temp[0]:X} {temp[1]:X}";
+                error = $"Start bytes are not 0xda 0x2e, bytes found are {message[0]:X} {message[1]:X}";
                 return false;
             }
 
             // The command bytes arrive in the order second then first. For example, a command
             // passed as (0x01, 0x02) must appear as 02 01 in bytes 2 and 3.
-            if (temp[2] != commandSecondByte || temp[3] != commandFirstByte)
+            if (message[2] != commandSecondByte || message[3] != commandFirstByte)
             {
-                if (temp[2] == 0xf1 && temp[3] == 0xff)
+                if (message[2] == 0xf1 && message[3] == 0xff)
                 {
                     error = "0xfff1";
                     return false;
                 }
-                error = $"Expected to found {messageName} ({commandFirstByte:X2} {commandSecondByte:X2}), but found {temp[2]:X} {temp[3]:X}";
+                error = $"Expected to found {messageName} ({commandFirstByte:X2} {commandSecondByte:X2}), but found {message[2]:X} {message[3]:X}";
                 return false;
             }
             return true;
@@ -156,26 +156,26 @@ namespace vellevo
             return Enum.Parse<StatusCode>(status.ToString());
         }
 
-        static bool MessagePayloadLenValidator(byte[] temp, int messageLength, string messageName, ref string error)
+        static bool MessagePayloadLenValidator(byte[] message, int messageLength, string messageName, ref string error)
         {
             // The payload length sits in bytes 4 and 5. For example, bytes 0A 00 read as 10 on a
             // little-endian device.
-            if (DUint16(temp, 4) != messageLength)
+            if (DUint16(message, 4) != messageLength)
             {
-                error = $"Expected to found {messageName} ({messageLength}), but found {temp[4]:X}";
+                error = $"Expected to found {messageName} ({messageLength}), but found {message[4]:X}";
                 return false;
             }
             return true;
         }
 
-        static bool MessageCRCValidator(byte[] temp, string messageName, ref string error)
+        static bool MessageCRCValidator(byte[] message, string messageName, ref string error)
         {
             // The CRC covers every byte except the last one, and the last byte holds the expected
             // CRC. For a 9-byte reply, bytes 0 to 7 are hashed and compared with byte 8.
-            var crc = VelleVoEncoder.Calc_CRC_8(temp, temp.Length - 1);
-            if (crc != temp[temp.Length - 1])
+            var crc = VelleVoEncoder.Calc_CRC_8(message, message.Length - 1);
+            if (crc != message[message.Length - 1])
             {
-                error = $"Wrong crc for {messageName}, expected {crc:X}, but found {temp[temp.Length - 1]:X}";
+                error = $"Wrong crc for {messageName}, expected {crc:X}, but found {message[message.Length - 1]:X}";
                 return false;
             }
             return true;

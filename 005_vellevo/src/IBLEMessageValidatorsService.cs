@@ -10,10 +10,10 @@ public interface IBLEMessageValidatorsService
     /// Takes the raw message bytes, two command bytes and a length, and returns its result as a
     /// StatusReponse.
     /// </summary>
-    StatusReponse ValidatorsAndPayloadStatusReader(byte[] temp, int commandFirstByte, int commandSecondByte, int messageLength, string methodName);
+    StatusReponse ValidatorsAndPayloadStatusReader(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName);
 
     /// <summary>
     /// Takes the same arguments as ValidatorsAndPayloadStatusReader.
     /// </summary>
-    StatusReponse ValidatorsWithoutStatus(byte[] temp, int commandFirstByte, int commandSecondByte, int messageLength, string methodName);
+    StatusReponse ValidatorsWithoutStatus(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName);
 }

@@ -101,29 +101,29 @@ namespace vellevo
         /// Checks only the minimum length and the first three header bytes. It reports the first
         /// mismatch through error and returns false.
         /// </summary>
-        private static bool CheckHeader(ref string error, byte[] temp, int minLength, int operationType, int requestedPayloadId, int payloadId)
+        private static bool CheckHeader(ref string error, byte[] message, int minLength, int operationType, int requestedPayloadId, int payloadId)
         {
-            if (temp.Length < minLength)
+            if (message.Length < minLength)
             {
                 error = "Wrong lenght";
                 return false;
             }
 
-            if (temp[0] != operationType)
+            if (message[0] != operationType)
             {
-                error = $"Wrong operation type, expected 0x{operationType:X2} but found 0x{temp[0]:X2}";
+                error = $"Wrong operation type, expected 0x{operationType:X2} but found 0x{message[0]:X2}";
                 return false;
             }
 
-            if (temp[1] != requestedPayloadId)
+            if (message[1] != requestedPayloadId)
             {
-                error = $"Wrong Requested Payload ID, expected 0x{requestedPayloadId:X2} but found 0x{temp[1]:X2}";
+                error = $"Wrong Requested Payload ID, expected 0x{requestedPayloadId:X2} but found 0x{message[1]:X2}";
                 return false;
             }
 
-            if (temp[2] != payloadId)
+            if (message[2] != payloadId)
             {
-                error = $"Wrong oPayload ID, expected 0x{payloadId:X2} but found 0x{temp[2]:X2}";
+                error = $"Wrong oPayload ID, expected 0x{payloadId:X2} but found 0x{message[2]:X2}";
                 return false;
             }
 
