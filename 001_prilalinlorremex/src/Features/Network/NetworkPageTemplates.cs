@@ -25,7 +25,7 @@ public partial class NetworkPage : BasePage
     }
 
     /// <summary>
-    /// Settings tab: built by LoadSettingsTemplate (NetworkPage.7).
+    /// Settings tab: built by LoadSettingsTemplate (NetworkPage.SettingsTemplate).
     /// </summary>
     private sealed class SettingsTemplateContent
     {
@@ -35,7 +35,7 @@ public partial class NetworkPage : BasePage
     }
 
     /// <summary>
-    /// Tab header: one TabItemView per NetworkTabsDto, built by the page's LoadDataTemplate (NetworkPage.10).
+    /// Tab header: one TabItemView per NetworkTabsDto, built by the page's LoadDataTemplate (NetworkPage.TabHeaderTemplate).
     /// </summary>
     private sealed class TabHeaderTemplateContent
     {
