@@ -13,7 +13,7 @@ public partial class NetworkPageWallboxesTab : ContentView
 }
 
 /// <summary>
-/// Content of the telemetry tab of NetworkPage (NetworkPage.2.xaml): the network's Recharges view
+/// Content of the telemetry tab of NetworkPage (NetworkPage.TelemetryTab.xaml): the network's Recharges view
 /// bound to the page's NetworkViewModel.
 /// </summary>
 public partial class NetworkPageTelemetryTab : ContentView

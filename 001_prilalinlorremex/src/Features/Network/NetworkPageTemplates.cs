@@ -15,7 +15,7 @@ public partial class NetworkPage : BasePage
     }
 
     /// <summary>
-    /// Telemetry tab, the network's recharges: the content of NetworkPage.2.xaml (NetworkPageTelemetryTab).
+    /// Telemetry tab, the network's recharges: the content of NetworkPage.TelemetryTab.xaml (NetworkPageTelemetryTab).
     /// </summary>
     private sealed class TelemetryTemplateContent
     {
