@@ -7,7 +7,7 @@ namespace prilalin.lorremex.Features.Network.ContentViews;
 public partial class Recharges : ContentView
 {
 	/// <summary>
-	/// Item template of the transactions list (InitializeComponent in Recharges.2).
+	/// Item template of the transactions list (InitializeComponent in Recharges.Layout).
 	/// </summary>
 	private object CreateTransactionTemplate() => new RechargeItemTemplate().LoadDataTemplate();
 
