@@ -6,7 +6,7 @@ namespace prilalin.lorremex.Features.User.ContentViews;
 public partial class Recharges : ContentView
 {
 	/// <summary>
-	/// Item template of the transactions list built in Recharges.2. The factory runs once per item,
+	/// Item template of the transactions list built in Recharges.Layout. The factory runs once per item,
 	/// so every entry gets its own layout and info box.
 	/// </summary>
 	private object LoadDataTemplate()
