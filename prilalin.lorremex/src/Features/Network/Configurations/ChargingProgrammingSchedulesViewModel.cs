@@ -146,7 +146,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
 
         SelectedDay = day.Day;
 
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     private void SetInitialValues(IEnumerable<ScheduleDto> schedules, bool selfConsumptionEnabledOutOfTimeSlot)
@@ -171,7 +171,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
 
         OrderedDays = GetDefaultDaySchedule();
 
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     private static ObservableCollection<DayDto> GetDefaultDaySchedule()
@@ -233,7 +233,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
                 break;
         }
 
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     private void InnerCancelNewRangeHourTime()
@@ -319,7 +319,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
 
         // The day's slots are stored through Ordered() after the overlap checks pass.
         NewWeekSchedules[SelectedDay] = NewWeekSchedules[SelectedDay].Ordered();
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     /// <summary>
@@ -354,7 +354,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
     /// Shows the ranges of the selected day: each filled slot with its times, the add button
     /// while a slot is free, and whether any day of the week holds a range.
     /// </summary>
-    private void RechargeValues()
+    private void LoadSelectedDayRanges()
     {
         var day = NewWeekSchedules[SelectedDay];
 

@@ -241,7 +241,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
         NewEnd = TimeSpan.Zero;
         // Replaces the day's entry with the result of Ordered() after any add.
         NewWeekSchedules[SelectedDay] = NewWeekSchedules[SelectedDay].Ordered();
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     /// <summary>
@@ -286,7 +286,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
             }
 
             day.Selected = true;
-            RechargeValues();
+            LoadSelectedDayRanges();
         }
     }
 
@@ -321,7 +321,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
                 break;
         }
 
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     private void SetInitialValues(IEnumerable<ScheduleDto> schedules)
@@ -342,7 +342,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
 
         NewWeekSchedules = weekSchedules;
 
-        // OrderedDays must be set before RechargeValues, because SelectedDay reads it.
+        // OrderedDays must be set before LoadSelectedDayRanges, because SelectedDay reads it.
         OrderedDays = GetDefaultDaySchedule();
 
         // Each day's box sets its Selected; the selection follows it.
@@ -351,7 +351,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
             day.PropertyChanged += (_, _) => InnerSelectDay(day);
         }
 
-        RechargeValues();
+        LoadSelectedDayRanges();
     }
 
     private static ObservableCollection<DayDto> GetDefaultDaySchedule() =>
@@ -400,7 +400,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
     /// Loads the selected day's ranges into the editor: the times, which range rows show, and
     /// whether another range can be added. The add-range editor starts closed.
     /// </summary>
-    private void RechargeValues()
+    private void LoadSelectedDayRanges()
     {
         var day = NewWeekSchedules[SelectedDay];
         Start1 = day.Start1;
