@@ -21,7 +21,7 @@ namespace vellevo
         public StatusReponse ValidatorsAndPayloadStatusReader(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
             var inizialErrorMessage = string.Empty;
             //retrieving insizial values
-            if (!MessageHasStatusValidator(message, commandFirstByte, commandSecondByte,
+            if (!MessageHeaderValidator(message, commandFirstByte, commandSecondByte,
                     methodName, ref inizialErrorMessage)) {
                 // The validator sets the "0xfff1" text when a reply carries command bytes F1 FF
                 // instead of the expected command. Such a reply is reported as GENERIC_FAILURE
@@ -56,7 +56,7 @@ namespace vellevo
 
             var inizialErrorMessage = string.Empty;
             //retrieving insizial values
-            if (!MessageHasStatusValidator(message, commandFirstByte, commandSecondByte,
+            if (!MessageHeaderValidator(message, commandFirstByte, commandSecondByte,
                     methodName, ref inizialErrorMessage))
                 return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
 
@@ -75,7 +75,7 @@ namespace vellevo
         /// reaches the byte reads below. The 8 bytes cover the header fields up to and including
         /// the status word.
         /// </summary>
-        static bool MessageHasStatusValidator(byte[] message, int commandFirstByte, int commandSecondByte,
+        static bool MessageHeaderValidator(byte[] message, int commandFirstByte, int commandSecondByte,
             string messageName, ref string error)
         {
             if (message.Length < 2) {
