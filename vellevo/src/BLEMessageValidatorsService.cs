@@ -19,31 +19,31 @@ namespace vellevo
         /// The first failure decides the result. An empty StatusReponse means every check passed.
         /// </summary>
         public StatusReponse ValidatorsAndPayloadStatusReader(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
-            var inizialErrorMessage = string.Empty;
+            var errorMessage = string.Empty;
             //retrieving insizial values
             if (!MessageHeaderValidator(message, commandFirstByte, commandSecondByte,
-                    methodName, ref inizialErrorMessage)) {
+                    methodName, ref errorMessage)) {
                 // The validator sets the "0xfff1" text when a reply carries command bytes F1 FF
                 // instead of the expected command. Such a reply is reported as GENERIC_FAILURE
                 // with no message, not as a protocol error. Changing either string breaks this
                 // match.
-                if (inizialErrorMessage == "0xfff1")
+                if (errorMessage == "0xfff1")
                     return new StatusReponse { Status = StatusCode.GENERIC_FAILURE};
-                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
+                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = errorMessage };
             }
 
-            if (!MessageCRCValidator(message, methodName, ref inizialErrorMessage)) 
-                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage};
+            if (!MessageCRCValidator(message, methodName, ref errorMessage)) 
+                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = errorMessage};
 
             // Bytes 6 and 7 hold the station's status word. It is read before the length check, so
             // an error reply whose payload length differs from a normal reply still reports the
             // station's status.
-            var statusCode = PayloadStatusReader(DUint16(message, 6), ref inizialErrorMessage);
+            var statusCode = PayloadStatusReader(DUint16(message, 6), ref errorMessage);
             if (!statusCode.Succeeded()) 
-                return new StatusReponse { Status = statusCode, ErrorMessage = inizialErrorMessage};
+                return new StatusReponse { Status = statusCode, ErrorMessage = errorMessage};
 
-            if (!MessagePayloadLenValidator(message, messageLength, methodName, ref inizialErrorMessage))
-                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage};
+            if (!MessagePayloadLenValidator(message, messageLength, methodName, ref errorMessage))
+                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = errorMessage};
 
             return new StatusReponse { };
         }
@@ -54,18 +54,18 @@ namespace vellevo
         /// </summary>
         public StatusReponse ValidatorsWithoutStatus(byte[] message, int commandFirstByte, int commandSecondByte, int messageLength, string methodName) {
 
-            var inizialErrorMessage = string.Empty;
+            var errorMessage = string.Empty;
             //retrieving insizial values
             if (!MessageHeaderValidator(message, commandFirstByte, commandSecondByte,
-                    methodName, ref inizialErrorMessage))
-                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
+                    methodName, ref errorMessage))
+                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = errorMessage };
 
 
-            if (!MessagePayloadLenValidator(message, messageLength, methodName, ref inizialErrorMessage))
-                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
+            if (!MessagePayloadLenValidator(message, messageLength, methodName, ref errorMessage))
+                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = errorMessage };
 
-            if (!MessageCRCValidator(message, methodName, ref inizialErrorMessage))
-                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = inizialErrorMessage };
+            if (!MessageCRCValidator(message, methodName, ref errorMessage))
+                return new StatusReponse { Status = StatusCode.PROTOCOLERR, ErrorMessage = errorMessage };
 
             return new StatusReponse { };
         }
