@@ -170,7 +170,7 @@ namespace vellevo
 
 
             // The minimum length is 4, but two bytes are read from offset 3, so a 4-byte message
-            // yields a one-byte array for ReadUint16.
+            // yields a one-byte array for ReadUint16BigEndian.
             if (!CheckHeader(ref error, temp, 4, 5, 3, 4))
             {
                 return null;
@@ -179,7 +179,7 @@ namespace vellevo
             var response = new OTAPDUResponse();
             // The maximum PDU length is big-endian at bytes 3-4. For example 0x00 0xF4 gives 244.
             byte[] maxlength = temp.Skip(3).Take(2).ToArray();
-            response.MaxPDULength = ReadUint16(maxlength);
+            response.MaxPDULength = ReadUint16BigEndian(maxlength);
 
             ClearBuffer();
 
@@ -190,7 +190,7 @@ namespace vellevo
         /// Interprets array as big-endian. On a little-endian host it reverses the caller's array
         /// in place before converting.
         /// </summary>
-        private static ushort ReadUint16(byte[] array)
+        private static ushort ReadUint16BigEndian(byte[] array)
         {
             if (BitConverter.IsLittleEndian)
             {
