@@ -33,8 +33,8 @@ namespace prilalin.lorremex.services.Resources
 
         public async Task RemoveEvseFromNetwork(string networkUid, string serialNumber)
         {
-            var deleteMemberInNetworkResponse = await DeleteAsync($"v3/networks/{networkUid}/evses/{serialNumber}");
-            await deleteMemberInNetworkResponse.AssertResponseIsSuccess();
+            var removeEvseResponse = await DeleteAsync($"v3/networks/{networkUid}/evses/{serialNumber}");
+            await removeEvseResponse.AssertResponseIsSuccess();
         }
 
         /// <summary>
@@ -70,8 +70,8 @@ namespace prilalin.lorremex.services.Resources
         public async Task<NetworkContract> GetNetworkByEvse(string serialNumber)
         {
             var networkResponse = await GetAsync($"v3/evses/{serialNumber}/network");
-            var userNetworks = await ApiUtils.GetResponse<NetworkContract>(networkResponse);
-            return userNetworks;
+            var network = await ApiUtils.GetResponse<NetworkContract>(networkResponse);
+            return network;
         }
 
         public async Task ChangeMemberRole(string networkUid, string userEmail, MemberRoleChangeRequestContract memberRoleChangeRequestContract)
@@ -84,8 +84,8 @@ namespace prilalin.lorremex.services.Resources
         public async Task UpdateNetwork(UpdateNetworkRequestContract updateNetworkRequestContract)
         {
             using var content = ApiUtils.CreateRequest<UpdateNetworkRequestContract>(updateNetworkRequestContract);
-            var networkInsertResponse = await PutAsync($"v3/networks", content);
-            await networkInsertResponse.AssertResponseIsSuccess();
+            var updateNetworkResponse = await PutAsync($"v3/networks", content);
+            await updateNetworkResponse.AssertResponseIsSuccess();
         }
 
         /// <summary>
@@ -114,8 +114,8 @@ namespace prilalin.lorremex.services.Resources
         {
             // The trailing slash is part of the requested path.
             var networkResponse = await GetAsync($"v3/networks/{uid}/");
-            var userNetworks = await ApiUtils.GetResponse<NetworkContract>(networkResponse);
-            return userNetworks;
+            var network = await ApiUtils.GetResponse<NetworkContract>(networkResponse);
+            return network;
         }
 
         public async Task<bool> InsertEvse(string networkUid, InsertWallBoxInNetworkRequestContract insertWallBoxInNetworkContract)
@@ -147,8 +147,8 @@ namespace prilalin.lorremex.services.Resources
 
         public async Task<IEnumerable<EvseContract>> GetMemberEvses(string networkUid, string userEmail)
         {
-            var memberEvses = await GetAsync($"v3/networks/{networkUid}/members/{userEmail}/evses");
-            return await ApiUtils.GetResponse<IEnumerable<EvseContract>>(memberEvses);
+            var memberEvsesResponse = await GetAsync($"v3/networks/{networkUid}/members/{userEmail}/evses");
+            return await ApiUtils.GetResponse<IEnumerable<EvseContract>>(memberEvsesResponse);
         }
     }
 }
