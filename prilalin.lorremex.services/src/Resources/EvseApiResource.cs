@@ -48,9 +48,9 @@ public class EvseApiResource : BaseApiResource, IEvseApiResource
 
         // PUT replaces the charger attributes as a whole, while PatchEvseAttributes sends only the
         // given fields.
-        var addEvseResponse = await PutAsync($"v3/evses/{serialNumber}", requestContent);
+        var updateEvseResponse = await PutAsync($"v3/evses/{serialNumber}", requestContent);
 
-        await ApiUtils.AssertResponseIsSuccess(addEvseResponse);
+        await ApiUtils.AssertResponseIsSuccess(updateEvseResponse);
     }
     
    
@@ -72,9 +72,9 @@ public class EvseApiResource : BaseApiResource, IEvseApiResource
         using var requestContent = ApiUtils.CreateRequest(req);
 
         // Same body as UpdateEvseAttributes, but sent to the pairing route.
-        var patchEvseResponse = await PutAsync($"v3/evses/{serialNumber}/pair", requestContent);
+        var pairEvseResponse = await PutAsync($"v3/evses/{serialNumber}/pair", requestContent);
 
-        await ApiUtils.AssertResponseIsSuccess(patchEvseResponse);
+        await ApiUtils.AssertResponseIsSuccess(pairEvseResponse);
     }
 
     public async Task<EvseContract> GetEvseBySerial(string serialNumber)
