@@ -85,8 +85,8 @@ namespace prilalin.lorremex.services.Resources
         /// </summary>
         public async Task RemoveEvseFromRfid(string rfidSerial, string evseSerialNumber)
         {
-            var rfidsResponse = await DeleteAsync($"v3/rfids/{rfidSerial}/evses/{evseSerialNumber}");
-            await rfidsResponse.AssertResponseIsSuccess();
+            var removeEvseResponse = await DeleteAsync($"v3/rfids/{rfidSerial}/evses/{evseSerialNumber}");
+            await removeEvseResponse.AssertResponseIsSuccess();
         }
 
         /// <summary>
@@ -95,8 +95,8 @@ namespace prilalin.lorremex.services.Resources
         /// </summary>
         public async Task DeleteRfid(string networkUid, string rfidSerialNumber)
         {
-            var rfidsResponse = await DeleteAsync($"v3/networks/{networkUid}/rfids/{rfidSerialNumber}");
-            await rfidsResponse.AssertResponseIsSuccess();
+            var deleteRfidResponse = await DeleteAsync($"v3/networks/{networkUid}/rfids/{rfidSerialNumber}");
+            await deleteRfidResponse.AssertResponseIsSuccess();
         }
 
         public async Task AddEvseToRfid(string rfidSerial, AddEvseToRfidRequestContract rfidEvseRequest)
@@ -109,15 +109,15 @@ namespace prilalin.lorremex.services.Resources
         public async Task CreateRfid(string networkUid, RFIDContract rfidContract)
         {
             using var content = ApiUtils.CreateRequest<RFIDContract>(rfidContract);
-            var rfids = await PostAsync($"v3/networks/{networkUid}/rfids", content, true);
-            await rfids.AssertResponseIsSuccess();
+            var createResponse = await PostAsync($"v3/networks/{networkUid}/rfids", content, true);
+            await createResponse.AssertResponseIsSuccess();
         }
 
         public async Task UpdateRfid(string rfidSerial, UpdateRFIDRequest updateRfidRequest)
         {
             using var content = ApiUtils.CreateRequest<UpdateRFIDRequest>(updateRfidRequest);
-            var rfids = await PutAsync($"v3/rfids/{rfidSerial}/", content);
-            await rfids.AssertResponseIsSuccess();
+            var updateResponse = await PutAsync($"v3/rfids/{rfidSerial}/", content);
+            await updateResponse.AssertResponseIsSuccess();
         }
     }
 }
