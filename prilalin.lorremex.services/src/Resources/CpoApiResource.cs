@@ -21,9 +21,9 @@ public class CpoApiResource : BaseApiResource, ICpoApiResource
     public async Task<IEnumerable<CpoContract>> GetCpos(string deviceProfileName)
     {
         // onlyVisible is always true, so hidden operators never come back from this call.
-        var myCpos = await GetAsync($"v3/cpos?deviceProfileName={deviceProfileName}&onlyVisible=true");
+        var cposResponse = await GetAsync($"v3/cpos?deviceProfileName={deviceProfileName}&onlyVisible=true");
 
-        return await ApiUtils.GetResponse<IEnumerable<CpoContract>>(myCpos);
+        return await ApiUtils.GetResponse<IEnumerable<CpoContract>>(cposResponse);
     }
 
     public async Task AddEvseToCpo(string cpoName, AddEvseToCpoRequestContract evseToCpoRequestContract)
