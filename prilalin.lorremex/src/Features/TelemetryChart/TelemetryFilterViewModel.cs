@@ -134,13 +134,13 @@ namespace prilalin.lorremex.Features.TelemetryChart
         [RelayCommand]
         private void ShowUserFilterPage()
         {
-            InnerShowUserFilterPageAsync();
+            InnerShowUserFilterPage();
         }
 
         [RelayCommand]
         private void ShowRfidFilterPage()
         {
-            InnerShowRfidFilterPageAsync();
+            InnerShowRfidFilterPage();
         }
 
         [RelayCommand]
@@ -430,7 +430,7 @@ namespace prilalin.lorremex.Features.TelemetryChart
         /// <summary>
         /// Each Show method sets all four page flags, so exactly one page is active at a time.
         /// </summary>
-        private void InnerShowUserFilterPageAsync()
+        private void InnerShowUserFilterPage()
         {
             InnerUserInputFilters = Filters.SelectableTransactionUserDataSource.DeepCopy();
             // The user page snapshots the flag too, because cancelling must restore both the user
@@ -442,7 +442,7 @@ namespace prilalin.lorremex.Features.TelemetryChart
             IsRfidFilterSelected = false;
         }
 
-        private void InnerShowRfidFilterPageAsync()
+        private void InnerShowRfidFilterPage()
         {
             InnerRfidInputFilters = Filters.SelectableRfidsDataSource.DeepCopy();
             IsWallboxFilterSelected = false;

@@ -96,7 +96,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
     [RelayCommand]
     private void ResetRanges()
     {
-        InnerResetRangesAsync();
+        InnerResetRanges();
     }
 
     [RelayCommand]
@@ -194,7 +194,7 @@ public partial class ChargingProgrammingSchedulesViewModel : BaseViewModel
         ShowAddButton = false;
     }
 
-    private void InnerResetRangesAsync()
+    private void InnerResetRanges()
     {
         // Only the selected day is cleared. HasRanges is computed again below because other days
         // may still hold ranges.

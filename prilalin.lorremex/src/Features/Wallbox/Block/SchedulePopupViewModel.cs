@@ -107,7 +107,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
     private void DeleteTime(string index) => InnerDeleteTime(int.Parse(index) - 1);
 
     [RelayCommand]
-    private void ResetRanges() => InnerResetRangesAsync();
+    private void ResetRanges() => InnerResetRanges();
 
     /// <summary>
     /// Blocks a second tap from running while the alert is awaited.
@@ -134,7 +134,7 @@ public partial class SchedulePopupViewModel : BasePopupViewModel
         return base.OnNavigatedTo(data);
     }
 
-    private void InnerResetRangesAsync()
+    private void InnerResetRanges()
     {
         // Only the selected day is replaced; other days keep their ranges.
         NewWeekSchedules[SelectedDay] =
