@@ -552,9 +552,9 @@ public class DownloadService : IDownloadService
         // leaves the table empty.
         await _deviceProfileRepository.DeleteTable();
         await _deviceProfileRepository.Init();
-        foreach (var deviceProfileApi in deviceProfileDtos)
+        foreach (var deviceProfileDto in deviceProfileDtos)
         {
-            var deviceProfileModel = _mapper.Map<DeviceProfile>(deviceProfileApi);
+            var deviceProfileModel = _mapper.Map<DeviceProfile>(deviceProfileDto);
             await _deviceProfileRepository.InsertAsync(deviceProfileModel);
         }
     }
