@@ -1,6 +1,7 @@
 using prilalin.lorremex.BLE;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.Components.Loader;
+using prilalin.lorremex.Features.Intro;
 using prilalin.lorremex.PrilalinServices;
 using prilalin.lorremex.Localizations;
 using prilalin.lorremex.Shells;
@@ -259,7 +260,7 @@ public partial class App : Application
     {
         // The preference defaults to false, so a first run, or one after app data is cleared,
         // shows the intro.
-        var introIsSkipped = Preferences.Get("IntroSkipped", false);
+        var introIsSkipped = Preferences.Get(IntroViewModel.IntroSkippedKey, false);
         if (introIsSkipped)
         {
             return new AuthShell();
