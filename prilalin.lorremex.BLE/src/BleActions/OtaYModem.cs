@@ -2,6 +2,7 @@ using prilalin.lorremex.common.Dtos;
 using prilalin.lorremex.common.Interfaces;
 using prilalin.lorremex.common.MessagesCenter;
 using prilalin.lorremex.repositories;
+using static vellevo.VelleVoEncoder;
 using Microsoft.Extensions.Logging;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
@@ -53,9 +54,9 @@ internal class OtaYModem : BaseTransferOtaAction
                 _logger.LogDebug("OTA - Callback");
 
                 var firstByte = received[0];
-                var ack = new byte[] { 0x06 };
-                var nak = new byte[] { 0x15 };
-                var cByte = new byte[] { 0x43 };
+                var ack = new byte[] { (byte)xModemHeaders.ACK };
+                var nak = new byte[] { (byte)xModemHeaders.NAK };
+                var cByte = new byte[] { (byte)xModemHeaders.C };
 
                 if (firstByte == ack[0] || firstByte == nak[0] || firstByte == cByte[0])
                 {
