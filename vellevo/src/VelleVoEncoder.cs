@@ -612,7 +612,7 @@ public class VelleVoEncoder
         }
 
         // EOT (0x04) is sent as a lone byte that ends this file's data.
-        allPacketArray.Add(new byte[] { 0x04 });
+        allPacketArray.Add(new byte[] { (byte)xModemHeaders.EOT });
 
         //If it is the last file of FOTA, an additional empty header packet closes the sequence:
 
