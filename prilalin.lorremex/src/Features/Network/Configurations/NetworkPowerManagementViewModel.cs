@@ -154,7 +154,7 @@ public partial class NetworkPowerManagementViewModel : BaseViewModel
             // A 30 sensor choice is rejected when the site supply is above 30000. This applies
             // only to wallboxes that can manage PM02T100; older units are handled further down
             // instead.
-            if (CanUpdatePM02T100 && IsPM02T30 && Network.NetworkAttributeDto.SupplyMaxPower > 30000)
+            if (CanUpdatePM02T100 && IsPM02T30 && Network.NetworkAttributeDto.SupplyMaxPower > NetworkConfigurationService.TriphaseMaxPowerCT30)
             {
                 await DisplayAlert(Localizator.Instance["Warning"],
                     Localizator.Instance["SelectedDeviceNotAllowedWithCurrentNetworkConfiguration"], Localizator.Instance["Ok"]);
@@ -177,7 +177,7 @@ public partial class NetworkPowerManagementViewModel : BaseViewModel
                 // Switching to the extended range sensor lifts a wallbox grid cap at or below
                 // 30000 up to the network supply. For example, a cap of 22000 with a supply of
                 // 45000 becomes 45000.
-                if (IsPM02T100 && NetworkWallbox.Wallbox.WallboxAttribute.SupplyGridMaxPower <= 30000 && NetworkWallbox.Network.NetworkAttributeDto.SupplyMaxPower > 30000)
+                if (IsPM02T100 && NetworkWallbox.Wallbox.WallboxAttribute.SupplyGridMaxPower <= NetworkConfigurationService.TriphaseMaxPowerCT30 && NetworkWallbox.Network.NetworkAttributeDto.SupplyMaxPower > NetworkConfigurationService.TriphaseMaxPowerCT30)
                 {
                     NetworkWallbox.Wallbox.WallboxAttribute.SupplyGridMaxPower = NetworkWallbox.Network.NetworkAttributeDto.SupplyMaxPower;
                 }
@@ -199,9 +199,9 @@ public partial class NetworkPowerManagementViewModel : BaseViewModel
 
             // A wallbox that cannot manage PM02T100 is capped at 30000 whenever the site supply is
             // higher.
-            if (!CanUpdatePM02T100 && Network.NetworkAttributeDto.SupplyMaxPower > 30000)
+            if (!CanUpdatePM02T100 && Network.NetworkAttributeDto.SupplyMaxPower > NetworkConfigurationService.TriphaseMaxPowerCT30)
             {
-                NetworkWallbox.Wallbox.WallboxAttribute.SupplyGridMaxPower = 30000;
+                NetworkWallbox.Wallbox.WallboxAttribute.SupplyGridMaxPower = NetworkConfigurationService.TriphaseMaxPowerCT30;
             }
             
             await GoToNextPage();
