@@ -716,7 +716,7 @@ namespace vellevo
             // 3600 gives one hour past the epoch.
             var chargeSessionStartTime = DUint32(temp, 8);
 
-            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var epoch = DateTime.UnixEpoch;
 
             response.sessionStartTime = epoch.AddSeconds(chargeSessionStartTime);
 

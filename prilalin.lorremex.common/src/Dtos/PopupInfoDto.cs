@@ -29,11 +29,9 @@ public class PopupInfoTiming
     {
         get
         {
-            // The epoch is built as UTC time, then the seconds are added. For
+            // The seconds are added to the UTC epoch, and the result stays UTC. For
             // example, 86400 gives one day past the UTC midnight epoch.
-            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
-            dtDateTime = dtDateTime.AddSeconds(ValidFromTimestamp);
-            return dtDateTime.ToUniversalTime();
+            return DateTime.UnixEpoch.AddSeconds(ValidFromTimestamp);
         }
     }
 
@@ -42,9 +40,7 @@ public class PopupInfoTiming
         get
         {
             // Same conversion as ValidFrom, applied to ValidToTimestamp.
-            System.DateTime dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
-            dtDateTime = dtDateTime.AddSeconds(ValidToTimestamp);
-            return dtDateTime.ToUniversalTime();
+            return DateTime.UnixEpoch.AddSeconds(ValidToTimestamp);
         }
     }
     
