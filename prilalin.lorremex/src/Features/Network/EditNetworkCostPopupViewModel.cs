@@ -69,7 +69,7 @@ namespace prilalin.lorremex.Features.Network
 
                 // Truncates toward zero, so 1.2345 becomes 1234. A null Cost or a product outside
                 // the short range throws, and the catch reports it.
-                var newEnergyCostMulByThousand = (short) Math.Abs((short)(this.Cost * oneThousand)!);
+                var newEnergyCostMulByThousand = Math.Abs((short)(this.Cost * oneThousand)!);
                 
                 // An unchanged price closes the popup without calling the server.
                 if (newEnergyCostMulByThousand ==
