@@ -106,9 +106,9 @@ public class FavoritesJobsTests
             });
             using var phone = new PhoneScript();
 
-            var output = phone.Run(PhoneScript.FirstLogin.Concat(["offline", "online"]).ToArray());
+            var output = phone.Run(PhoneScript.FirstLogin.Concat(["offline", "online", "wait Updates are available"]).ToArray());
 
-            Assert.Contains(">>> alert: Warning | Updates are available for your wallboxes.", PhoneScript.After(output, "online"));
+            Assert.Contains(">>> alert: Warning | Updates are available for your wallboxes.", PhoneScript.After(output, "wait Updates are available"));
         }
 
         [Fact]
