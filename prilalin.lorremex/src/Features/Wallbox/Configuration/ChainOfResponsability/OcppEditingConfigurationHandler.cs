@@ -52,16 +52,24 @@ public class OcppEditingConfigurationHandler : BleHandler
             var originalOcppServer = wallboxDto.WallboxAttribute.OcppServer;
             var originalOcppId = wallboxDto.WallboxAttribute.OcppId;
             wallboxDto.WallboxAttribute.IsOcppMode = false;
-            var firstOcppResult = await _wrapper.WriteOcppConfiguration(wallboxDto, cts);
+            BleServiceResult firstOcppResult;
+            try
+            {
+                firstOcppResult = await _wrapper.WriteOcppConfiguration(wallboxDto, cts);
+            }
+            finally
+            {
+                // Server and ID are put back in case the first write changed them on the DTO, and
+                // the mode is on again even when the write failed, so a retry enables OCPP too.
+                wallboxDto.WallboxAttribute.OcppId = originalOcppId;
+                wallboxDto.WallboxAttribute.OcppServer = originalOcppServer;
+                wallboxDto.WallboxAttribute.IsOcppMode = true;
+            }
+
             if (firstOcppResult.State != ChargerServiceState.OcppConfigurationWritten)
             {
                 return firstOcppResult.State;
             }
-
-            // Server and ID are put back in case the first write changed them on the DTO.
-            wallboxDto.WallboxAttribute.OcppId = originalOcppId;
-            wallboxDto.WallboxAttribute.OcppServer = originalOcppServer;
-            wallboxDto.WallboxAttribute.IsOcppMode = true;
 
             var secondOcppResult = await _wrapper.WriteOcppConfiguration(wallboxDto, cts);
             if (secondOcppResult.State != ChargerServiceState.OcppConfigurationWritten)
