@@ -98,12 +98,14 @@ internal sealed class Adapter(BluetoothLE radio) : IAdapter
         }
     }
 
-    public Task ConnectToDeviceAsync(IDevice device, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default)
+    public async Task ConnectToDeviceAsync(IDevice device, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
         if (radio.State != BluetoothState.On || device is not Device d) throw new DeviceConnectionException($"Cannot connect to {device}");
+        // As a phone's connect waits for a device that is away, this waits while the wallbox restarts.
+        while (d.Wallbox.Restarting)
+            await Task.Delay(AdvertisingIntervalMs, cancellationToken);
         d.Wallbox.Connect();
-        return Task.CompletedTask;
     }
 
     public async Task<IDevice> ConnectToKnownDeviceAsync(Guid deviceGuid, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default)

@@ -200,7 +200,9 @@ public sealed partial class Wallbox
 
     public bool Connected => _services != null;
 
-    internal bool Advertising => !Connected && DateTime.UtcNow >= _offlineUntil;
+    internal bool Restarting => DateTime.UtcNow < _offlineUntil;
+
+    internal bool Advertising => !Connected && !Restarting;
 
     /// <summary>The stored value of a parameter: bool, byte, ushort, uint, int, float or string; null if unknown.</summary>
     public object GetParameter(ushort code)
