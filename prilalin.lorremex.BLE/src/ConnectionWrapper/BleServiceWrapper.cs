@@ -33,7 +33,6 @@ public class BleServiceWrapper : IBleServiceWrapper
     private TaskCompletionSource<BleServiceResult<string>> _tcsUnlock;
     private TaskCompletionSource<BleServiceResult<ChargeSessionDto>> _tcsReadLastSession;
     private TaskCompletionSource<BleServiceResult<string>> _tcsWriteDayAccessTimeSlotsDone;
-    private bool _writeDayAccessTimeSlotsErrorReceived;
     private readonly TaskCompletionSource<BleServiceResult<List<ScheduleDto>>> _tcsReadDayAccessTimeSlotsDone;
     private TaskCompletionSource<BleServiceResult<EvseStateDto>> _tcsReadEvseStateDone;
     private TaskCompletionSource<BleServiceResult<NetworkDeviceStateDto>> _tcsReadNetworkDeviceDone;
@@ -302,7 +301,6 @@ public class BleServiceWrapper : IBleServiceWrapper
         {
             // A new completion is needed for each day, because the previous day's task is already
             // finished and could not signal this day's acknowledgement.
-            _writeDayAccessTimeSlotsErrorReceived = false;
             _tcsWriteDayAccessTimeSlotsDone = new TaskCompletionSource<BleServiceResult<string>>();
             var accessTimes = wallboxDto.WallboxAttribute.Schedules;
 
@@ -328,7 +326,7 @@ public class BleServiceWrapper : IBleServiceWrapper
             // An Error result from a GenericErrorEvent completes this task without throwing. That
             // result is returned at once, and the remaining days are not sent.
             var dayResult = await _tcsWriteDayAccessTimeSlotsDone.Task;
-            if (_writeDayAccessTimeSlotsErrorReceived)
+            if (dayResult.State != ChargerServiceState.DayAccessTimeslotsConfigWrited)
                 return dayResult;
         }
 
@@ -896,11 +894,8 @@ public class BleServiceWrapper : IBleServiceWrapper
                         m.ErrorMessageDescription));
 
                 if (_tcsWriteDayAccessTimeSlotsDone?.Task.Status == TaskStatus.WaitingForActivation)
-                {
-                    _writeDayAccessTimeSlotsErrorReceived = true;
                     _tcsWriteDayAccessTimeSlotsDone?.SetResult(
                         BleServiceResultUtility.GetResult(ChargerServiceState.Error, m.ErrorMessageDescription));
-                }
 
                 if (_tcsReadDayAccessTimeSlotsDone?.Task.Status == TaskStatus.WaitingForActivation)
                     _tcsReadDayAccessTimeSlotsDone?.SetResult(
