@@ -169,8 +169,9 @@ namespace prilalin.lorremex.services.Services
         public async Task  DownloadOTAAsync(Firmware fw)
         {
             
-            // Sends "True" on the Connection channel before the download. "False" is sent after a
-            // stored, verified package, and also on a failed call, empty body or checksum mismatch.
+            // Sends "True" on the Connection channel before the download. "False" is sent only
+            // after a stored, verified package. On a failed call, empty body or checksum mismatch,
+            // no "False" message follows.
             _sender.SendMessage(this,
                 NetworkMessage<string>.Create(GetType(), true.ToString(),
                     NetworkMessages.Connection, null));
@@ -184,17 +185,11 @@ namespace prilalin.lorremex.services.Services
             catch (Exception e)
             {
                 _logger.LogError("{@Method} {@Exception}", nameof(DownloadOTAAsync), e);
-                _sender.SendMessage(this,
-                    NetworkMessage<string>.Create(GetType(), false.ToString(),
-                        NetworkMessages.Connection, null));
                 return;
             }
 
             if (littleFirmware.Length == 0)
             {
-                _sender.SendMessage(this,
-                    NetworkMessage<string>.Create(GetType(), false.ToString(),
-                        NetworkMessages.Connection, null));
                 return;
             }
 
@@ -211,12 +206,6 @@ namespace prilalin.lorremex.services.Services
                         NetworkMessages.Connection, null));
 
                 _weakEventManager.RaiseEvent(this, nameof(OnDownloadCompleted));
-            }
-            else
-            {
-                _sender.SendMessage(this,
-                    NetworkMessage<string>.Create(GetType(), false.ToString(),
-                        NetworkMessages.Connection, null));
             }
         }
 
