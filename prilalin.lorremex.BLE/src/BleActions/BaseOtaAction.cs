@@ -158,11 +158,10 @@ public abstract class BaseTransferOtaAction : BaseOtaAction
     
     public new async Task StopServiceAsync()
     {
-        // The base call cancels the shared token first, so the StopUpdatesAsync below receives an
-        // already cancelled token.
-        await base.StopServiceAsync();
+        // The base call cancels the shared token, so the transfer notifications are stopped first.
         FileTransferTransmitCharacteristic.ValueUpdated -= OnTransferReceiveCharacteristicOnValueUpdated;
         await FileTransferTransmitCharacteristic.StopUpdatesAsync(CancellationToken.Token);
+        await base.StopServiceAsync();
     }
     
     /// <summary>
