@@ -146,13 +146,14 @@ namespace prilalin.lorremex.common.Dtos
         }
 
         /// <summary>
-        /// Returns a new instance. Each bound that is set goes through ToUtc, and null bounds stay
-        /// null.
+        /// Returns a new instance for the same day. Each bound that is set goes through ToUtc, and
+        /// null bounds stay null.
         /// </summary>
         public ScheduleDto GetUtc()
         {
             return new ScheduleDto
             {
+                Day = Day,
                 Start1 = Start1 == null ? null : Start1.Value.ToUtc(),
                 Start2 = Start2 == null ? null : Start2.Value.ToUtc(),
                 Start3 = Start3 == null ? null : Start3.Value.ToUtc(),
