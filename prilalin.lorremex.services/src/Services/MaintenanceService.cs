@@ -380,8 +380,8 @@ namespace prilalin.lorremex.services.Services
             else
             {
                 var networkMaintenance = await GetRemoteAsync(network.Uid);
-                // This branch returns the remote NetworkId, while the other branch returns
-                // NetworkUid.
+                // NetworkId holds the contract's NetworkUid (see ContractProfile), as in the other
+                // branch.
                 return networkMaintenance is null ? (false, string.Empty) : (true, networkMaintenance.NetworkId);
             }
         }
