@@ -97,12 +97,14 @@ public class NetworkJobsTests
         var output = Run([.. OpenHome, "tab Settings", "tap Users and RFID", "tap Add user", "tap Add", "answer OK",
             "type Email = nobody@example.com", "tap Wallboxes to associate", "tap Garage", "tap Add", "tap Add", "answer OK",
             "type Email = friend@example.com", "tap Add",
-            "answer OK", "tap friend@example.com", "tap ico_edit", "answer Administrator", "back",
+            "answer OK", "tap friend@example.com", "tab Wallboxes", "tap Garage", "back", "tap friend@example.com",
+            "tab Wallboxes", "tab Details", "tap ico_edit", "answer Administrator", "back",
             "tap Second User", "tap Remove user from network", "answer Yes"]);
 
         Assert.Contains(">>> alert: Error | Enter an email address.", First(output, "tap Add"));
         Assert.Contains("No user is registered with the email nobody@example.com.", output);
         Assert.Contains("[row] BASE MEMBER | Second User | friend@example.com", PhoneScript.After(output, "answer OK"));
+        Assert.Contains("[row] Garage | [checkbox] unchecked", PhoneScript.After(output, "tab Wallboxes"));
         Assert.Contains("[row] ADMINISTRATOR | Second User | friend@example.com", PhoneScript.After(output, "back"));
         var members = PhoneScript.After(output, "answer Yes");
         Assert.Contains("=== NetworkMemberPage", members);
