@@ -132,13 +132,13 @@ public class NetworkJobsTests
     {
         var output = Run([.. OpenHome, "tab Settings", "tap Charging programming", "tap Manual", "tap Add",
             "type Start = 08:00", "type End = 10:00", "tap Add", "tap Add", "type Start = 09:00", "type End = 11:00",
-            "tap Add", "answer OK", "tap Cancel", "tap Add", "type End = 07:00", "tap Add", "tap Save", "tap Save", "back",
-            "tap Home", "tab Settings", "tap Charging programming"]);
+            "tap Add", "answer OK", "tap Cancel", "tap Add", "type End = 07:00", "tap Add", "tap ico_trash @ 08:00 - 10:00",
+            "tap Save", "tap Save", "back", "tap Home", "tab Settings", "tap Charging programming"]);
 
         Assert.Contains(">>> alert: Warning | The time slots overlap.", output.Split("> answer OK")[0]);
         var programming = PhoneScript.After(output, "tap Charging programming");
         Assert.Contains("[radio] (•)", programming.Split("Manual")[1]);
-        Assert.Contains("[row] Monday | 0:00-7:00,8:00-10:00", programming);
+        Assert.Contains("[row] Monday | 0:00-7:00\n", programming);
     }
 
     /// <summary>The network "Workshop" holds one three-phase wallbox, "Bay", here in Bluetooth range.</summary>
